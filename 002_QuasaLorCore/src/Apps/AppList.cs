@@ -52,17 +52,16 @@ public static class AppList
             : null;
 
         return new(
-            KeyName: entry.KeyName,
+            Id: entry.KeyName,
             Name: name,
             Kind: msi ? AppKind.Msi : AppKind.Program,
             Publisher: Clean(entry.Publisher),
             Version: Clean(entry.Version),
-            Folder: Folder(entry.InstallLocation),
+            InstallFolder: Folder(entry.InstallLocation),
             Size: entry.EstimatedKilobytes * 1024,
             LastUsed: null,
             Uninstall: command,
-            QuietUninstallString: null,
-            Icon: icon,
+            IconFile: icon,
             IconIndex: iconIndex,
             RegistryKey: entry.RegistryKey,
             Blocker: blocker);

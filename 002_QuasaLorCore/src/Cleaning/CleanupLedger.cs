@@ -8,31 +8,9 @@ namespace QuasaLor.Core.Cleaning;
 public enum LedgerDestination
 {
     Recycled,
-    EmptiedTrash
+    EmptiedTrash,
+    DeletedForGood
 }
-
-/// <summary>One completed cleanup.</summary>
-public sealed record LedgerEntry(
-    DateTime Date,
-    string Channel,
-    long Bytes,
-    int Items,
-    LedgerDestination Destination);
-
-/// <summary>A single cleanup's contribution, for the animated "+X counted" (spec 6.1).</summary>
-public sealed record LedgerRecord(
-    long Added,
-    long Total,
-    long CrossedGb,
-    IReadOnlyList<long> MilestonesCrossed);
-
-/// <summary>A reached milestone. Kept even after the entry that crossed it is pushed out of the
-/// entries, so the celebration's once-ness rides in the store (spec 6.1).</summary>
-public sealed record ReachedMilestone(long Bytes, DateTime Date);
-
-/// <summary>A recycled item already counted, so emptying the bin does not count it a second time.
-/// The original path is what reconciliation matches on.</summary>
-public sealed record CountedTrashItem(string OriginalPath, DateTime Date);
 
 /// <summary>The local ledger of space QuasaLor has freed (spec 6). Every "you've freed" figure in the
 /// app is this store, nothing else: nothing goes online and nothing crosses the machine.</summary>

@@ -1,6 +1,5 @@
 namespace QuasaLor.Core.Cleaning;
 
-using QuasaLor.Core.Paths;
 
 /// <summary>A folder the owner asked to inspect — Folder Analysis's subject. `Root` is
 /// one of the known whitelisted hives; `Relative` the part beneath it.</summary>

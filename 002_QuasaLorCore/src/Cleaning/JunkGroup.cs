@@ -59,12 +59,12 @@ public static class WorktreeKeptReasons
     /// </summary>
     public static string Title(this WorktreeKeptReason reason) => reason switch
     {
-        WorktreeKeptReason.UncommittedChanges => L10n.Core("core.worktree.kept.uncommittedChanges"),
-        WorktreeKeptReason.NotMerged => L10n.Core("core.worktree.kept.notMerged"),
+        WorktreeKeptReason.Uncommitted => L10n.Core("core.worktree.kept.uncommittedChanges"),
+        WorktreeKeptReason.Unmerged => L10n.Core("core.worktree.kept.notMerged"),
         WorktreeKeptReason.Locked => L10n.Core("core.worktree.kept.locked"),
         WorktreeKeptReason.InUse => L10n.Core("core.worktree.kept.inUse"),
-        WorktreeKeptReason.UsedRecently => L10n.Core("core.worktree.kept.usedRecently"),
-        WorktreeKeptReason.HasSubmodules => L10n.Core("core.worktree.kept.hasSubmodules"),
+        WorktreeKeptReason.Active => L10n.Core("core.worktree.kept.usedRecently"),
+        WorktreeKeptReason.NestedRepository => L10n.Core("core.worktree.kept.hasSubmodules"),
         _ => L10n.Core("core.worktree.kept.couldNotVerify")
     };
 }

@@ -1,6 +1,5 @@
 namespace QuasaLor.Core.Cleaning;
 
-using QuasaLor.Core.Paths;
 
 /// <summary>
 /// Final defaults to empty; only items sent to the Recycle Bin are read for it, through

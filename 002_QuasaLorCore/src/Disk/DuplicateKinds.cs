@@ -39,3 +39,14 @@ public static class DuplicateKinds
         ],
         StringComparer.OrdinalIgnoreCase);
 }
+
+/// <summary>What a group of duplicates holds; Any is the filter that shows every group.</summary>
+public enum DuplicateKind
+{
+    Any,
+    Photo,
+    Video,
+    Document,
+    Installer,
+    Other,
+}

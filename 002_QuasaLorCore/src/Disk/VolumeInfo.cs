@@ -32,3 +32,14 @@ public sealed record VolumeInfo(
     /// <summary>Whether this drive type can be ejected.</summary>
     public bool CanEject => Kind is VolumeKind.Removable or VolumeKind.Network;
 }
+
+/// <summary>What kind of drive a volume is.</summary>
+public enum VolumeKind
+{
+    Fixed,
+    System,
+    Removable,
+    External,
+    Network,
+    DiskImage,
+}

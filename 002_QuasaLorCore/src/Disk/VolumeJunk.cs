@@ -33,3 +33,13 @@ public static class VolumeJunk
         => !folderName.Equals("System Volume Information", StringComparison.OrdinalIgnoreCase)
            && !folderName.Equals("$RECYCLE.BIN", StringComparison.OrdinalIgnoreCase);
 }
+
+/// <summary>The kinds of volume-level housekeeping files: Windows thumbnails, the Mac's folder and
+/// resource files, and its trash folders.</summary>
+public enum VolumeJunkKind
+{
+    Thumbnails,
+    DsStore,
+    AppleDouble,
+    Trash,
+}

@@ -40,3 +40,11 @@ public readonly record struct Entitlement
     /// Whether the banner is allowed to warn about days left.
     public bool WarnsAboutTrial => Kind != EntitlementKind.Full;
 }
+
+/// <summary>Full is the default, so an uninitialized entitlement allows cleaning.</summary>
+public enum EntitlementKind
+{
+    Full,
+    Expiring,
+    ReadOnly,
+}

@@ -125,3 +125,12 @@ public static class LicenceVerifier
         return Org.BouncyCastle.Math.EC.Rfc8032.Ed25519.Verify(sig, 0, publicKey, 0, payload, 0, payload.Length);
     }
 }
+
+/// <summary>Why a signed receipt or trial pass was not accepted.</summary>
+public enum LicenceProblem
+{
+    NotSigned,
+    Unreadable,
+    OtherProduct,
+    OtherMachine,
+}

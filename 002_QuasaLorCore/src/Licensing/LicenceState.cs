@@ -35,6 +35,16 @@ public enum LicenceFailure
     NoKey,
     /// A network error, a timeout, or a request that was still running when the client was released.
     Offline,
+    /// The key is not of the shape a licence key has.
+    KeyShape,
+    /// Another licence call is still running.
+    Busy,
+    /// There is no activation to release.
+    NotActivated,
+    /// The trial has already ended.
+    TrialOver,
+    /// The server's receipt did not verify for this machine and product.
+    ReceiptInvalid,
 }
 
 /// What a licence check hands back — open or closed, with the words to say it.

@@ -50,3 +50,10 @@ public static class Pricing
     public static string Spoken(PriceCurrency currency, string symbol, CultureInfo culture) =>
         symbol + " " + Lifetime(currency).ToString("N2", culture);
 }
+
+/// <summary>The currencies prices are shown in; stored by name in the settings.</summary>
+public enum PriceCurrency
+{
+    Usd,
+    Brl,
+}

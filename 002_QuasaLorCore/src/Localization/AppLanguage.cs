@@ -16,3 +16,11 @@ public static class AppLanguage
         _ => systemLanguage.StartsWith("pt", StringComparison.OrdinalIgnoreCase) ? "pt-BR" : "en",
     };
 }
+
+/// <summary>The language choice; its order is the settings screen's.</summary>
+public enum AppLanguageChoice
+{
+    System,
+    Portuguese,
+    English,
+}

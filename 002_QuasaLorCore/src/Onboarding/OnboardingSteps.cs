@@ -4,7 +4,7 @@ namespace QuasaLor.Core.Onboarding;
 /// A ordem dos passos do assistente, e aonde ele leva.
 /// </summary>
 /// <remarks>
-/// O passo <see cref="OnboardingStep.Api"/> só aparece quando ainda não há chave: com a chave
+/// O passo <see cref="OnboardingStep.Offer"/> só aparece quando ainda não há chave: com a chave
 /// presente, o assistente pula dele direto para o fim, nos dois sentidos.
 /// </remarks>
 public static class OnboardingSteps
@@ -13,7 +13,7 @@ public static class OnboardingSteps
     public static OnboardingStep? Next(this OnboardingStep step, bool hasKey) =>
         step switch
         {
-            OnboardingStep.Preferences or OnboardingStep.Api when hasKey => OnboardingStep.Ready,
+            OnboardingStep.Preferences or OnboardingStep.Offer when hasKey => OnboardingStep.Ready,
             _ when step == OnboardingStep.Ready => null,
             _ => step + 1,
         };

@@ -13,3 +13,11 @@ public static class ScanPeriods
         _ => 19,
     };
 }
+
+/// <summary>The part of the day a scheduled scan runs in.</summary>
+public enum ScanPeriod
+{
+    Morning,
+    Afternoon,
+    Evening,
+}

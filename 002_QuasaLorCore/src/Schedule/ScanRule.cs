@@ -32,7 +32,7 @@ public readonly record struct ScanFrequency : IEquatable<ScanFrequency>
         : new DateOnly(today.Year, today.Month, _value);
 
     /// <summary>Forward or back by the number of whole turns.</summary>
-    internal DateOnly Step(DateOnly occurrence, int by) => _kind == Kind.Weekly
+    internal DateOnly Step(DateOnly occurrence, int by = 1) => _kind == Kind.Weekly
         ? occurrence.AddDays(7 * by)
         : occurrence.AddMonths(by);
 

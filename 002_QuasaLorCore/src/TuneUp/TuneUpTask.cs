@@ -8,3 +8,14 @@ public sealed record TuneUpTask(
 {
     public string HelperAction => $"tune-{Id}";
 }
+
+/// <summary>The tune-up tasks, stored by name.</summary>
+public enum TuneUpTaskId
+{
+    Dns,
+    Icons,
+    Search,
+    Components,
+    Defrag,
+    CheckDisk,
+}

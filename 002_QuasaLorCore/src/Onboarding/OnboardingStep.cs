@@ -1,9 +1,9 @@
-namespace QuasaLor.App.Shell;
+namespace QuasaLor.Core.Onboarding;
 
 /// <summary>
 /// Etapas do assistente de primeira execução, na ordem em que são exibidas.
 /// </summary>
-internal enum OnboardingStep
+public enum OnboardingStep
 {
     /// <summary>
     /// Values start at 1 and follow display order.
