@@ -76,6 +76,17 @@ public sealed record PainelPalette(
     /// <summary>Whether LED and unlit edges are outlined: only in a contrast theme.</summary>
     public bool OutlinesUnlit => IsContrastTheme;
 
+    /// <summary>The checkbox LED's sizes, those of the toggle's knob LED: a 16 dp square with 4 dp
+    /// corners; the check and the mixed bar as fractions of the diameter (the check drawn at 10 of
+    /// 16, the bar 8 by 2); the glow's blur in dp and its alpha.</summary>
+    public double CheckLedDiameter => 16;
+    public double CheckLedRadius => 4;
+    public double CheckLedCheckSize => 0.625;
+    public double CheckLedBarWidth => 0.5;
+    public double CheckLedBarHeight => 0.125;
+    public double CheckLedGlowBlur => 5;
+    public double CheckLedGlowAlpha => 0.5;
+
     /// <summary>The shell scrim. Opaque in a contrast theme or when transparency is not allowed.</summary>
     public Windows.UI.Color Scrim(bool transparencyAllowed)
     {

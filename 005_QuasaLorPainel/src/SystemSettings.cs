@@ -106,10 +106,10 @@ public sealed class PainelSystemSettings : IDisposable
         // counts as light.
         var background = _ui.GetColorValue(UIColorType.Background);
         var colors = new SystemContrastColors(
-            Background: _ui.UIElementColor(UIElementType.Window),
-            Panel: _ui.UIElementColor(UIElementType.WindowText),
-            Heading: _ui.UIElementColor(UIElementType.Highlight),
-            Accent: _ui.UIElementColor(UIElementType.HighlightText));
+            Window: _ui.UIElementColor(UIElementType.Window),
+            WindowText: _ui.UIElementColor(UIElementType.WindowText),
+            Highlight: _ui.UIElementColor(UIElementType.Highlight),
+            HighlightText: _ui.UIElementColor(UIElementType.HighlightText));
 
         return new SystemSettingsSnapshot(
             AnimationsEnabled: _ui.AnimationsEnabled,

@@ -18,7 +18,7 @@ public static class PainelA11y
     /// A high-priority message is read after the current speech and is not dropped. A normal
     /// message replaces any pending one with the same activity id.
     /// </summary>
-    public static void Announce(FrameworkElement source, string message, bool highPriority = false)
+    public static void Announce(this FrameworkElement source, string message, bool highPriority = false)
         => (FrameworkElementAutomationPeer.FromElement(source)
             ?? FrameworkElementAutomationPeer.CreatePeerForElement(source))?.RaiseNotificationEvent(
             AutomationNotificationKind.ActionCompleted,

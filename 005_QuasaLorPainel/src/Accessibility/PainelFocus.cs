@@ -87,7 +87,7 @@ public static class PainelFocus
     }
 
     /// <summary>Escape backs out of a dialog or a modal.</summary>
-    public static void CancelOnEscape(UIElement root, Action cancel)
+    public static void CancelOnEscape(this UIElement root, Action cancel)
     {
         var accelerator = new KeyboardAccelerator { Key = VirtualKey.Escape };
         accelerator.Invoked += (_, args) =>
@@ -101,7 +101,7 @@ public static class PainelFocus
     }
 
     /// <summary>Enter confirms a dialog.</summary>
-    public static void ConfirmOnEnter(UIElement root, Action confirm)
+    public static void ConfirmOnEnter(this UIElement root, Action confirm)
     {
         root.KeyDown += (_, e) =>
         {

@@ -240,7 +240,7 @@ public sealed class ChannelColumn : PainelView
         private readonly GlowLayer _glow;
         private KeyDensity _density;
 
-        public ChannelKey(ChannelColumn owner, Channel channel) : base(tabStop: true)
+        public ChannelKey(ChannelColumn owner, Channel channel) : base(activates: true)
         {
             _owner = owner;
             _channel = channel;
@@ -328,7 +328,7 @@ public sealed class ChannelColumn : PainelView
         private readonly Action _action;
         private readonly Border _face = new() { BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(10) };
 
-        public IconKey(PainelIcon icon, Func<string> label, Action action) : base(tabStop: true)
+        public IconKey(PainelIcon icon, Func<string> label, Action action) : base(activates: true)
         {
             _label = label;
             _action = action;
@@ -368,18 +368,18 @@ public sealed class ChannelColumn : PainelView
         private readonly MonoLabel _caption;
         private readonly TextBlock _buy = new() { TextTrimming = TextTrimming.CharacterEllipsis };
 
-        public TrialMeter(int day, int of, Func<string> price, Action action) : base(tabStop: true)
+        public TrialMeter(int day, int of, Func<string> price, Action action) : base(activates: true)
         {
             _day = day; _of = of; _price = price; _action = action;
             _caption = new MonoLabel(
                 () => IsOver ? L10n.Painel("channel.trial.over") : L10n.Painel("channel.trial.label", _day, _of),
-                IsOver ? MonoTone.Error : MonoTone.Muted, 10);
+                IsOver ? MonoTone.Warn : MonoTone.Muted, 10);
             _buy.Decoration();   // the border already says it is a button; the price would double the announcement
             var stack = new StackPanel { Spacing = 6 };
             stack.Children.Add(_caption);
             // The meter is clamped to at least 0 days and a length of at least 1, so an expired
             // trial or a zero length still draws.
-            stack.Children.Add(LedMeter.Trial(Math.Max(day, 0), Math.Max(of, 1), MeterTint.Text, height: 6, spacing: 2));
+            stack.Children.Add(LedMeter.Trial(Math.Max(day, 0), Math.Max(of, 1), MeterTint.Text, thickness: 6, spacing: 2));
             stack.Children.Add(_buy);
             _face.Child = stack;
             Content = _face;
@@ -428,7 +428,7 @@ public sealed class ChannelColumn : PainelView
         private readonly TextBlock _externals = new();
         private readonly Microsoft.UI.Xaml.Shapes.Path _chevron = PainelIcons.Make(PainelIcon.ChevronDown, 8, 1.6);
 
-        public DiskMeter(Action action) : base(tabStop: action is not null)
+        public DiskMeter(Action action) : base(activates: action is not null)
         {
             _action = action;
             // Without an action the readout is display only and never takes focus.

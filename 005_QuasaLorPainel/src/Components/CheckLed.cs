@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
+using Path = Microsoft.UI.Xaml.Shapes.Path;
 
 namespace QuasaLor.Painel.Components;
 
@@ -88,7 +89,7 @@ public sealed class CheckLedToggle : Pressable
   public bool IsOn { get => _led.IsOn; set => _led.IsOn = value; }
   public event System.Action<bool>? Changed;
 
-  public CheckLedToggle(System.Func<string> label, bool isOn = false) : base(focusable: true)
+  public CheckLedToggle(System.Func<string> label, bool isOn = false) : base(activates: true)
   {
     _label = label;
     _led.IsOn = isOn;

@@ -29,7 +29,7 @@ public sealed class CleaningPanel : PhasePanel
         body.Children.Add(new PhaseHeader(
             () => CleanupText.Header(channel, L10n.Painel("phase.status.cleaning")),
             PhaseTone.Accent));
-        body.Children.Add(LedNumber.Bytes(() => bytes, 140, readoutSize: 46,
+        body.Children.Add(LedNumber.Bytes(() => bytes, 140, unitSize: 46,
             label: () => L10n.Painel("phase.cleaning.total")));
         body.Children.Add(PainelA11y.Decoration(sweep));
         body.Children.Add(readout);

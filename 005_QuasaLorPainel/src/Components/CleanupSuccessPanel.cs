@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
-using QuasaLor.Core.Scanning;
 using QuasaLor.Painel.Accessibility;
 using Microsoft.UI;
 using Microsoft.UI.Text;
@@ -53,7 +52,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
     {
         _title = new(() => L10n.Painel("success.title"), Sizes[0].Title, MonoTone.Text, PainelFonts.Doto, FontWeights.Black, true, false, true, true);
         _number = LedNumber.Bytes(() => outcome.Bytes, Sizes[0].NumberSize, Sizes[0].UnitSize,
-            spoken: () => L10n.Painel("success.freed"));
+            label: () => L10n.Painel("success.freed"));
 
         var figures = new StackPanel { Spacing = 10 };
         figures.Children.Add(new MonoLabel(() => L10n.Painel("success.freed"), MonoTone.Muted).Silent());
@@ -72,7 +71,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
         }
 
         _summary.Children.Add(new PainelText(
-            () => L10n.Painel(outcome.Destination == CleanupDestination.Trash
+            () => L10n.Painel(outcome.Destination == CleanDestination.Trash
                 ? "success.body.trash"
                 : "success.body.delete"),
             16, MonoTone.Muted));
@@ -86,7 +85,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
         var keys = new KeyRow();
         // Emptying the trash is offered only when the files went to the trash and a handler was
         // passed.
-        if (outcome.Destination == CleanupDestination.Trash && onEmptyTrash is not null)
+        if (outcome.Destination == CleanDestination.Trash && onEmptyTrash is not null)
         {
             // Secondary to the way out.
             keys.Children.Add(new PainelButton(() => L10n.Painel("success.emptyTrash"), onEmptyTrash, KeyKind.Raised, KeySize.Large, null, false));
@@ -211,7 +210,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
 
         public override void Refresh()
         {
-            foreach (var label in new[] { _since, _total, _added }) PainelFonts.Set(label, PainelFonts.Mono, 13, spacing: 0.1);
+            foreach (var label in new[] { _since, _total, _added }) PainelFonts.Set(label, PainelFonts.Mono, 13, trackingEm: 0.1);
             // The month is formatted in local time with the current culture, so it follows the
             // user's settings.
             _since.Text = L10n.String("ledger.since %@", Month()).ToUpper(CultureInfo.CurrentCulture);
@@ -242,7 +241,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
                 MonoTone.Accent, 12, wraps: true));
             // Integer division into whole billions picks the phrase: 75_000_000_000 bytes gives
             // 75, which falls under 100 and uses the phrase for 50.
-            column.Children.Add(new PainelText(() => L10n.String(milestone / 1_000_000_000 switch
+            column.Children.Add(new PainelText(() => L10n.String((milestone / 1_000_000_000) switch
             {
                 < 50 => "ledger.milestone.phrase.10",
                 < 100 => "ledger.milestone.phrase.50",
@@ -406,7 +405,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
             private readonly Microsoft.UI.Xaml.Shapes.Path _chevron = PainelIcons.Make(PainelIcon.ChevronDown, 11, 1.6);
             private readonly RotateTransform _turn = new();
 
-            public Toggle(int count, Action changed) : base(focusable: true)
+            public Toggle(int count, Action changed) : base(activates: true)
             {
                 _count = count;
                 _changed = changed;

@@ -32,18 +32,8 @@ public enum KeySize { Regular, Large }
 public enum KeyDensity { Regular, Compact, SingleLine }
 
 /// <summary>
-/// The tint a meter is painted with.
-/// </summary>
-public enum MeterTint { Text, Accent, Muted }
-
-/// <summary>
 /// Where a screen sits in the clean.
 /// </summary>
 public enum PainelPhase { Idle, Scanning, Results, Confirm, Cleaning, Success, Empty }
 
 public enum PhaseTone { Accent, Ok, Muted }
-
-/// <summary>
-/// A step moves one way, from Waiting to Scanning to Done.
-/// </summary>
-public enum ScanStepState { Waiting, Scanning, Done }

@@ -8,6 +8,7 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
+using Path = Microsoft.UI.Xaml.Shapes.Path;
 using System;
 using System.Globalization;
 
@@ -66,7 +67,7 @@ public sealed class ConfirmCleanupSheet : PainelView
 
         var grid = new Grid { RowSpacing = 20 };
 
-        Row(new MonoLabel(() => L10n.Painel("confirm.title"), MonoTone.Muted, size: 12, letterSpacing: 0.16, upper: true));
+        Row(new MonoLabel(() => L10n.Painel("confirm.title"), MonoTone.Muted, size: 12, trackingEm: 0.16));
         Row(local);
         Row(_linesBox, new GridLength(1, GridUnitType.Star));
 
@@ -94,8 +95,8 @@ public sealed class ConfirmCleanupSheet : PainelView
             // On Delete the body text always shows, even under a warning, because the warning
             // alone does not say deletion is permanent.
             if (warning == null || destination == CleanDestination.Delete)
-                explanation.Children.Add(new PainelText(() => L10n.Painel(destination == CleanDestination.Trash ? "confirm.body.trash" : "confirm.body.delete"), 14, MonoTone.Muted, serif: true));
-            if (note != null) explanation.Children.Add(new PainelText(note, 14, MonoTone.Muted, serif: true));
+                explanation.Children.Add(new PainelText(() => L10n.Painel(destination == CleanDestination.Trash ? "confirm.body.trash" : "confirm.body.delete"), 14, MonoTone.Muted));
+            if (note != null) explanation.Children.Add(new PainelText(note, 14, MonoTone.Muted));
             details.Children.Add(explanation);
         }
 
@@ -108,8 +109,8 @@ public sealed class ConfirmCleanupSheet : PainelView
         // The hold button's spoken message is the active warning, falling back to the generic hold
         // text when there is none.
         Control go = !holds
-            ? new PainelButton(() => L10n.Painel("confirm.clean"), onConfirm, KeyKind.Accent, role: true)
-            : new HoldToConfirmButton(() => destination == CleanDestination.Delete ? CleanupText.Title(destination) : L10n.Painel("confirm.clean"), onConfirm, Question, warning ?? (() => L10n.Painel("hold.confirm.message")), seconds: 1.2, helpsStart: destination == CleanDestination.Trash);
+            ? new PainelButton(() => L10n.Painel("confirm.clean"), onConfirm, KeyKind.Accent)
+            : new HoldToConfirmButton(() => destination == CleanDestination.Delete ? CleanupText.Title(destination) : L10n.Painel("confirm.clean"), onConfirm, Question, warning ?? (() => L10n.Painel("hold.confirm.message")), holdSeconds: 1.2);
         keys.Children.Add(keep);
         keys.Children.Add(go);
         Row(keys);
@@ -121,7 +122,7 @@ public sealed class ConfirmCleanupSheet : PainelView
         // press-and-hold requirement is stated.
         if (warning == null || holds)
         {
-            var hint = new MonoLabel(() => L10n.Painel(holds ? "confirm.hint.delete" : "confirm.hint.trash"), MonoTone.Faint, size: 11, letterSpacing: 0.04, wraps: true);
+            var hint = new MonoLabel(() => L10n.Painel(holds ? "confirm.hint.delete" : "confirm.hint.trash"), MonoTone.Faint, size: 11, trackingEm: 0.04, wraps: true);
             Row(hint);
         }
 
@@ -231,7 +232,7 @@ public sealed class ConfirmCleanupSheet : PainelView
             content.ColumnDefinitions.Add(new ColumnDefinition());
             _icon.VerticalAlignment = VerticalAlignment.Top;
             content.Children.Add(_icon);
-            var sentence = new PainelText(text, 13, MonoTone.Text, serif: true);
+            var sentence = new PainelText(text, 13, MonoTone.Text);
             Grid.SetColumn(sentence, 1);
             content.Children.Add(sentence);
             var stack = new StackPanel { Spacing = 10 };
@@ -270,7 +271,7 @@ public sealed class ConfirmCleanupSheet : PainelView
             if (_tag != null)
             {
                 var tagText = new TextBlock { Text = _tag().ToUpper(CultureInfo.CurrentCulture), Foreground = PainelBrushes.Brush(P.Muted) };
-                PainelFonts.Set(tagText, PainelFonts.Mono, 10, letterSpacing: 0.1);
+                PainelFonts.Set(tagText, PainelFonts.Mono, 10, trackingEm: 0.1);
                 var chip = new Border { BorderThickness = new(1), BorderBrush = PainelBrushes.Brush(P.Border), CornerRadius = new(4), Padding = new(5, 1, 5, 1), Child = tagText };
                 Grid.SetColumn(chip, 1);
                 row.Children.Add(chip);

@@ -25,8 +25,8 @@ public sealed class EmptyPanel : PhasePanel
         // filled through the very first cell and nowhere else.
         var readout = LedNumber.Parts(
             () => ("0", "0", "MB", L10n.Painel("phase.empty.zero")),
-            digitSize: 50, visibleWidth: 180,
-            on: () => PainelContext.Palette.Unlit, off: () => PainelContext.Palette.Unlit);
+            size: 50,
+            color: () => PainelContext.Palette.Unlit, unitColor: () => PainelContext.Palette.Unlit);
         // Centered here because the readout is built by LedNumber.Parts and its alignment is set
         // only after construction.
         readout.HorizontalAlignment = HorizontalAlignment.Center;

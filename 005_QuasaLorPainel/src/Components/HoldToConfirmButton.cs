@@ -13,6 +13,8 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.Foundation;
 using Windows.System;
+using DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue;
+using DispatcherQueueTimer = Microsoft.UI.Dispatching.DispatcherQueueTimer;
 
 namespace QuasaLor.Painel.Components;
 
@@ -56,7 +58,7 @@ public sealed class HoldToConfirmButton : Pressable
     DateTime _started;
 
     public HoldToConfirmButton(Func<string> title, Action action, Func<string>? confirmTitle = null, Func<string>? confirmMessage = null,
-        KeySize size = KeySize.Regular, double holdSeconds = 1.2, bool doto = false, Func<string>? caption = null) : base(isOuter: false)
+        KeySize size = KeySize.Regular, double holdSeconds = 1.2, bool doto = false, Func<string>? caption = null) : base(activates: false)
     {
         (_title, _action, _size, _holdMilliseconds, _doto, _caption) = (title, action, size, holdSeconds * 1000, doto, caption);
         _confirmTitle = confirmTitle ?? (() => L10n.Painel("hold.confirm.title"));

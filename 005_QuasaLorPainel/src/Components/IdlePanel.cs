@@ -2,7 +2,6 @@ using System;
 using QuasaLor.Core.Localization;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using QuasaLor.Painel.Metrics;
 
 namespace QuasaLor.Painel.Components;
 
@@ -28,7 +27,7 @@ public sealed class IdlePanel : PhasePanel
         content.Children.Add(new ScaledWidth(scan, 320));
         // The secondary button only appears when a title and action pair is given.
         if (secondary is (var title, var activate))
-            content.Children.Add(new PainelButton(title, activate, KeyKind.Raised, KeySize.Regular, wide: false)
+            content.Children.Add(new PainelButton(title, activate, KeyKind.Raised, KeySize.Regular)
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
             });

@@ -12,12 +12,10 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using QuasaLor.Painel.Accessibility;
 using Windows.Foundation;
-using WinRT;
 
 namespace QuasaLor.Painel.Components;
 
 /// <summary>A selectable row: check, optional icon, the name with an optional badge above the location, an optional tag, an optional trailing element, the size and a reveal key. The name column takes the remaining width. A selected row paints the raised background. Refresh repaints colors after a theme change.</summary>
-[WinRTExposedType]
 public sealed partial class ItemRow : Pressable
 {
     private readonly string _name;
@@ -57,7 +55,7 @@ public sealed partial class ItemRow : Pressable
         double? sizeWidth = null,
         IReadOnlyList<string>? details = null,
         Action? reveal = null)
-        : base(expressive: true)
+        : base(activates: true)
     {
         _path = path;
         _bytes = bytes;
@@ -162,7 +160,7 @@ public sealed partial class ItemRow : Pressable
     private static void Paint(Border? box, TextBlock? text, Func<string>? value, double size, double tracking)
     {
         if (box is null || text is null || value is null) return;
-        PainelFonts.Set(text, PainelFonts.Mono, size, tracking: tracking);
+        PainelFonts.Set(text, PainelFonts.Mono, size, trackingEm: tracking);
         // Badge and tag are read through delegates and upper-cased in the current culture on every
         // refresh, so their wording can follow the active language.
         text.Text = value().ToUpper(CultureInfo.CurrentCulture);
@@ -209,13 +207,12 @@ public sealed partial class ItemRow : Pressable
         }
     }
     /// <summary>A square key with a search glyph; pressing it runs the given action, which by default reveals the path in the shell.</summary>
-    [WinRTExposedType]
     public sealed partial class RevealKey : Pressable
     {
         private readonly Action _action;
         private readonly Border _face = new() { BorderThickness = new(1), CornerRadius = new(7) };
         private readonly Microsoft.UI.Xaml.Shapes.Path _icon = PainelIcons.Make(PainelIcon.Search, 12, 1.6);
-        public RevealKey(Action action) : base(expressive: true) { _action = action; _face.Child = _icon; _face.Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Transparent); Content = _face; Refresh(); }
+        public RevealKey(Action action) : base(activates: true) { _action = action; _face.Child = _icon; _face.Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Transparent); Content = _face; Refresh(); }
         protected override void Activate() => _action();
         public override void Refresh()
         {

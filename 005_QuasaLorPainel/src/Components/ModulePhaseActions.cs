@@ -1,16 +1,5 @@
-using QuasaLor.Core.Discovery;
-using QuasaLor.Core.Discovery.Catalog;
-using QuasaLor.Core.Discovery.Diagnostics;
-using QuasaLor.Core.Discovery.Planning;
-using QuasaLor.Core.Discovery.Scanning;
-using QuasaLor.Core.Elevation;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
-using QuasaLor.Core.Pathing;
-using QuasaLor.Core.Platform;
-using QuasaLor.Core.Removal;
-using QuasaLor.Core.Removal.Safety;
-using QuasaLor.Core.Updates.Installation;
 using QuasaLor.Painel.Accessibility;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation.Peers;

@@ -1,8 +1,5 @@
-using QuasaLor.Core.Elevation;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
-using QuasaLor.Core.Removal;
-using QuasaLor.Core.Removal.Safety;
 using QuasaLor.Painel.Accessibility;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -7,12 +7,10 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
-using WinRT;
 
 namespace QuasaLor.Painel.Components;
 
 /// <summary>A key: an optional icon beside the upper-case label, set in doto when asked. Raised keys stroke their edge brighter on hover, light and accent keys take a tint on hover and press, accent keys glow, large accent keys show a dark bottom edge, and a press sinks the face by one pixel.</summary>
-[WinRTExposedType]
 public sealed partial class PainelButton : Pressable
 {
     private readonly Grid _root;
@@ -31,7 +29,7 @@ public sealed partial class PainelButton : Pressable
     private readonly Action _action;
     public Func<string>? Spoken { get; init; }
 
-    public PainelButton(Func<string> title, Action action, KeyKind kind = KeyKind.Raised, KeySize size = KeySize.Regular, PainelIcon? icon = null, bool doto = false) : base(expressive: true)
+    public PainelButton(Func<string> title, Action action, KeyKind kind = KeyKind.Raised, KeySize size = KeySize.Regular, PainelIcon? icon = null, bool doto = false) : base(activates: true)
     {
         _title = title; _action = action; _kind = kind; _size = size; _doto = doto;
         _root = new() { };

@@ -39,7 +39,7 @@ public sealed partial class PainelToggle : Pressable
 
     /// <param name="label">Localised label, callable so it can change language.</param>
     /// <param name="isOn">Initial switch state.</param>
-    public PainelToggle(Func<string> label, bool isOn = false) : base(enabled: true)
+    public PainelToggle(Func<string> label, bool isOn = false) : base(activates: true)
     {
         _label = label;
         _glow = new GlowLayer(_knob);
@@ -113,7 +113,7 @@ public sealed partial class PainelToggle : Pressable
         // From here on, state changes slide the knob instead of jumping it.
         _landed = true;
         _wasOn = IsOn;
-        RefreshFocus();
+        RefreshFocus(7);
     }
 
     /// <inheritdoc />

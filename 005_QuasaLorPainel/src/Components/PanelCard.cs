@@ -1,11 +1,9 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using WinRT;
 
 namespace QuasaLor.Painel.Components;
 
 /// <summary>A panel container: the panel background with a one pixel border, stroked in the accent color when accented. The corner radius is fixed at construction; the padding scales with the metric.</summary>
-[WinRTExposedType]
 public sealed partial class PanelCard : PainelView
 {
     private readonly Border _border = new() { BorderThickness = new(1) };

@@ -1,4 +1,3 @@
-using QuasaLor.Painel.Metrics;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 

@@ -327,7 +327,7 @@ public sealed class ScanningPanel : PhasePanel
             (string Text, Windows.UI.Color Tone) situation = _step.State switch
             {
                 ScanStepState.Waiting => ("—", P.Faint),
-                ScanStepState.Scanning => (L10n.Painel("phase.status.scanning"), P.Accent),
+                ScanStepState.Running => (L10n.Painel("phase.status.scanning"), P.Accent),
                 _ => _step.DoneText is { } text ? (text, P.Text)
                     : _step.Bytes == 0 ? ("0", P.Faint)
                     : (new ByteDisplay(_step.Bytes).Formatted, P.Text),
@@ -343,7 +343,7 @@ public sealed class ScanningPanel : PhasePanel
         string Spoken() => _step.State switch
         {
             ScanStepState.Waiting => L10n.Painel("phase.step.waiting"),
-            ScanStepState.Scanning => L10n.Painel("phase.status.scanning"),
+            ScanStepState.Running => L10n.Painel("phase.status.scanning"),
             _ => _step.DoneText ?? new ByteDisplay(_step.Bytes, null).Spoken,
         };
 
