@@ -115,17 +115,17 @@ public static class AppInventory
             yield return new UninstallEntry(
                 KeyName: name,
                 RegistryKey: $@"{hiveName}\{path}\{name}",
-                DisplayName: entry.GetValue("DisplayName") as string,
+                Name: entry.GetValue("DisplayName") as string,
                 Publisher: entry.GetValue("Publisher") as string,
-                DisplayVersion: entry.GetValue("DisplayVersion") as string,
+                Version: entry.GetValue("DisplayVersion") as string,
                 InstallLocation: entry.GetValue("InstallLocation") as string,
                 UninstallString: entry.GetValue("UninstallString") as string,
                 DisplayIcon: entry.GetValue("DisplayIcon") as string,
-                EstimatedKb: entry.GetValue("EstimatedSize") is int kb && kb > 0 ? kb : 0,
+                EstimatedKilobytes: entry.GetValue("EstimatedSize") is int kb && kb > 0 ? kb : 0,
                 SystemComponent: entry.GetValue("SystemComponent") is 1,
                 NoRemove: entry.GetValue("NoRemove") is 1,
                 WindowsInstaller: entry.GetValue("WindowsInstaller") is 1,
-                Parent: entry.GetValue("ParentKeyName") as string,
+                ParentKeyName: entry.GetValue("ParentKeyName") as string,
                 ReleaseType: entry.GetValue("ReleaseType") as string);
         }
     }
@@ -199,7 +199,7 @@ public static class AppInventory
                     LastUsed: null,
                     Uninstall: null,
                     StorePackage: package.Id.FullName,
-                    LargestLogo: LogoOf(package)));
+                    IconFile: LogoOf(package)));
             }
             catch (Exception ex) when (ex is System.Runtime.InteropServices.COMException or ArgumentException or FileNotFoundException)
             {

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using QuasaLor.Core.Apps;
-using Windows.ApplicationModel;
 using Windows.Management.Deployment;
 
 namespace QuasaLor.Platform.Apps;

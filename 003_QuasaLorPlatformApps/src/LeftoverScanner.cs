@@ -1,11 +1,9 @@
-using QuasaLor.Core;
 using QuasaLor.Core.Apps;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Localization;
 using QuasaLor.Platform.Cleaning;
 using QuasaLor.Platform.Files;
 using System.IO;
-using System.IO.Enumeration;
 using Microsoft.Win32;
 
 namespace QuasaLor.Platform.Apps;

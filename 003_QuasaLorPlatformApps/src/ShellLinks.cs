@@ -36,6 +36,12 @@ public static partial class ShellLinks
         }
     }
 
+    /// <summary>The shell's link object (CLSID_ShellLink).</summary>
+    [ComImport, Guid("00021401-0000-0000-C000-000000000046")]
+    private class ShellLink
+    {
+    }
+
     [ComImport, Guid("000214F9-0000-0000-C000-000000000046")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     private interface IShellLinkW

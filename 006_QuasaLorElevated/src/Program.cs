@@ -1,5 +1,4 @@
 using System.Text.Json;
-using QuasaLor.Platform;
 using QuasaLor.Platform.Cleaning;
 using QuasaLor.Platform.Elevation;
 using QuasaLor.Platform.Files;

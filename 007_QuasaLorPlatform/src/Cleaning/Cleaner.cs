@@ -116,14 +116,14 @@ public sealed class Cleaner
 
         // An item the user acknowledged for good is removed permanently even in Bin mode, so the
         // bin check below doesn't stop it.
-        var permanent = mode == RemovalMode.Permanently
+        var permanent = mode == RemovalMode.Delete
             || (acknowledged?.Contains(item.Path) ?? false);
-        if (mode == RemovalMode.Bin && !permanent
-            && bin.Judge(abs, Math.Max(item.Size, freed)) != BinVerdict.Keeps)
+        if (mode == RemovalMode.Recycle && !permanent
+            && bin.Judge(abs, Math.Max(item.Size, freed)) != BinVerdict.GoesThere)
         {
             report.Failures.Add(new RemovalFailure(item.Path,
                 L10n.Core("windows.removal.failure.wouldLeaveForGood"),
-                RemovalFailureKind.WouldLeaveForGood, Recoverable: false));
+                RemovalFailureKind.WouldLeaveForGood, Partial: false));
             return;
         }
 
@@ -140,7 +140,7 @@ public sealed class Cleaner
                 L10n.Core("windows.removal.failure.noBinForName"), RemovalFailureKind.CannotBeStoredInRecycleBin)); return; }
             hr = backend.Natively(abs);
         }
-        else if (mode == RemovalMode.Permanently && backend.Exists(verbatim))
+        else if (mode == RemovalMode.Delete && backend.Exists(verbatim))
         {
             // Whatever the shell left behind is finished off natively.
             hr = backend.Natively(abs);
@@ -151,7 +151,7 @@ public sealed class Cleaner
         if (!backend.Exists(verbatim))
         {
             report.Removed.Add(new RemovedItem(item.Path, freed,
-                shell.Recycled ? RemovalOutcome.SentToBin : RemovalOutcome.RemovedForGood, abs));
+                shell.Recycled ? RemovalOutcome.ToRecycleBin : RemovalOutcome.RemovedForGood, abs));
             report.Bytes += freed;
             return;
         }
@@ -206,7 +206,7 @@ public sealed class Cleaner
         report.Bytes += walked;
         report.Failures.Add(new RemovalFailure(item.Path,
             L10n.Core(held ? "core.worktree.failure.refused" : "core.worktree.failure.partial"),
-            RemovalFailureKind.Other, Recoverable: !held));
+            RemovalFailureKind.Other, Partial: !held));
     }
 
     /// Explains why a path stayed: held open by a named process, no permission, in use, or
@@ -219,17 +219,17 @@ public sealed class Cleaner
         if (holders.Count > 0)
             return new RemovalFailure(literal,
                 L10n.Core("windows.removal.failure.inUse", string.Join(", ", holders)),
-                RemovalFailureKind.HeldOpen, Recoverable: partial);
+                RemovalFailureKind.HeldOpen, Partial: partial);
         // Each explanation accepts the HRESULT, the copy engine code and the plain Win32 number,
         // since the shell and native paths report in different forms.
         if (error is AccessDenied or EngineAccessDeniedSource or Win32AccessDenied)
             return new RemovalFailure(literal, L10n.Core("windows.removal.failure.noPermission"),
-                                      RemovalFailureKind.NoPermission, Recoverable: partial);
+                                      RemovalFailureKind.NoPermission, Partial: partial);
         if (error is SharingViolation or EngineInUse or Win32Sharing)
             return new RemovalFailure(literal, L10n.Core("windows.removal.failure.inUseUnknown"),
-                                      RemovalFailureKind.HeldOpen, Recoverable: partial);
+                                      RemovalFailureKind.HeldOpen, Partial: partial);
         return new RemovalFailure(literal, L10n.Core("windows.removal.failure.other", $"0x{error:X8}"),
-                                  RemovalFailureKind.Other, Recoverable: partial);
+                                  RemovalFailureKind.Other, Partial: partial);
     }
 
     /// Whether any segment after the root is a name the shell can't open.

@@ -1,4 +1,5 @@
 using QuasaLor.Core.Cleaning;
+using QuasaLor.Platform.Files;
 
 namespace QuasaLor.Platform.Cleaning;
 
@@ -23,9 +24,9 @@ public static class CleanupWarnings
         var local = items.Where(item => item.WorktreeOf is null && item.ElevatedAction is null)
                          .ToList();
         // Only bin mode can be refused by the bin; in permanent mode the too-big list is empty.
-        var verdicts = mode == RemovalMode.Bin
+        var verdicts = mode == RemovalMode.Recycle
             ? local.Select(item => (item, bin.Judge(item.Path, item.Size)))
-                   .Where(pair => pair.Item2 != BinVerdict.Keeps).ToList()
+                   .Where(pair => pair.Item2 != BinVerdict.GoesThere).ToList()
             : [];
 
         return new(verdicts.Select(pair => pair.item).ToList(),

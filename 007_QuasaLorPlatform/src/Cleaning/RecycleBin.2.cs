@@ -1,6 +1,5 @@
 using System.IO;
 using System.Security.Principal;
-using QuasaLor.Core.Cleaning;
 
 namespace QuasaLor.Platform.Cleaning;
 

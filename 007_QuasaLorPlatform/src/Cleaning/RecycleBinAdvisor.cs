@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using QuasaLor.Core.Cleaning;
 using Microsoft.Win32;
 
 namespace QuasaLor.Platform.Cleaning;

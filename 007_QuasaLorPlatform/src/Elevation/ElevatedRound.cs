@@ -42,7 +42,7 @@ public sealed class ElevatedRound(Cleaner cleaner, PathGate gate, IServiceContro
         if (startup is not null && task.Action is "startup-on" or "startup-off" or "startup-remove")
         {
             var outcome = startup.Run(task.Action, task.Items ?? [],
-                file => cleaner.Remove([new CleanupItem(file, 0)], RemovalMode.Original).Failures.Count == 0);
+                file => cleaner.Remove([new CleanupItem(file, 0)], RemovalMode.Delete).Failures.Count == 0);
             return new ElevatedTaskResult(task.Action, outcome.Refused.Count == 0
                 ? ElevatedTaskStatus.Done
                 : outcome.Done.Count == 0 ? ElevatedTaskStatus.Refused : ElevatedTaskStatus.Partial,
@@ -91,7 +91,7 @@ public sealed class ElevatedRound(Cleaner cleaner, PathGate gate, IServiceContro
         var stopped = action.Services.Where(services.Stop).ToList();
         try
         {
-            var report = cleaner.Remove(items, RemovalMode.Original, null, step =>
+            var report = cleaner.Remove(items, RemovalMode.Delete, null, step =>
             {
                 // Steps with an empty Current are not written, which keeps blank lines out of the
                 // progress file.

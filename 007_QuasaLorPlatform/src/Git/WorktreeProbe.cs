@@ -1,7 +1,6 @@
 using System.IO;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Platform.Files;
-using QuasaLor.Platform.Hosting;
 
 namespace QuasaLor.Platform.Git;
 
@@ -65,7 +64,7 @@ public static class WorktreeProbe
         }
 
         var entries = new List<ListedWorktree>();
-        foreach (var field in output.Records)
+        foreach (var field in output.Value.Records)
         {
             if (field.StartsWith("worktree ", StringComparison.Ordinal))
             {
@@ -81,7 +80,7 @@ public static class WorktreeProbe
                     // The entry is copied out, changed and written back, as a value type in a list
                     // needs.
                     var last = entries[^1];
-                    last.IsLocked = true;
+                    last = last with { IsLocked = true };
                     entries[^1] = last;
                 }
             }
@@ -167,7 +166,7 @@ public static class WorktreeProbe
         }
 
         // Any status line at all is an uncommitted change.
-        if (status.Stdout.Length != 0)
+        if (status.Value.Stdout.Length != 0)
         {
             return Keep(WorktreeKeptReason.Uncommitted);
         }
@@ -181,7 +180,7 @@ public static class WorktreeProbe
         }
 
         var hidingChanges = false;
-        foreach (var record in ignored.Records)
+        foreach (var record in ignored.Value.Records)
         {
             // Tag, mode and the rest of the record; a record that does not split that way is not understood.
             var fields = record.Split(' ', 3);
@@ -234,7 +233,7 @@ public static class WorktreeProbe
             return Keep(WorktreeKeptReason.Unattributed);
         }
 
-        if (ancestor.Status == 1)
+        if (ancestor.Value.Status == 1)
         {
             return Keep(WorktreeKeptReason.Unmerged);
         }
@@ -279,14 +278,14 @@ public static class WorktreeProbe
 
         // An environment file anywhere wins over the rebuildable test, even inside a rebuilt
         // folder such as node_modules.
-        if (everything.Records.Any(IsEnvFile))
+        if (everything.Value.Records.Any(IsEnvFile))
         {
             return new WorktreeVerdict(null, IgnoredFiles.EnvFile);
         }
 
         return new WorktreeVerdict(
             null,
-            everything.Records.All(ComesBackWithABuild) ? IgnoredFiles.Rebuildable : IgnoredFiles.Irreplaceable);
+            everything.Value.Records.All(ComesBackWithABuild) ? IgnoredFiles.Rebuildable : IgnoredFiles.Irreplaceable);
     }
 
     /// <summary>Whether the repository adds anything to how a working tree is read on this machine.</summary>

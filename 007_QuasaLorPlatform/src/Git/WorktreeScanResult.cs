@@ -1,6 +1,4 @@
 using QuasaLor.Core.Cleaning;
-using QuasaLor.Platform.Cleaning;
-using Microsoft.Win32;
 
 namespace QuasaLor.Platform.Git;
 

@@ -76,7 +76,7 @@ public sealed class WorktreeScanner
                 if (verdict.Kept is { } reason)
                     skipped.Add(new KeptWorktree(candidate.Path, size, reason));
                 else
-                    keep.Add(new CleanupItem(candidate.Path, size, Note(verdict.Ignored), verdict.Ignored is IgnoredFiles.None, Repository: candidate.Repository));
+                    keep.Add(new CleanupItem(candidate.Path, size, Note(verdict.Ignored), verdict.Ignored is IgnoredFiles.None, WorktreeOf: candidate.Repository));
             }
         }
 
@@ -89,7 +89,7 @@ public sealed class WorktreeScanner
     private static string? Note(IgnoredFiles ignored) => ignored switch
     {
         IgnoredFiles.EnvFile => L10n.Core("core.worktree.note.envFile"),
-        IgnoredFiles.Others => L10n.Core("core.worktree.note.ignoredFiles"),
+        IgnoredFiles.Irreplaceable => L10n.Core("core.worktree.note.ignoredFiles"),
         _ => null,
     };
 

@@ -2,7 +2,6 @@ using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Localization;
 using QuasaLor.Platform.Cleaning;
 using QuasaLor.Platform.Elevation;
-using QuasaLor.Platform.Files;
 
 namespace QuasaLor.Platform.Junk;
 
@@ -80,8 +79,8 @@ public sealed class JunkCleanup(Cleaner cleaner, Func<ElevatedRequest, Action<st
             report.Bytes += task.Bytes;
             switch (task.Status)
             {
-                case ElevatedTaskStatus.Passed:
-                    report.Removed.Add(new RemovedItem(item.Path, task.Bytes, RemovalOutcome.Removed, item.Path));
+                case ElevatedTaskStatus.Done:
+                    report.Removed.Add(new RemovedItem(item.Path, task.Bytes, RemovalOutcome.RemovedForGood, item.Path));
                     break;
                 case ElevatedTaskStatus.Refused:
                     report.Failures.Add(new RemovalFailure(item.Path, L10n.Core("windows.junk.system.refused"),
@@ -91,7 +90,7 @@ public sealed class JunkCleanup(Cleaner cleaner, Func<ElevatedRequest, Action<st
                     var cause = task.Failures.FirstOrDefault();
                     report.Failures.Add(new RemovalFailure(item.Path,
                         cause?.Reason ?? L10n.Core("windows.junk.system.refused"),
-                        cause?.Kind ?? RemovalFailureKind.Other, PartiallyFreed: task.Bytes > 0));
+                        cause?.Kind ?? RemovalFailureKind.Other, Partial: task.Bytes > 0));
                     break;
             }
         }

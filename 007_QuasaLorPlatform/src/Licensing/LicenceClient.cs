@@ -85,7 +85,7 @@ public sealed class LicenceClient : ILicenceClient
         var portuguese = locale.StartsWith("pt", StringComparison.OrdinalIgnoreCase);
 
         return new(Route(portuguese ? "comprar" : "buy")
-            + $"?currency={(currency == PriceCurrency.BRL ? "BRL" : "USD")}&locale={Uri.EscapeDataString(locale)}&app=1");
+            + $"?currency={(currency == PriceCurrency.Brl ? "BRL" : "USD")}&locale={Uri.EscapeDataString(locale)}&app=1");
     }
 
     /// <summary>
@@ -114,8 +114,8 @@ public sealed class LicenceClient : ILicenceClient
         }
         catch (Exception e) when (e is HttpRequestException or TaskCanceledException or IOException)
         {
-            // Network failures and the 20-second timeout both surface as Unreachable.
-            return new(null, LicenceCallFailure.Unreachable);
+            // Network failures and the 20-second timeout both surface as Transport.
+            return new(null, LicenceCallFailure.Transport);
         }
 
         try
@@ -128,7 +128,7 @@ public sealed class LicenceClient : ILicenceClient
                     return new(result);
                 }
 
-                // An empty error message is not a refusal and falls through to Malformed.
+                // An empty error message is not a refusal and falls through to BadAnswer.
                 if (answered["error"] is JsonValue note && note.TryGetValue(out string? message) && message.Length > 0)
                 {
                     return new(null, LicenceCallFailure.Refused, message);
@@ -139,6 +139,6 @@ public sealed class LicenceClient : ILicenceClient
         {
         }
 
-        return new(null, LicenceCallFailure.Malformed);
+        return new(null, LicenceCallFailure.BadAnswer);
     }
 }

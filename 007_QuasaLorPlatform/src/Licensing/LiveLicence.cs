@@ -49,7 +49,7 @@ public static class LiveLicence
         // key gives a disabled controller rather than an error.
         var key = BuildKey(app);
         return new LicenceController(
-            LicenceConfiguration.From(key, enabled: !string.IsNullOrEmpty(key)),
+            LicenceConfiguration.From(key, compiledForRelease: !string.IsNullOrEmpty(key)),
             LicenceStore.Live(log),
             client,
             MachineIdentity.Live(),

@@ -1,5 +1,4 @@
 using QuasaLor.Core.Startup;
-using Microsoft.Win32;
 
 namespace QuasaLor.Platform.Startup;
 
@@ -53,7 +52,7 @@ public sealed class StartupRound(StartupHives hives, ScheduledTasks tasks, IStar
                     default:
                         // For the machine-wide folder the file goes first; if it stays, the
                         // IOException refuses the item and the writer's record is left alone.
-                        if (source == StartupSource.Folder && !removeFile(Path.Combine(_hives.MachineFolder, entry)))
+                        if (source == StartupSource.FolderMachine && !removeFile(Path.Combine(_hives.MachineFolder, entry)))
                             throw new IOException();
                         _writer.Remove(source, entry);
                         break;
@@ -76,8 +75,8 @@ public sealed class StartupRound(StartupHives hives, ScheduledTasks tasks, IStar
     /// </summary>
     private bool IsReal(StartupSource source, string entry) => source switch
     {
-        StartupSource.Registry or StartupSource.RegistryOnce => Hold(source, entry),
-        StartupSource.Folder => entry == Path.GetFileName(entry) && File.Exists(Path.Combine(_hives.MachineFolder, entry)),
+        StartupSource.RegistryMachine or StartupSource.RegistryMachine32 => Hold(source, entry),
+        StartupSource.FolderMachine => entry == Path.GetFileName(entry) && File.Exists(Path.Combine(_hives.MachineFolder, entry)),
         StartupSource.ScheduledTask => LogonTask.IsThirdParty(entry) && _tasks.Exists(entry),
         _ => false,
     };

@@ -27,7 +27,7 @@ public sealed class TuneUpRound(ITuneUpRunner runner, string progressPath)
 
         return new ElevatedTaskResult(task.Action,
             result.Succeeded ? ElevatedTaskStatus.Done : ElevatedTaskStatus.Failed,
-            0, [], [], [], ExitCode: result.ExitCode, TookMs: (long)result.Took.TotalMilliseconds);
+            0, [], [], [], ExitCode: result.ExitCode, Milliseconds: (long)result.Took.TotalMilliseconds);
     }
 
     private void Say(string line) => ElevatedFiles.Say(progressPath, line);
