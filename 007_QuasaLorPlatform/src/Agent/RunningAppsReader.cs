@@ -16,7 +16,8 @@ public static class RunningAppsReader
     /// </summary>
     public static IReadOnlyList<RunningApp> Read()
     {
-        var session = Process.GetCurrentProcess().SessionId;
+        using var self = Process.GetCurrentProcess();
+        var session = self.SessionId;
         var apps = new List<RunningApp>();
         foreach (var process in Process.GetProcesses())
         {
@@ -40,7 +41,8 @@ public static class RunningAppsReader
     /// </summary>
     public static bool AskToClose(string name)
     {
-        var session = Process.GetCurrentProcess().SessionId;
+        using var self = Process.GetCurrentProcess();
+        var session = self.SessionId;
         var asked = false;
         foreach (var process in Process.GetProcessesByName(name))
         {

@@ -16,7 +16,7 @@ namespace QuasaLor.Platform.Startup;
 /// that start at logon (other programs' only; Windows' own are not offered) and the Store apps'
 /// startup tasks.
 /// </summary>
-public sealed class StartupInventory(StartupHives hives, ScheduledTasks tasks)
+public sealed partial class StartupInventory(StartupHives hives, ScheduledTasks tasks)
 {
     private static readonly XNamespace Task = "http://schemas.microsoft.com/windows/2004/02/mit/task";
 
@@ -102,8 +102,9 @@ public sealed class StartupInventory(StartupHives hives, ScheduledTasks tasks)
     }
 
     /// <summary>
-    /// The file a command starts: what its quotes hold, or else everything up to ".exe", or else
-    /// its first word; null when that is not a full path.
+    /// The file a command starts: what its quotes hold, or else everything up to the first name
+    /// that ends as a program or script does, or else its first word; null when that is not a
+    /// full path.
     /// </summary>
     public static string? TargetOf(string command)
     {
@@ -116,11 +117,14 @@ public sealed class StartupInventory(StartupHives hives, ScheduledTasks tasks)
         }
         else
         {
-            var exe = text.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
-            file = exe >= 0 ? text[..(exe + 4)] : text.Split(' ')[0];
+            var program = Program().Match(text);
+            file = program.Success ? program.Groups[1].Value : text.Split(' ')[0];
         }
         return Path.IsPathFullyQualified(file) ? file : null;
     }
+
+    [GeneratedRegex(@"^(.+?\.(?:exe|com|bat|cmd|vbs|js|ps1|lnk))(?:\s|$)", RegexOptions.IgnoreCase)]
+    private static partial Regex Program();
 
     /// <summary>The values of one Run key, each switched by its StartupApproved value.</summary>
     private IEnumerable<StartupItem> Run(StartupSource source)
@@ -152,7 +156,7 @@ public sealed class StartupInventory(StartupHives hives, ScheduledTasks tasks)
             return Directory.EnumerateFiles(folder)
                 .Where(file => !Path.GetFileName(file).Equals("desktop.ini", StringComparison.OrdinalIgnoreCase))
                 .Select(file => Item(source, Path.GetFileName(file), Path.GetFileNameWithoutExtension(file),
-                    file.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) ? Shortcut(file) ?? file : file,
+                    (file.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) ? Shortcut(file) : null) ?? $"\"{file}\"",
                     !WindowsPermissions.IsTurnedOff(approved?.GetValue(Path.GetFileName(file)) as byte[]),
                     source == StartupSource.FolderMachine))
                 .ToList();
