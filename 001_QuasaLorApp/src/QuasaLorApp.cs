@@ -102,7 +102,7 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
             // A licence state forced from the launch options, for showing the licence screens.
             AppServices.ForcedLicence = ForcedLicence(po.Licence);
             _services = new AppServices(settings,
-                onChange: () => settings.Save(SettingsPath));
+                save: () => settings.Save(SettingsPath));
 
             var main = new MainWindow(_services) {
                 ClosesToTray = () => settings.ShowInTray,
@@ -119,9 +119,9 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
             var queue = DispatcherQueue.GetForCurrentThread();
 
             var chores = new BackgroundChores(settings, _services,
-                persist: () => settings.Save(SettingsPath),
-                isInUse: () => main.IsInUse);
-            // isInUse lets the chores hold back while the main window is in use.
+                save: () => settings.Save(SettingsPath),
+                panelInUse: () => main.IsInUse);
+            // panelInUse lets the chores hold back while the main window is in use.
             chores.Start();
 
             // The licence is checked again at a fixed interval.
@@ -147,8 +147,8 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
 
             // Clicks on notices open a channel or the settings.
             AppNotices.Start(
-                onOpen: channel => queue.TryEnqueue(() => OpenChannel(main, channel)),
-                onSettings: () => queue.TryEnqueue(() => OpenSettings(settings)));
+                open: channel => queue.TryEnqueue(() => OpenChannel(main, channel)),
+                openSettings: () => queue.TryEnqueue(() => OpenSettings(settings)));
 
             ListenForAgentQuit(queue);
 
@@ -196,10 +196,10 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
     }
 
     private OnboardingView MakeOnboarding(AppSettings settings, MainWindow main, int first) => new(settings, _services!, _theme!,
-        persist: () => settings.Save(SettingsPath),
+        save: () => settings.Save(SettingsPath),
         setTray: SetTray,
         first: (OnboardingStep)Math.Clamp(first, 1, 6),
-        onDone: main.EndOnboarding);
+        finish: main.EndOnboarding);
 
     // Licence states forced from the launch options, for showing the licence
     // screens without a server. "trial:N" is the trial with N days left; the rest
@@ -240,7 +240,7 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
     /// The panel is built on first use and reused after, so Toggle always acts on the same one.
     /// </summary>
     private TrayPopover Popover(MainWindow main) => _popover ??= new(_services!,
-        open: channel => {
+        openPanel: channel => {
             // A click with no channel only brings the window forward.
             if (channel is { } opened) { _services!.Open?.Invoke(opened); }
             main.ShowAgain();

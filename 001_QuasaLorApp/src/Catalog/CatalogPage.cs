@@ -36,8 +36,8 @@ internal sealed class CatalogPage : PainelView
         Section("phase-empty", () => CatalogSamples.Phase(PainelPhase.Empty));
         Section("phase-confirm-trash", () => CatalogSamples.Phase(PainelPhase.Confirm));
         Section("phase-confirm-delete", () => CatalogSamples.Phase(PainelPhase.Confirm, CleanDestination.Delete));
-        Section("phase-confirm-warn", () => CatalogSamples.Phase(PainelPhase.Confirm, warn: true));
-        Section("phase-confirm-cloud", () => CatalogSamples.Phase(PainelPhase.Confirm, cloud: true));
+        Section("phase-confirm-warn", () => CatalogSamples.Phase(PainelPhase.Confirm, warnings: true));
+        Section("phase-confirm-cloud", () => CatalogSamples.Phase(PainelPhase.Confirm, cloudOnly: true));
         Section("phase-success", () => CatalogSamples.Phase(PainelPhase.Success));
         Section("phase-flow", CatalogSamples.PhaseFlow);
         // The column is added only after all sections so a single ScrollViewer holds them.

@@ -1,4 +1,3 @@
-using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
 using Microsoft.UI.Xaml;
@@ -28,11 +27,11 @@ internal static class CatalogSamples
         // The component calls the value lambda every time it draws, so a changing source would
         // show up without rebuilding the sample.
         stack.Children.Add(LedNumber.Bytes(() => 21_530_000_000L, 150, null, null, null, Lens));
-        stack.Children.Add(LedNumber.Bytes(() => 15_100_000_000L, 84, digit: 30));
-        stack.Children.Add(LedNumber.Bytes(() => 75_000_000L, 48, valueColor: () => PainelContext.Palette.Text));
-        stack.Children.Add(LedNumber.Bytes(() => 2_400_000L, 26, digit: 16));
-        stack.Children.Add(LedNumber.Bytes(() => 512L, 22, digit: 22,
-            valueColor: () => PainelContext.Palette.Text));
+        stack.Children.Add(LedNumber.Bytes(() => 15_100_000_000L, 84, unitSize: 30));
+        stack.Children.Add(LedNumber.Bytes(() => 75_000_000L, 48, color: () => PainelContext.Palette.Text));
+        stack.Children.Add(LedNumber.Bytes(() => 2_400_000L, 26, unitSize: 16));
+        stack.Children.Add(LedNumber.Bytes(() => 512L, 22, unitSize: 22,
+            color: () => PainelContext.Palette.Text));
         return stack;
     }
 
@@ -44,7 +43,7 @@ internal static class CatalogSamples
             Child = LedMeter.Trial(5, 7) });
         // Cheia e estreita: o corte inteiro cai numa coluna só
         stack.Children.Add(new Border { Width = 60, HorizontalAlignment = HorizontalAlignment.Left,
-            Child = LedMeter.Trial(2, 7, MeterTint.Accent, width: 6, gap: 2) });
+            Child = LedMeter.Trial(2, 7, MeterTint.Accent, thickness: 6, spacing: 2) });
         // Positional arguments follow the LedMeter constructor order, so keep their order when
         // editing.
         stack.Children.Add(new LedMeter(0.80, 40, Disk, null, default, 3, false, 46, 4, 2));
@@ -66,11 +65,11 @@ internal static class CatalogSamples
         // redraws.
         string Trial() => UU.Painel("meter.trial.label");
         var stack = Stack(14);
-        stack.Children.Add(new MonoLabel(Trial, MonoTone.Secondary));
-        stack.Children.Add(new MonoLabel(Trial, MonoTone.Caption, size: 11, tracking: 0.14));
-        stack.Children.Add(new MonoLabel(Trial, MonoTone.Primary, size: 13, tracking: 0.30));
-        stack.Children.Add(new MonoLabel(Trial, MonoTone.Tertiary, size: 12, tracking: 0.24));
-        stack.Children.Add(new MonoLabel(Trial, MonoTone.Muted, uppercase: true));
+        stack.Children.Add(new MonoLabel(Trial, MonoTone.Muted));
+        stack.Children.Add(new MonoLabel(Trial, MonoTone.Muted, size: 11, trackingEm: 0.14));
+        stack.Children.Add(new MonoLabel(Trial, MonoTone.Text, size: 13, trackingEm: 0.30));
+        stack.Children.Add(new MonoLabel(Trial, MonoTone.Faint, size: 12, trackingEm: 0.24));
+        stack.Children.Add(new MonoLabel(Trial, MonoTone.Muted));
 
         // A marca de escolha — apagada, acesa e mista — e o seletor de destino
         var leds = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 14 };
@@ -98,16 +97,16 @@ internal static class CatalogSamples
 
         // Um botão por tipo, tamanho normal
         var row = Row();
-        row.Children.Add(new PainelButton(Activate, Nop, KeyKind.Primary));
-        row.Children.Add(new PainelButton(Buy, Nop, KeyKind.Secondary));
-        row.Children.Add(new PainelButton(Welcome, Nop, KeyKind.Reserve));
+        row.Children.Add(new PainelButton(Activate, Nop, KeyKind.Accent));
+        row.Children.Add(new PainelButton(Buy, Nop, KeyKind.Raised));
+        row.Children.Add(new PainelButton(Welcome, Nop, KeyKind.Raised));
         stack.Children.Add(row);
 
         // Os mesmos, desabilitados
         var disabled = Row();
-        disabled.Children.Add(new PainelButton(Activate, Nop, KeyKind.Primary) { IsEnabled = false });
-        disabled.Children.Add(new PainelButton(Buy, Nop, KeyKind.Secondary) { IsEnabled = false });
-        disabled.Children.Add(new PainelButton(Welcome, Nop, KeyKind.Reserve) { IsEnabled = false });
+        disabled.Children.Add(new PainelButton(Activate, Nop, KeyKind.Accent) { IsEnabled = false });
+        disabled.Children.Add(new PainelButton(Buy, Nop, KeyKind.Raised) { IsEnabled = false });
+        disabled.Children.Add(new PainelButton(Welcome, Nop, KeyKind.Raised) { IsEnabled = false });
         stack.Children.Add(disabled);
 
         // O par do confirm: o Cancelar ao lado da ação, ambos pequenos
@@ -116,9 +115,8 @@ internal static class CatalogSamples
         // button the rest of the 500 width.
         cta.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         cta.ColumnDefinitions.Add(new ColumnDefinition());
-        cta.Children.Add(new PainelButton(() => UU.Painel("action.cancel"), Nop, KeyKind.Reserve, KeySize.Small));
-        var frasco = new PainelButton(() => UU.Painel("preview.button.clean"), Nop, KeyKind.Secondary, KeySize.Small,
-            enabled: true);
+        cta.Children.Add(new PainelButton(() => UU.Painel("action.cancel"), Nop, KeyKind.Raised, KeySize.Regular));
+        var frasco = new PainelButton(() => UU.Painel("preview.button.clean"), Nop, KeyKind.Raised, KeySize.Regular);
         // Without this the action button would land in column 0, on top of Cancel.
         Grid.SetColumn(frasco, 1);
         cta.Children.Add(frasco);
@@ -133,7 +131,7 @@ internal static class CatalogSamples
             Child = new PanelCard(toggles, padding: new Thickness(18, 6, 18, 6)) });
 
         // O card tracejado com um rótulo mono
-        stack.Children.Add(new PanelCard(new MonoLabel(() => UU.Painel("preview.card.license")), dashed: true));
+        stack.Children.Add(new PanelCard(new MonoLabel(() => UU.Painel("preview.card.license"))));
         // O seletor de segmentos: um texto por segmento
         stack.Children.Add(new SegmentedPicker(() => UU.Painel("preview.segment.destination"),
             new[] { new SegmentOption(() => UU.Painel("destination.trash")), new SegmentOption(() => UU.Painel("destination.delete")) },
@@ -157,14 +155,14 @@ internal static class CatalogSamples
         var count = new LedNumberCount();
         // Dois tamanhos: o normal e o pequeno
         stack.Children.Add(new HoldToConfirmButton(ConfirmDelete, count.Add));
-        stack.Children.Add(new HoldToConfirmButton(ConfirmDelete, count.Add, size: KeySize.Small));
+        stack.Children.Add(new HoldToConfirmButton(ConfirmDelete, count.Add, size: KeySize.Regular));
         // Desabilitado
         stack.Children.Add(new HoldToConfirmButton(ConfirmDelete, count.Add) { IsEnabled = false });
         // Um botão que abre o diálogo modal com o HoldButton dentro
         stack.Children.Add(new PainelButton(() => UU.Painel("preview.button.clean"), () =>
             PainelDialog.Present(
                 () => UU.Painel("hold.confirm.title"), () => UU.Painel("hold.confirm.message"),
-                ConfirmDelete, count.Add), KeyKind.Secondary));
+                ConfirmDelete, count.Add), KeyKind.Raised));
         // Added last, so the total sits under the buttons whose confirmations it counts.
         stack.Children.Add(count);
         return stack;
@@ -212,15 +210,15 @@ internal static class CatalogSamples
         // second logo is not wired to it.
         var logo = new DotMatrixLogo();
         stack.Children.Add(logo);
-        stack.Children.Add(new DotMatrixLogo(brightSpot: true, cellSize: 10, gap: 4));
+        stack.Children.Add(new DotMatrixLogo(isOn: true, dot: 10, spacing: 4));
         // A chave da potência do acento — acende/apaga as células da cor secundária
         var intensity = new PainelToggle(() => UU.Painel("logo.label")) { Width = 320, HorizontalAlignment = HorizontalAlignment.Left };
         // Only the default logo answers the toggle. The larger bright-spot logo keeps its look.
         intensity.Changed += logo.Power;
         stack.Children.Add(intensity);
         // O scan: definido (com progresso) e indeterminado
-        stack.Children.Add(new ScanSweep(progress: 0.4, height: 48));
-        stack.Children.Add(new ScanSweep(height: 24));
+        stack.Children.Add(new ScanSweep(fraction: 0.4) { Height = 48 });
+        stack.Children.Add(new ScanSweep { Height = 24 });
         return stack;
     }
 
@@ -229,15 +227,15 @@ internal static class CatalogSamples
     {
         void Nop() { }
         // All three callbacks are no-ops; the column is only for display.
-        var column = new ChannelColumn(Channel.Disk, Nop, Nop, Nop);
+        var column = new ChannelColumn(Channel.Disks, Nop, Nop, Nop);
         // The trial of 5 of 7 matches the 5/7 meter fraction in Meters.
         column.SetTrial((5, 7), () => UU.String("windows.catalog.sample.price"));
         // 104_700_000_000 to free out of 494_400_000_000 total is about 21% of the volume.
         column.Disk = new ChannelDiskReading(
-            bytesToFree: 104_700_000_000L,
-            diskTotal: 494_400_000_000L,
-            volume: "C:",
-            reservedChips: 2);
+            Free: 104_700_000_000L,
+            Total: 494_400_000_000L,
+            Name: "C:",
+            Externals: 2);
         return column;
     }
 
@@ -302,8 +300,8 @@ internal static class CatalogSamples
             new WarnedItem(@"C:\Temp\ubuntu-24.04-desktop-arm64.iso", 12_400_000_000),
             new WarnedItem(@"C:\Temp\gravacao-demo-final.mp4", 8_100_000_000),
         } : null,
-        cloudRefused: false,
-        cloudWarnings: warnings || cloudOnly ? new[]
+        NoRecycleBin: false,
+        Cloud: warnings || cloudOnly ? new[]
         {
             new WarnedItem(@"C:\Users\voce\OneDrive\backup-fotos-2023.zip", 4_200_000_000),
         } : null);
@@ -316,10 +314,10 @@ internal static class CatalogSamples
             new CleanupLine("dev", "Dev", 3, 2_900_000_000),
             new CleanupLine("logs", "Logs", 16, 75_000_000),
         },
-        reclaimedBytes: 15_075_000_000,
-        duration: TimeSpan.FromMilliseconds(3_200),
-        destination: destination,
-        failures: new[] { new RemovalFailure(@"C:\Users\voce\AppData\Local\Temp\bloqueado-por-outro-app.tmp", UU.String("windows.catalog.sample.inUse")) });
+        Bytes: 15_075_000_000,
+        Duration: TimeSpan.FromMilliseconds(3_200),
+        Destination: destination,
+        Failures: new[] { new RemovalFailure(@"C:\Users\voce\AppData\Local\Temp\bloqueado-por-outro-app.tmp", UU.String("windows.catalog.sample.inUse")) });
 
     /// <summary>O progresso do scan de exemplo: etapas feitas, a atual e as que aguardam.</summary>
     private static ScanProgress ProgressSample() => new(
@@ -327,23 +325,23 @@ internal static class CatalogSamples
         {
             new ScanStep("logs", "Logs", ScanStepState.Done, 75_000_000),
             new ScanStep("dev", "Dev", ScanStepState.Done, 2_900_000_000),
-            new ScanStep("caches", UU.String("windows.catalog.sample.caches"), ScanStepState.Now),
+            new ScanStep("caches", UU.String("windows.catalog.sample.caches"), ScanStepState.Running),
             new ScanStep("temp", "Temp", ScanStepState.Waiting),
             new ScanStep("thumbs", "Thumbnails", ScanStepState.Waiting),
             new ScanStep("downloads", "Downloads", ScanStepState.Waiting),
         },
-        itemsSeen: 184_233,
-        currentPath: @"C:\Users\voce\AppData\Local\Spotify\Data");
+        ItemCount: 184_233,
+        CurrentPath: @"C:\Users\voce\AppData\Local\Spotify\Data");
 
     /// <summary>
     /// Every phase sample uses the disk channel and the same idle and empty texts; only the actions
     /// and the results element differ.
     /// </summary>
     private static ModulePhaseView PhaseView(ModulePhaseActions actions, UIElement results) => new(
-        Channel.Disk, () => UU.String("windows.catalog.sample.idle"), () => UU.String("windows.catalog.sample.empty"), actions, results);
+        Channel.Disks, () => UU.String("windows.catalog.sample.idle"), () => UU.String("windows.catalog.sample.empty"), actions, results);
 
     /// <summary>Uma phase isolada numa altura fixa.</summary>
-    public static UIElement Phase(PainelPhase phase, CleanDestination destination = CleanDestination.Temporary,
+    public static UIElement Phase(PainelPhase phase, CleanDestination destination = CleanDestination.Trash,
         bool warnings = false, bool cloudOnly = false)
     {
         // A limpeza em andamento: 22 de 147
@@ -354,11 +352,11 @@ internal static class CatalogSamples
         cleaning.Report(22, @"C:\Users\voce\AppData\Local\Temp\cache.bin");
 
         void Nop() { }
-        // proceedWarning is a no-op only when warnings is on. Otherwise it is null, the same value
+        // DeselectTooBig is a no-op only when warnings is on. Otherwise it is null, the same value
         // PhaseFlow passes.
         var view = PhaseView(new ModulePhaseActions(
-            scan: Nop, enter: Nop, startCleanup: Nop, cancel: Nop, openImportance: Nop,
-            changeDestination: Nop, proceedWarning: warnings ? Nop : null), Rows());
+            Scan: Nop, Stop: Nop, Confirm: Nop, CancelConfirm: Nop, Done: Nop,
+            EmptyTrash: Nop, DeselectTooBig: warnings ? Nop : null), Rows());
         // Every phase's data is filled in before Show, so any phase passed in has what it needs to
         // draw.
         view.Summary = SummarySample(warnings, cloudOnly);
@@ -380,12 +378,12 @@ internal static class CatalogSamples
         // This button is the view's results element. Pressing it moves the flow to the confirm
         // phase.
         var confirm = new PainelButton(() => UU.Painel("confirm.clean"), () => view!.Show(PainelPhase.Confirm),
-            kind: KeyKind.Secondary, size: KeySize.Small)
+            kind: KeyKind.Raised, size: KeySize.Regular)
         { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
         view = PhaseView(new ModulePhaseActions(
-            scan: () => view!.Show(PainelPhase.Scanning),
-            enter: () => view!.Show(PainelPhase.Executing),
-            startCleanup: () =>
+            Scan: () => view!.Show(PainelPhase.Scanning),
+            Stop: () => view!.Show(PainelPhase.Results),
+            Confirm: () =>
             {
                 // Switch to cleaning at once; the timer only moves the flow on to the outcome.
                 view!.Show(PainelPhase.Cleaning);
@@ -393,17 +391,17 @@ internal static class CatalogSamples
                 var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
                 // Stopping inside Tick makes it fire once. Without Stop it would go back to the
                 // outcome every two seconds.
-                timer.Tick += (_, _) => { timer.Stop(); view!.Show(PainelPhase.Outcome); };
+                timer.Tick += (_, _) => { timer.Stop(); view!.Show(PainelPhase.Success); };
                 timer.Start();
             },
-            cancel: () => view!.Show(PainelPhase.Cancelled),
-            openImportance: () => view!.Show(PainelPhase.Executing),
-            changeDestination: null, proceedWarning: null),
+            CancelConfirm: () => view!.Show(PainelPhase.Results),
+            Done: () => view!.Show(PainelPhase.Results),
+            EmptyTrash: null, DeselectTooBig: null),
             confirm);
         // Cleaning is never set here, unlike in Phase, so the cleaning phase shows whatever the
         // view has by default.
         view.Summary = SummarySample(false, false);
-        view.Outcome = OutcomeSample(CleanDestination.Temporary);
+        view.Outcome = OutcomeSample(CleanDestination.Trash);
         view.Progress = ProgressSample();
         return new Grid { Height = 660, Children = { view } };
     }

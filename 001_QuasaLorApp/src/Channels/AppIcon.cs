@@ -37,7 +37,7 @@ internal sealed class AppIcon : PainelView
         string letter = app.Name.Length > 0 ? char.ToUpperInvariant(app.Name[0]).ToString() : "?";
 
         // The letter is what the tile shows until, or unless, the icon arrives.
-        _letter = new PainelText(() => letter, side * 0.45, color: MonoTone.Faint)
+        _letter = new PainelText(() => letter, side * 0.45, tone: MonoTone.Faint)
         {
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center,

@@ -115,7 +115,7 @@ internal sealed class AppServices
     public event Action? RemovalChanged;
 
     /// <summary>How the choice below is worded where a Clean button says which way it removes.</summary>
-    public CleanDestination Destination => sr.Removal == RemovalMode.DeletePermanently ? CleanDestination.DeleteForever : CleanDestination.Trash;
+    public CleanDestination Destination => sr.Removal == RemovalMode.Delete ? CleanDestination.Delete : CleanDestination.Trash;
 
     /// <summary>
     /// Changes where a removal sends what it frees, saves the settings and
@@ -163,17 +163,17 @@ internal sealed class AppServices
     /// <summary>
     /// The elevated helper, handing on every line it prints as it runs.
     /// </summary>
-    public Func<ElevatedRequest, Action<string>, Task<ElevatedResult>> ElevatedHelperFollowing() =>
+    public Func<ElevatedRequest, Action<string>, Task<ElevatedResult?>> ElevatedHelperFollowing() =>
         (request, line) => ElevatedClient.RunAsync(
             Path.Combine(AppContext.BaseDirectory, "elevated", "QuasaLor.Elevated.exe"),
             request,
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuasaLor", "elevated"),
-            line: line);
+            progressLine: line);
 
     /// <summary>
     /// The elevated helper, for a request that can be cancelled.
     /// </summary>
-    public Func<ElevatedRequest, CancellationToken, Task<ElevatedResult>> ElevatedHelper() =>
+    public Func<ElevatedRequest, CancellationToken, Task<ElevatedResult?>> ElevatedHelper() =>
         (request, cancel) => ElevatedClient.RunAsync(
             Path.Combine(AppContext.BaseDirectory, "elevated", "QuasaLor.Elevated.exe"),
             request,
@@ -192,7 +192,7 @@ internal sealed class AppServices
             channel,
             report.Bytes,
             items,
-            report.Mode == RemovalMode.DeletePermanently ? LedgerDestination.DeletedForGood : LedgerDestination.MovedToTrash,
+            report.Mode == RemovalMode.Delete ? LedgerDestination.DeletedForGood : LedgerDestination.Recycled,
             report.ToRecycleBin);
         // The ledger is saved straight after each record, so what was freed survives a restart
         // even if the app closes before anything else runs.

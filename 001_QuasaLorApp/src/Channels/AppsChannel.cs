@@ -86,7 +86,7 @@ internal sealed class AppsChannel : UserControl
                 Clean,
                 () => _phase.Show(PainelPhase.Results),
                 () => _scan?.Cancel(),
-                () => services.Open?.Invoke(Channel.Settings)),
+                () => services.Open?.Invoke(Channel.Trash)),
             _results)
             {
                 ConfirmNote = () => L10n.String("leftovers.confirm.note")
@@ -99,7 +99,7 @@ internal sealed class AppsChannel : UserControl
             var count = _apps.Count;
             services.Readings.Report(Channel.Apps, _phase.Phase switch
             {
-                PainelPhase.NotScanned => ChannelReading.NotScanned,
+                PainelPhase.Idle => ChannelReading.NotScanned,
                 PainelPhase.Scanning => ChannelReading.Scanning,
                 _ => new ChannelReading(
                     () => L10n.String("home.reading.apps %lld", count),
@@ -121,7 +121,7 @@ internal sealed class AppsChannel : UserControl
         // A new scan would replace _apps and reset Chosen, Left and the picks under an open
         // confirmation, a running clean or a pending uninstall. So it waits until none of these is
         // active.
-        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirming
+        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm
             or PainelPhase.Cleaning || Now == Stage.Waiting)
         {
             return;
@@ -158,7 +158,7 @@ internal sealed class AppsChannel : UserControl
         {
             // A cancelled rescan leaves _apps as it was. The list comes back only if results were
             // showing before; otherwise the phase returns to not scanned.
-            _phase.Show(previous == PainelPhase.Results ? PainelPhase.Results : PainelPhase.NotScanned);
+            _phase.Show(previous == PainelPhase.Results ? PainelPhase.Results : PainelPhase.Idle);
             return;
         }
         finally
@@ -175,7 +175,7 @@ internal sealed class AppsChannel : UserControl
         _results.DetailChanged();
 
         _phase.FoundSpoken = L10n.String("apps.list.count %lld", apps.Count);
-        _phase.Show(apps.Count > 0 ? PainelPhase.Results : PainelPhase.NothingFound);
+        _phase.Show(apps.Count > 0 ? PainelPhase.Results : PainelPhase.Empty);
     }
 
     internal static ScanStep[] Steps(ScanStepState state) =>
@@ -248,7 +248,7 @@ internal sealed class AppsChannel : UserControl
 
         // Gone or never staged: the leftovers are the product. Otherwise
         // there is nothing beside the app's own folder to offer.
-        if (outcome is UninstallOutcome.Succeeded or UninstallOutcome.Rehearsed)
+        if (outcome is UninstallOutcome.Removed or UninstallOutcome.Rehearsed)
         {
             // The removed app leaves the list before the leftover scan. This way `others` does not
             // contain it, and only the remaining apps are passed in next to it.
@@ -272,11 +272,11 @@ internal sealed class AppsChannel : UserControl
         var name = Chosen?.Name ?? "";
         return Outcome switch
         {
-            UninstallOutcome.Succeeded => L10n.String("windows.apps.result.gone %@", name),
+            UninstallOutcome.Removed => L10n.String("windows.apps.result.gone %@", name),
             UninstallOutcome.Rehearsed => L10n.String("windows.apps.result.rehearsal"),
-            UninstallOutcome.StillThere => L10n.String("windows.apps.result.still %@", name),
+            UninstallOutcome.StillInstalled => L10n.String("windows.apps.result.still %@", name),
             UninstallOutcome.Stopped => L10n.String("windows.apps.result.stopped"),
-            UninstallOutcome.CancelledHandOff => L10n.String("apps.handOff.cancelled"),
+            UninstallOutcome.Declined => L10n.String("apps.handOff.cancelled"),
             _ => L10n.String("windows.apps.result.failed %@", name)
         };
     }
@@ -315,7 +315,7 @@ internal sealed class AppsChannel : UserControl
 
         _phase.Destination = _services.Destination;
         _phase.Summary = await CleanupFlow.Summary(Lines(picked), picked, _services.Settings.Removal);
-        _phase.Show(PainelPhase.Confirming);
+        _phase.Show(PainelPhase.Confirm);
     }
 
     async void Clean()
@@ -354,6 +354,6 @@ internal sealed class AppsChannel : UserControl
 
         _phase.Outcome = new CleanupOutcome(lines, report.Bytes, clock.Elapsed,
             _services.Destination, CleanupFlow.Failures(report), reading);
-        _phase.Show(PainelPhase.Done);
+        _phase.Show(PainelPhase.Success);
     }
 }

@@ -50,7 +50,7 @@ internal sealed class AppsResults : PainelView
         _count = new MonoLabel(() => L10n.String("apps.list.count %lld", channel.Visible.Count),
             size: 11);
 
-        _none = new PainelText(() => L10n.String("apps.search.none"), size: 13, spoken: true)
+        _none = new PainelText(() => L10n.String("apps.search.none"), size: 13)
         {
             Margin = new Thickness(0, 24, 0, 0),
         };
@@ -93,7 +93,7 @@ internal sealed class AppsResults : PainelView
 
     FrameworkElement ListCard()
     {
-        AppSort[] sorts = [AppSort.ByBiggest, AppSort.ByName, AppSort.ByLastUsed];
+        AppSort[] sorts = [AppSort.Size, AppSort.Name, AppSort.LastUsed];
         var sort = new SegmentedPicker(
             () => L10n.String("apps.sort"),
             [
@@ -110,7 +110,7 @@ internal sealed class AppsResults : PainelView
         bar.ColumnDefinitions.Add(new ColumnDefinition());
         bar.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         var rescan = new PainelButton(() => L10n.Painel("phase.rescan"), _channel.StartScan,
-            size: KeySize.Compact, icon: PainelIcon.Refresh);
+            size: KeySize.Regular, icon: PainelIcon.Rescan);
         Grid.SetColumn(rescan, 1);
         _count.VerticalAlignment = VerticalAlignment.Center;
         bar.Children.Add(_count);
@@ -202,7 +202,7 @@ internal sealed class AppsResults : PainelView
         {
             AppsChannel.Stage.Waiting => new PainelButton(
                 () => L10n.String("windows.apps.waiting.stop"),
-                _channel.StopWaiting, size: KeySize.Action)
+                _channel.StopWaiting, size: KeySize.Large)
             { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch },
             AppsChannel.Stage.Ended => EndedBar(),
             _ => UninstallKey(app),
@@ -227,8 +227,8 @@ internal sealed class AppsResults : PainelView
             MaxWidth = 420,
         };
         stack.Children.Add(new PainelText(() => L10n.String("apps.pick.title"), size: 20,
-            role: MonoTone.F, weight: FontWeights.SemiBold, spoken: true, heading: true));
-        stack.Children.Add(new PainelText(() => L10n.String("apps.pick.body"), size: 14, spoken: true));
+            tone: MonoTone.Text, weight: FontWeights.SemiBold, heading: true));
+        stack.Children.Add(new PainelText(() => L10n.String("apps.pick.body"), size: 14));
         return new PanelCard(stack);
     }
 
@@ -236,7 +236,7 @@ internal sealed class AppsResults : PainelView
     {
         var text = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center };
         text.Children.Add(new PainelText(() => app.Name,
-            size: 24, role: MonoTone.F, weight: FontWeights.SemiBold, heading: true));
+            size: 24, tone: MonoTone.Text, weight: FontWeights.SemiBold, heading: true));
 
         string? line = Line(app);
         if (line is { Length: > 0 })
@@ -244,8 +244,8 @@ internal sealed class AppsResults : PainelView
 
         var size = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center };
         size.Children.Add(new MonoLabel(() => L10n.String("apps.total"), size: 11).Silent());
-        size.Children.Add(LedNumber.Bytes(() => app.Size, size: 40, digitsMin: 18,
-            spoken: () => L10n.String("apps.total")));
+        size.Children.Add(LedNumber.Bytes(() => app.Size, size: 40,
+            label: () => L10n.String("apps.total")));
 
         var grid = new Grid { ColumnSpacing = 18 };
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -292,12 +292,12 @@ internal sealed class AppsResults : PainelView
         if (Notice(app) is { } notice)
         {
             var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10 };
-            var icon = PainelIcons.Make(PainelIcon.Info, size: 14, strokeWidth: 1.6);
+            var icon = PainelIcons.Make(PainelIcon.Warning, side: 14, weight: 1.6);
             icon.Stroke = PainelBrushes.Brush(P.Accent);
             icon.VerticalAlignment = VerticalAlignment.Top;
             row.Children.Add(PainelA11y.Decoration(icon));
             row.Children.Add(new PainelText(() => notice, size: 14,
-                role: MonoTone.F) { MaxWidth = 560 });
+                tone: MonoTone.Text) { MaxWidth = 560 });
             stack.Children.Add(row);
         }
 
@@ -313,7 +313,7 @@ internal sealed class AppsResults : PainelView
         {
             case AppBlocker.Self: return L10n.String("apps.blocked.self");
             case AppBlocker.NotRemovable: return L10n.String("windows.apps.blocked.notRemovable %@", app.Name);
-            case AppBlocker.NoCommand: return L10n.String("windows.apps.blocked.noCommand %@", app.Name);
+            case AppBlocker.NoUsableUninstaller: return L10n.String("windows.apps.blocked.noCommand %@", app.Name);
         }
 
         // Process names are joined with commas, for example "a, b"; an empty list gives no notice.
@@ -329,7 +329,7 @@ internal sealed class AppsResults : PainelView
             Children =
             {
                 new MonoLabel(label, size: 11).Silent(),
-                new PainelText(value, size: 14, role: MonoTone.F).Silent(),
+                new PainelText(value, size: 14, tone: MonoTone.Text).Silent(),
             },
         }, label, AutomationControlType.Text, value);
 
@@ -341,7 +341,7 @@ internal sealed class AppsResults : PainelView
             {
                 case AppBlocker.Self: return L10n.String("apps.blocked.button.self");
                 case AppBlocker.NotRemovable: return L10n.String("windows.apps.blocked.button.notRemovable");
-                case AppBlocker.NoCommand: return L10n.String("windows.apps.blocked.button.noCommand");
+                case AppBlocker.NoUsableUninstaller: return L10n.String("windows.apps.blocked.button.noCommand");
             }
 
             // The uninstall label adds the formatted size only when it is above zero; a blocked
@@ -349,7 +349,7 @@ internal sealed class AppsResults : PainelView
             return app.Size > 0
                 ? L10n.String("apps.uninstall") + "  " + new ByteDisplay(app.Size).Formatted
                 : L10n.String("apps.uninstall");
-        }, _channel.AskToUninstall, kind: KeyKind.Primary, detail: true, size: KeySize.Action)
+        }, _channel.AskToUninstall, kind: KeyKind.Accent, size: KeySize.Large)
         { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch,
             IsEnabled = app.Blocker is null };
         _action = action;
@@ -365,22 +365,22 @@ internal sealed class AppsResults : PainelView
             VerticalAlignment = VerticalAlignment.Center,
             MaxWidth = 460,
         };
-        stack.Children.Add(new MonoLabel(() => L10n.String("windows.apps.waiting.title"), role: MonoTone.Accent, size: 12)
+        stack.Children.Add(new MonoLabel(() => L10n.String("windows.apps.waiting.title"), tone: MonoTone.Accent, size: 12)
         { HorizontalAlignment = HorizontalAlignment.Center });
         stack.Children.Add(new PainelText(() => L10n.String("windows.apps.waiting.message"), size: 16,
-            role: MonoTone.F, spoken: true));
+            tone: MonoTone.Text));
         return new PanelCard(stack);
     }
 
     FrameworkElement Ended()
     {
         var stack = new StackPanel { Spacing = 10 };
-        stack.Children.Add(new PainelText(_channel.OutcomeText, size: 16, role: MonoTone.F,
+        stack.Children.Add(new PainelText(_channel.OutcomeText, size: 16, tone: MonoTone.Text,
             weight: FontWeights.SemiBold, heading: true));
 
         // Leftover lists show only after a removal outcome; other outcomes show just the outcome
         // text.
-        if (_channel.Outcome is UninstallOutcome.RemovedLeftovers or UninstallOutcome.NoLeftovers
+        if (_channel.Outcome is UninstallOutcome.Removed or UninstallOutcome.Rehearsed
             && _channel.Left is { } left)
         {
             stack.Children.Add(new PainelText(
@@ -392,7 +392,7 @@ internal sealed class AppsResults : PainelView
             foreach (var item in left.Items)
             {
                 var row = new ItemRow(item.Path, item.Size, _channel.IsPicked(item),
-                    localization: item.Path, origin: System.IO.Path.GetDirectoryName(item.Path) ?? "");
+                    subtitle: System.IO.Path.GetDirectoryName(item.Path) ?? "");
                 // Ticking a row updates the channel's picks, which in turn calls PickedChanged to
                 // refresh the clean button.
                 row.Changed += on => _channel.SetPicked(item, on);
@@ -423,18 +423,17 @@ internal sealed class AppsResults : PainelView
             Visibility = keys.Count > 0 ? Visibility.Visible : Visibility.Collapsed,
             Margin = new Thickness(0, 6, 0, 0),
         };
-        list.Children.Add(new MonoLabel(() => L10n.String("windows.leftovers.registry"), size: 11,
-            admitsText: true));
+        list.Children.Add(new MonoLabel(() => L10n.String("windows.leftovers.registry"), size: 11));
 
         foreach (var key in keys)
-            list.Children.Add(new PainelText(() => key, size: 12, font: PainelFonts.Mono));
+            list.Children.Add(new PainelText(() => key, size: 12, family: PainelFonts.Mono));
 
         return list;
     }
 
     FrameworkElement EndedBar()
     {
-        var done = new PainelButton(() => L10n.Painel("success.done"), _channel.Finish, size: KeySize.Action)
+        var done = new PainelButton(() => L10n.Painel("success.done"), _channel.Finish, size: KeySize.Large)
         {
             HorizontalAlignment = HorizontalAlignment.Stretch,
             VerticalAlignment = VerticalAlignment.Stretch,
@@ -447,7 +446,7 @@ internal sealed class AppsResults : PainelView
         _clean = new PainelButton(
             () => L10n.String("leftovers.clean") + (_channel.PickedItems.Count == 0 ? ""
                 : "  " + new ByteDisplay(CleanupItems.TotalSize(_channel.PickedItems)).Formatted),
-            _channel.AskToClean, kind: KeyKind.Primary, detail: true, size: KeySize.Action)
+            _channel.AskToClean, kind: KeyKind.Accent, size: KeySize.Large)
         {
             // Screen readers hear the count and total size of the picked items, not only the
             // visual label.
@@ -512,10 +511,10 @@ internal sealed class AppsResults : PainelView
                 ? new ByteDisplay(app.Size).Formatted
                 : "—";
 
-            var name = new PainelText(() => app.Name, size: 14, role: MonoTone.F, wrap: false);
+            var name = new PainelText(() => app.Name, size: 14, tone: MonoTone.Text, wraps: false);
             name.Silent();
 
-            var size = new PainelText(() => _size, size: 12, font: PainelFonts.Mono, wrap: false);
+            var size = new PainelText(() => _size, size: 12, family: PainelFonts.Mono, wraps: false);
             size.Silent();
 
             var grid = new Grid { ColumnSpacing = 10 };
@@ -578,9 +577,9 @@ internal sealed class AppsResults : PainelView
         }
 
         protected override AutomationPeer OnCreateAutomationPeer()
-            => new PainelPeer(this, kind: "AppRow", controlType: AutomationControlType.ListItem,
+            => new PainelPeer(this, className: "AppRow", controlType: AutomationControlType.ListItem,
                 name: () => _app.Name,
-                help: () => _app.Size > 0 ? new ByteDisplay(_app.Size).Spoken : "")
+                value: () => _app.Size > 0 ? new ByteDisplay(_app.Size).Spoken : "")
                 {
                     Invoke = Activate,
                     Selected = () => IsChosen,

@@ -4,7 +4,6 @@ using System.IO;
 using QuasaLor.Core.Disk;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
-using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -33,20 +32,22 @@ internal static class DiskPicker
         // A typical result is "C:\\" with the trailing separator.
         var windows = Path.GetPathRoot(Environment.SystemDirectory) ?? "C:\\";
         var info = new DriveInfo(windows);
-        // The system drive is built by hand and always comes first with IsProtected false. If the
-        // platform read also reports it, it is listed twice.
+        // The system drive is built by hand and always comes first, and can always be picked
+        // although a fixed disk counts as protected; the platform read also reports it, so its own
+        // entry for that root is left out.
         var volumes = new List<VolumeInfo>
         {
             new(windows, info.VolumeLabel, VolumeKind.Fixed, info.TotalSize, info.TotalFreeSpace, false),
         };
-        volumes.AddRange(QuasaLor.Platform.Disks.Volumes.Read());
+        volumes.AddRange(QuasaLor.Platform.Disks.Volumes.Read().Where(disk => !string.Equals(disk.Root, windows, StringComparison.OrdinalIgnoreCase)));
 
         var stack = new StackPanel { Spacing = 8, Width = 460 };
-        stack.Children.Add(new MonoLabel(() => L10n.String("disks.picker.title"), MonoTone.Muted, size: 12, tracking: 0.16, bold: true));
+        stack.Children.Add(new MonoLabel(() => L10n.String("disks.picker.title"), MonoTone.Muted, size: 12, trackingEm: 0.16, medium: true));
         stack.Children.Add(new PainelText(() => L10n.String("disks.picker.hint"), 13, MonoTone.Muted));
 
         foreach (var disk in volumes)
         {
+            var locked = disk.IsProtected && disk != volumes[0];
             var button = new PainelButton(
                 () => $"{disk.Title} · {L10n.String("disks.picker.free", new ByteDisplay(disk.Free).Formatted)}",
                 () =>
@@ -56,13 +57,13 @@ internal static class DiskPicker
                     layer.Close();
                     picked(disk.Root);
                 },
-                string.Equals(disk.Root, current, StringComparison.OrdinalIgnoreCase) ? KeyKind.Accent : KeyKind.Plain)
+                string.Equals(disk.Root, current, StringComparison.OrdinalIgnoreCase) ? KeyKind.Accent : KeyKind.Raised)
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                Spoken = () => disk.IsProtected
+                Spoken = () => locked
                     ? $"{$"{disk.Title} · {L10n.String("disks.picker.free", new ByteDisplay(disk.Free).Formatted)}"}, {L10n.String("disks.picker.locked.a11y")}"
                     : L10n.String("disks.picker.a11y", disk.Title, new ByteDisplay(disk.Free).Spoken),
-                IsEnabled = !disk.IsProtected,
+                IsEnabled = !locked,
             };
             stack.Children.Add(button);
         }
@@ -74,7 +75,7 @@ internal static class DiskPicker
         stack.Children.Add(cancel);
 
         layer.Show(
-            new PanelCard(stack, padded: false, radius: 18, inset: new Thickness(24))
+            new PanelCard(stack, radius: 18, padding: new Thickness(24))
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,

@@ -71,7 +71,7 @@ internal sealed class DisksChannel : UserControl
             Channel.Disks,
             () => L10n.String("disks.summary.caption"),
             () => L10n.String("disks.empty.title"),
-            new ModulePhaseActions(ReadDisks, () => _phase.Show(PainelPhase.Summary),
+            new ModulePhaseActions(ReadDisks, () => _phase.Show(PainelPhase.Results),
                 Clean, Finish),
             _results)
         {
@@ -91,7 +91,7 @@ internal sealed class DisksChannel : UserControl
 
     /// True while the page is between phases -- a cleaning in progress keeps its
     /// screen, so a refresh never throws it away.
-    private bool IsBusy => _phase.Phase is PainelPhase.Confirm or PainelPhase.Cleaning or PainelPhase.Results;
+    private bool IsBusy => _phase.Phase is PainelPhase.Confirm or PainelPhase.Cleaning or PainelPhase.Success;
 
     /// One reading of the drives, and a scan of each one's junk once they are told.
     /// Called when the page opens and while it stays open.
@@ -128,12 +128,12 @@ internal sealed class DisksChannel : UserControl
         _results.Rebuild();
         _phase.FoundBytes = TotalJunk;
         _services.Readings.Report(Channel.Disks, Disks.Count == 0
-            ? new(() => L10n.String("home.reading.disks.none"), Found: false)
-            : TotalJunk > 0 ? ChannelReading.Found(TotalJunk) : new(() => L10n.String("home.reading.disks %lld", Disks.Count), Found: false));
+            ? new(() => L10n.String("home.reading.disks.none"), Lit: false)
+            : TotalJunk > 0 ? ChannelReading.Found(TotalJunk) : new(() => L10n.String("home.reading.disks %lld", Disks.Count), Lit: false));
 
         // Readings and scans still update the totals while busy, but only switch the screen when
         // no clean is under way.
-        if (!IsBusy) _phase.Show(Disks.Count > 0 ? PainelPhase.Summary : PainelPhase.Empty);
+        if (!IsBusy) _phase.Show(Disks.Count > 0 ? PainelPhase.Results : PainelPhase.Empty);
     }
 
     private async void ScanJunk(VolumeInfo disk)
@@ -173,7 +173,7 @@ internal sealed class DisksChannel : UserControl
     /// Lands the Large Files and Lens pages on the drive and opens Large Files.
     public void ScanIn(VolumeInfo disk)
     {
-        _services.Large.ChooseDisk(disk.Root, shouldRescan: false);
+        _services.Large.ChooseDisk(disk.Root, scan: false);
         _services.Lens.ChooseDisk(disk.Root);
         _services.Open?.Invoke(Channel.Large);
     }
@@ -191,7 +191,7 @@ internal sealed class DisksChannel : UserControl
 
         if (outcome == EjectOutcome.Ejected)
         {
-            PainelA11y.Announce(this, L10n.String("disks.announce.ejected", disk.Title), high: true);
+            PainelA11y.Announce(this, L10n.String("disks.announce.ejected", disk.Title), highPriority: true);
             ReadDisks();
             return;
         }
@@ -220,12 +220,12 @@ internal sealed class DisksChannel : UserControl
         // a drive removed in the meantime sends the page back to the summary.
         _cleaning = disk.Root;
 
-        _phase.Destination = CleanDestination.Deleted;
+        _phase.Destination = CleanDestination.Delete;
         // Every path is entered with size 0, so the confirmation counts items while the byte
         // totals come from the group lines.
         var trashed = groups.SelectMany(group => group.Paths)
             .Select(path => new CleanupItem(path, 0L, null, true)).ToList();
-        _phase.Summary = await CleanupFlow.Summary(Lines(groups), trashed, RemovalMode.Permanent);
+        _phase.Summary = await CleanupFlow.Summary(Lines(groups), trashed, RemovalMode.Delete);
         _phase.Show(PainelPhase.Confirm);
     }
 
@@ -237,7 +237,7 @@ internal sealed class DisksChannel : UserControl
     {
         var disk = Disks.FirstOrDefault(found => string.Equals(found.Root, _cleaning,
             StringComparison.OrdinalIgnoreCase));
-        if (disk is null) { _phase.Show(PainelPhase.Summary); return; }
+        if (disk is null) { _phase.Show(PainelPhase.Results); return; }
 
         var groups = Checked(disk);
         var paths = groups.SelectMany(group => group.Paths)
@@ -253,7 +253,7 @@ internal sealed class DisksChannel : UserControl
         var clock = Stopwatch.StartNew();
         // Progress arrives off the UI thread and is queued back onto it before touching the
         // progress object.
-        var report = await _services.MakeCleaner().RemoveAsync(paths, RemovalMode.Permanent,
+        var report = await _services.MakeCleaner().RemoveAsync(paths, RemovalMode.Delete,
             progress: step => _ui.TryEnqueue(() => progress.Report(step.Done, step.Current)));
 
         // When Trash is checked, the Recycle Bin items on this drive are emptied
@@ -275,16 +275,16 @@ internal sealed class DisksChannel : UserControl
         var ledger = _services.Record("disks", report, report.Removed.Count);
 
         _phase.Outcome = new CleanupOutcome(Lines(groups), report.Bytes + trashed, clock.Elapsed,
-            CleanDestination.Deleted, CleanupFlow.Failures(report), ledger);
+            CleanDestination.Delete, CleanupFlow.Failures(report), ledger);
         // The drive's junk is dropped so the next reading, after Finish, scans it again instead of
         // showing what was just removed.
         _junk.Remove(disk.Root);
-        _phase.Show(PainelPhase.Results);
+        _phase.Show(PainelPhase.Success);
     }
 
     private void Finish()
     {
-        _phase.Show(PainelPhase.Summary);
+        _phase.Show(PainelPhase.Results);
         ReadDisks();
     }
 }

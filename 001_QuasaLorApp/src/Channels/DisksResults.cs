@@ -29,7 +29,7 @@ internal sealed class DisksResults : PainelView
         // The total and headline are lambdas over the channel, so Refresh in Rebuild picks up new
         // counts without rebuilding them.
         _total = LedNumber.Bytes(() => channel.TotalJunk, 72, 28, null, null, () => L10n.String("disks.summary.total"));
-        _headline = new PainelText(() => L10n.String("disks.summary.headline %lld", channel.Disks.Count), 16, MonoTone.Primary, weight: FontWeights.SemiBold);
+        _headline = new PainelText(() => L10n.String("disks.summary.headline %lld", channel.Disks.Count), 16, MonoTone.Text, weight: FontWeights.SemiBold);
 
         var words = new StackPanel
         {
@@ -38,8 +38,8 @@ internal sealed class DisksResults : PainelView
             Children =
             {
                 _headline,
-                new PainelText(() => L10n.String("disks.summary.caption"), 13, MonoTone.Secondary),
-                new PainelText(() => L10n.String("disks.startup.note"), 13, MonoTone.Secondary),
+                new PainelText(() => L10n.String("disks.summary.caption"), 13, MonoTone.Muted),
+                new PainelText(() => L10n.String("disks.startup.note"), 13, MonoTone.Muted),
             },
         };
         var row = new Grid { ColumnSpacing = 24 };
@@ -109,10 +109,10 @@ internal sealed class DisksResults : PainelView
 
         // Silent because the card's spoken text comes from the meter and buttons, not from these
         // labels.
-        var percent = new MonoLabel(() => DiskJunkTitles.Kind(disk.Kind), MonoTone.Secondary, 11, 0.16, false, false, false).Silent();
+        var percent = new MonoLabel(() => DiskJunkTitles.Kind(disk.Kind), MonoTone.Muted, 11, 0.16, false, false, false).Silent();
         Grid.SetColumn(percent, 1);
 
-        top.Children.Add(new PainelText(() => disk.Title, 18, MonoTone.Primary, null, FontWeights.SemiBold, false).Silent());
+        top.Children.Add(new PainelText(() => disk.Title, 18, MonoTone.Text, null, FontWeights.SemiBold, false).Silent());
         top.Children.Add(percent);
         column.Children.Add(top);
 
@@ -120,11 +120,11 @@ internal sealed class DisksResults : PainelView
         // 30 GB of Total 120 GB the meter shows 0.25.
         var used = disk.Total > 0 ? (double)disk.Used / disk.Total : 0;
         column.Children.Add(new LedMeter(used, 40,
-            valueSpoken: () => L10n.String("disks.card.used", new ByteDisplay(disk.Used).Spoken),
-            rowSpoken: () => L10n.String("disks.card.free", new ByteDisplay(disk.Free).Spoken, new ByteDisplay(disk.Total).Spoken)));
+            value: () => L10n.String("disks.card.used", new ByteDisplay(disk.Used).Spoken),
+            label: () => L10n.String("disks.card.free", new ByteDisplay(disk.Free).Spoken, new ByteDisplay(disk.Total).Spoken)));
 
         column.Children.Add(new PainelText(
-            () => L10n.String("disks.card.free", new ByteDisplay(disk.Free).Formatted, new ByteDisplay(disk.Total).Formatted), 13, MonoTone.Secondary).Silent());
+            () => L10n.String("disks.card.free", new ByteDisplay(disk.Free).Formatted, new ByteDisplay(disk.Total).Formatted), 13, MonoTone.Muted).Silent());
 
         // A protected disk shows why, picked by its kind, and never lists junk or offers Clean,
         // even if the channel holds results for it.
@@ -133,13 +133,13 @@ internal sealed class DisksResults : PainelView
             column.Children.Add(new PainelText(() => L10n.String(disk.Kind switch
             {
                 VolumeKind.Network => "disks.protected.network",
-                VolumeKind.Virtual => "windows.disks.protected.virtual",
+                VolumeKind.DiskImage => "windows.disks.protected.virtual",
                 _ => "disks.protected.readOnly",
-            }), 13, MonoTone.Secondary));
+            }), 13, MonoTone.Muted));
         }
         else if (_channel.IsScanning(disk))
         {
-            column.Children.Add(new PainelText(() => L10n.String("disks.card.scanning"), 13, MonoTone.Secondary));
+            column.Children.Add(new PainelText(() => L10n.String("disks.card.scanning"), 13, MonoTone.Muted));
         }
         else
         {
@@ -148,7 +148,7 @@ internal sealed class DisksResults : PainelView
             // under the meter.
             if (junk.Count == 0)
             {
-                column.Children.Add(new PainelText(() => L10n.String("disks.card.nothing"), 13, MonoTone.Secondary));
+                column.Children.Add(new PainelText(() => L10n.String("disks.card.nothing"), 13, MonoTone.Muted));
             }
 
             foreach (var group in junk)
@@ -191,7 +191,7 @@ internal sealed class DisksResults : PainelView
             actions.Children.Add(new PainelButton(
                 () => L10n.String("disks.card.clean", new ByteDisplay(chosen).Formatted),
                 () => _channel.AskToClean(disk),
-                KeyKind.Action)
+                KeyKind.Raised)
             {
                 // Clean shows as soon as the disk has any junk, but stays disabled until at least
                 // one group is ticked.
@@ -218,7 +218,7 @@ internal sealed class DisksResults : PainelView
         private readonly VolumeJunkGroup _group;
         private readonly CheckLed _check = new();
 
-        public JunkRow(DisksChannel channel, VolumeInfo disk, VolumeJunkGroup group) : base(focusable: true)
+        public JunkRow(DisksChannel channel, VolumeInfo disk, VolumeJunkGroup group) : base(activates: true)
         {
             _channel = channel;
             _disk = disk;
@@ -230,10 +230,10 @@ internal sealed class DisksResults : PainelView
             row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
             var words = new StackPanel();
-            words.Children.Add(new PainelText(() => DiskJunkTitles.Title(group.Kind), 14, MonoTone.Primary).Silent());
-            words.Children.Add(new PainelText(Detail, 12, MonoTone.Secondary).Silent());
+            words.Children.Add(new PainelText(() => DiskJunkTitles.Title(group.Kind), 14, MonoTone.Text).Silent());
+            words.Children.Add(new PainelText(Detail, 12, MonoTone.Muted).Silent());
 
-            var size = new PainelText(() => new ByteDisplay(group.Size).Formatted, 13, MonoTone.Primary, PainelFonts.Mono, null, false).Silent();
+            var size = new PainelText(() => new ByteDisplay(group.Size).Formatted, 13, MonoTone.Text, PainelFonts.Mono, null, false).Silent();
             Grid.SetColumn(words, 1);
             Grid.SetColumn(size, 2);
 
@@ -252,7 +252,7 @@ internal sealed class DisksResults : PainelView
         /// The trash store counts its contents under its own wording; every other kind is counted
         /// as files.
         /// </summary>
-        private string Detail() => _group.Kind == VolumeJunkKind.TrashStore
+        private string Detail() => _group.Kind == VolumeJunkKind.Trash
             ? L10n.String("disks.junk.trash.detail %lld", _group.Count)
             : L10n.String("disks.junk.files %lld", _group.Count);
 

@@ -49,7 +49,7 @@ internal static class DuplicatePreview
 
         var kind = FileKinds.Of(file.Path);
         // Text and picture extensions never reach here because they return above.
-        if (kind is FileKind.Video or FileKind.Photo or FileKind.Audio or FileKind.Other)
+        if (kind is FileKind.Video or FileKind.Image or FileKind.Audio or FileKind.Other)
         {
             Process.Start(new ProcessStartInfo(file.Path) { UseShellExecute = true });
             return;
@@ -68,13 +68,13 @@ internal static class DuplicatePreview
         // Same chrome discipline as every retained modal: title row with the
         // close key, then the preview as an inner surface.
         var close = new PainelButton(
-            () => L10n.String("windows.duplicates.preview.close"), layer.Close, KeyKind.Secondary);
+            () => L10n.String("windows.duplicates.preview.close"), layer.Close, KeyKind.Raised);
         var header = new Grid { ColumnSpacing = 16 };
         header.ColumnDefinitions.Add(new ColumnDefinition());
         header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         Grid.SetColumn(close, 1);
         header.Children.Add(new PainelText(
-            () => file.Name, 16, MonoTone.Primary, weight: FontWeights.SemiBold));
+            () => file.Name, 16, MonoTone.Text, weight: FontWeights.SemiBold));
         header.Children.Add(close);
 
         var body = new Grid { RowSpacing = 12, Width = 760, MaxHeight = 560 };
@@ -97,7 +97,7 @@ internal static class DuplicatePreview
     private static FrameworkElement Picture(DuplicateFile file)
     {
         var failed = new PainelText(
-            () => L10n.String("windows.duplicates.preview.failed"), 13, MonoTone.Secondary, wrap: true)
+            () => L10n.String("windows.duplicates.preview.failed"), 13, MonoTone.Muted, wraps: true)
         { Visibility = Visibility.Collapsed };
         // Decoding at 1200 pixels wide bounds memory for large images while staying wider than the
         // 760-wide body.
@@ -142,8 +142,8 @@ internal static class DuplicatePreview
         {
             // Wraps long lines.
             Content = new PainelText(
-                () => text, 12, MonoTone.Primary, PainelFonts.Mono,
-                wrap: true)
+                () => text, 12, MonoTone.Text, PainelFonts.Mono,
+                wraps: true)
             {
                 IsTextScaleFactorEnabled = true
             }

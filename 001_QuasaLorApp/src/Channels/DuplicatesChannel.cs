@@ -4,8 +4,6 @@ using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Disk;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
-using QuasaLor.Platform.Cleaning;
-using QuasaLor.Platform.Dialogs;
 using QuasaLor.Platform.Duplicates;
 using QuasaLor.Platform.Files;
 using QuasaLor.Painel;
@@ -68,7 +66,7 @@ internal sealed class DuplicatesChannel : UserControl
 
     public bool IsSelected(DuplicateFile file) => _selection.Contains(file.Path);
     public bool IsBusy =>
-        _phase.Phase is PainelPhase.Scanning or PainelPhase.Confirming or PainelPhase.Cleaning;
+        _phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Cleaning;
 
     // Quantas copias obvias estao no resultado.
     public int CloneCount => Groups.Sum(group => group.Copies.Count(file => file.IsClone));
@@ -86,14 +84,14 @@ internal sealed class DuplicatesChannel : UserControl
         _results = new DuplicatesResults(this);
         _phase = new ModulePhaseView(
             Channel.Duplicates,
-            idle: () => L10n.String("duplicates.idle.message"),
-            empty: () => L10n.String("duplicates.empty.message.short"),
+            idleMessage: () => L10n.String("duplicates.idle.message"),
+            emptyMessage: () => L10n.String("duplicates.empty.message.short"),
             new ModulePhaseActions(StartScan,
-                Back: () => _phase.Show(PainelPhase.Results),
-                Clean: Clean,
-                Finish: Finish,
-                Cancel: () => _scan?.Cancel(),
-                OpenSettings: () => services.Open?.Invoke(Channel.Space),
+                CancelConfirm: () => _phase.Show(PainelPhase.Results),
+                Confirm: Clean,
+                Done: Finish,
+                Stop: () => _scan?.Cancel(),
+                EmptyTrash: () => services.Open?.Invoke(Channel.Trash),
                 DeselectTooBig: DeselectTooBig),
             _results)
         {
@@ -121,7 +119,7 @@ internal sealed class DuplicatesChannel : UserControl
                 : ChannelReading.Found(Reclaimable(null)));
 
             // The side column is hidden during cleaning and on the cleaned screen.
-            _side.Visibility = phase is PainelPhase.Cleaning or PainelPhase.Cleaned
+            _side.Visibility = phase is PainelPhase.Cleaning or PainelPhase.Success
                 ? Visibility.Collapsed : Visibility.Visible;
             // The side column takes no input while scanning, confirming or cleaning, so folders
             // and the destination cannot change during those phases.
@@ -134,13 +132,13 @@ internal sealed class DuplicatesChannel : UserControl
     {
         SegmentedPicker destination = new(
             () => L10n.String("large.destination"),
-            [new SegmentOption(() => CleanupText.Title(CleanDestination.RecycleBin)),
-             new SegmentOption(() => CleanupText.Title(CleanDestination.Permanent))],
-            services.Destination == RemovalMode.RecycleBin ? 0 : 1);
+            [new SegmentOption(() => CleanupText.Title(CleanDestination.Trash)),
+             new SegmentOption(() => CleanupText.Title(CleanDestination.Delete))],
+            services.Settings.Removal == RemovalMode.Recycle ? 0 : 1);
         destination.SelectionChanged += index =>
-            services.SetRemoval(index == 0 ? RemovalMode.RecycleBin : RemovalMode.Permanent);
+            services.SetRemoval(index == 0 ? RemovalMode.Recycle : RemovalMode.Delete);
         services.RemovalChanged += () =>
-            destination.Show(services.Destination == RemovalMode.RecycleBin ? 0 : 1);
+            destination.Show(services.Settings.Removal == RemovalMode.Recycle ? 0 : 1);
 
         StackPanel destinationCard = new() { Spacing = 8 };
         destinationCard.Children.Add(new MonoLabel(() => L10n.String("large.destination"))
@@ -187,11 +185,11 @@ internal sealed class DuplicatesChannel : UserControl
         CancellationToken cancel = scan.Token;
         DuplicateFinder finder = new(folders, PathGate.ForThisUser(), SystemFacts.Folder(UserFolder.Downloads),
             minimumSize: 1_000_000L,
-            includeDependencies: _services.Settings.DuplicatesIncludeDependencies);
+            includesDependencies: _services.Settings.DuplicatesIncludeDependencies);
 
         ScanStep[] steps =
         [
-            new("size", L10n.String("duplicates.sieve.size"), ScanStepState.Active),
+            new("size", L10n.String("duplicates.sieve.size"), ScanStepState.Running),
             new("head", L10n.String("duplicates.sieve.head"), ScanStepState.Waiting),
             new("full", L10n.String("duplicates.sieve.full"), ScanStepState.Waiting),
         ];
@@ -261,7 +259,7 @@ internal sealed class DuplicatesChannel : UserControl
                     case DuplicateScanEvent.FinishedStage stage:
                         switch (stage.Stage)
                         {
-                            case DuplicateScanStage.EnumeratingFiles:
+                            case DuplicateScanStage.Sizing:
                                 // Each step is replaced with a `with` copy instead of being
                                 // changed in place. The text for the size step uses the file and
                                 // suspect counts collected so far.
@@ -270,22 +268,22 @@ internal sealed class DuplicatesChannel : UserControl
                                     State = ScanStepState.Done,
                                     DoneText = L10n.String("duplicates.sieve.size.done %lld %lld", files, suspects),
                                 };
-                                steps[1] = steps[1] with { State = ScanStepState.Active };
+                                steps[1] = steps[1] with { State = ScanStepState.Running };
                                 PainelA11y.Announce(this, L10n.String("duplicates.announce.size %lld", suspects), false);
                                 break;
 
-                            case DuplicateScanStage.Prefixes:
+                            case DuplicateScanStage.Heads:
                                 int heads = stage.Count;
                                 steps[1] = steps[1] with
                                 {
                                     State = ScanStepState.Done,
                                     DoneText = L10n.String("duplicates.sieve.head.done %lld", heads),
                                 };
-                                steps[2] = steps[2] with { State = ScanStepState.Active };
+                                steps[2] = steps[2] with { State = ScanStepState.Running };
                                 PainelA11y.Announce(this, L10n.String("duplicates.announce.head %lld", heads), false);
                                 break;
 
-                            case DuplicateScanStage.Confirming:
+                            case DuplicateScanStage.Full:
                                 int groups = stage.Count;
                                 steps[2] = steps[2] with
                                 {
@@ -362,7 +360,7 @@ internal sealed class DuplicatesChannel : UserControl
         // The summary covers only the groups that pass the current filter, which are the same
         // groups SelectedItems draws from.
         _phase.Summary = await CleanupFlow.Summary(Lines(Visible, _selection), items, _services.Settings.Removal);
-        _phase.Show(PainelPhase.Confirming);
+        _phase.Show(PainelPhase.Confirm);
     }
 
     // Os ficheiros grandes saem da selecao; o resto fica.
@@ -401,7 +399,7 @@ internal sealed class DuplicatesChannel : UserControl
 
         Stopwatch clock = Stopwatch.StartNew();
         RemovalReport report = await _services.MakeCleaner().RemoveAsync(items, mode,
-            allowOversized: oversized,
+            acknowledgedForGood: oversized,
             progress: step => _ui.TryEnqueue(() => progress.Report(step.Done, step.Current)));
         clock.Stop();
 
@@ -423,7 +421,7 @@ internal sealed class DuplicatesChannel : UserControl
         _results.Rebuild();
         _phase.Outcome = new CleanupOutcome(cleaned, report.Bytes, clock.Elapsed,
             _services.Destination, CleanupFlow.Failures(report), ledger);
-        _phase.Show(PainelPhase.Cleaned);
+        _phase.Show(PainelPhase.Success);
     }
 
     private void Finish() => _phase.Show(Groups.Count > 0 ? PainelPhase.Results : PainelPhase.Empty);
@@ -454,7 +452,7 @@ internal sealed class DuplicatesChannel : UserControl
             _dependenciesNote = new PainelText(
                 () => L10n.String(_dependencies.IsOn
                     ? "duplicates.folders.dependencies.on" : "duplicates.folders.dependencies.off"),
-                12, MonoTone.Secondary);
+                12, MonoTone.Muted);
             _dependencies.Changed += on =>
             {
                 services.Settings.DuplicatesIncludeDependencies = on;
@@ -464,7 +462,7 @@ internal sealed class DuplicatesChannel : UserControl
 
             StackPanel stack = new() { Spacing = 10 };
             stack.Children.Add(new MonoLabel(() => L10n.String("duplicates.folders"),
-                MonoTone.Secondary, 11, 0.16, false, true));
+                MonoTone.Muted, 11, 0.16, false, true));
             stack.Children.Add(_none);
             stack.Children.Add(_rows);
 
@@ -559,7 +557,7 @@ internal sealed class DuplicatesChannel : UserControl
             _title.Text = name;
             _value = new PainelText(
                 () => channel.FreedIn(folder) is { } freed ? new ByteDisplay(freed).Formatted : "—",
-                12, MonoTone.Secondary, PainelFonts.Mono, null, false);
+                12, MonoTone.Muted, PainelFonts.Mono, null, false);
             _value.Silent();
 
             SpokenRow row = SpokenRow.Make(_title, () => name, AutomationControlType.Text,
@@ -619,9 +617,9 @@ internal sealed class DuplicatesChannel : UserControl
     {
         private readonly Func<string> _title;
         private readonly Action _action;
-        private readonly Path _icon = PainelIcons.Make(PainelIcon.Minus, 10, 1.8);
+        private readonly Path _icon = PainelIcons.Make(PainelIcon.Close, 10, 1.8);
 
-        public RemoveKey(Func<string> title, Action action) : base(focusable: true)
+        public RemoveKey(Func<string> title, Action action) : base(activates: true)
         {
             _title = title;
             _action = action;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using QuasaLor.App;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Disk;
 using QuasaLor.Core.Formatting;
@@ -19,7 +18,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Windows.System;
-using Windows.UI.Text;
 using HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment;
 using UIElement = Microsoft.UI.Xaml.UIElement;
 using VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment;
@@ -30,7 +28,7 @@ sealed class DuplicatesResults : PainelView
 {
     const int MostGroupsShown = 300;
     const double RemoveFitsBytes = 440, TextFitsBeside = 340, BarFitsSelection = 620;
-    static readonly DuplicateKind?[] Kinds = { null, DuplicateKind.Exact, DuplicateKind.SameName, DuplicateKind.Similar, DuplicateKind.SameSize };
+    internal static readonly DuplicateKind?[] Kinds = { null, DuplicateKind.Photo, DuplicateKind.Video, DuplicateKind.Document, DuplicateKind.Installer, DuplicateKind.Other };
 
     readonly DuplicatesChannel _channel;
     readonly LedNumber _total;
@@ -52,16 +50,16 @@ sealed class DuplicatesResults : PainelView
         _channel = channel;
         // The total shows what can be reclaimed for the currently filtered kind, not for every
         // match.
-        _total = LedNumber.Bytes(() => channel.Reclaimable(channel.Kind), 72, 28, spoken: () => L10n.String("duplicates.found"));
-        _detail = new(() => L10n.String("duplicates.found.detail %lld", channel.Visible.Count), 16, MonoTone.Secondary, weight: FontWeights.SemiBold);
-        _selected = new(SelectedText, 20, MonoTone.Secondary, weight: FontWeights.SemiBold);
+        _total = LedNumber.Bytes(() => channel.Reclaimable(channel.Kind), 72, 28, label: () => L10n.String("duplicates.found"));
+        _detail = new(() => L10n.String("duplicates.found.detail %lld", channel.Visible.Count), 16, MonoTone.Muted, weight: FontWeights.SemiBold);
+        _selected = new(SelectedText, 20, MonoTone.Muted, weight: FontWeights.SemiBold);
         _filter = new SegmentedPicker(
             () => L10n.String("duplicates.filter"),
             Kinds.Select(kind => new SegmentOption(() => $"{KindTitle(kind)} {new ByteDisplay(channel.Reclaimable(kind)).Formatted}", () => $"{KindTitle(kind)}, {new ByteDisplay(channel.Reclaimable(kind)).Spoken}")).ToList(), 0);
         // Kinds and the picker options are built from the same array, so a segment index maps
         // directly to a kind.
         _filter.SelectionChanged += index => channel.FilterChanged(Kinds[index]);
-        _remove = new PainelButton(RemoveTitle, channel.AskToClean, KeyKind.Primary, KeySize.Regular, null, true)
+        _remove = new PainelButton(RemoveTitle, channel.AskToClean, KeyKind.Accent, KeySize.Regular, null, true)
         {
             Spoken = () => L10n.String("duplicates.remove") + ", " + SelectedText(),
             HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch,
@@ -71,10 +69,10 @@ sealed class DuplicatesResults : PainelView
         _remove.SizeChanged += (_, _) => ((PainelView)_remove).Refresh();
         _scroller = new ScrollViewer { IsTabStop = false, HorizontalScrollMode = ScrollMode.Disabled, Content = _rows };
         _nothing = Nothing();
-        _clonesBody = new PainelText(() => L10n.String("duplicates.clones.body %lld", channel.CloneCount), 13, MonoTone.Secondary);
+        _clonesBody = new PainelText(() => L10n.String("duplicates.clones.body %lld", channel.CloneCount), 13, MonoTone.Muted);
         ClonesNote = new PanelCard(new StackPanel { Spacing = 8,
-            Children = { new MonoLabel(() => L10n.String("duplicates.clones"), MonoTone.Secondary, 11, labeled: true), _clonesBody },
-        }, outlined: false, radius: 18, padding: new(20, 14, 20, 14)) { Visibility = Microsoft.UI.Xaml.Visibility.Collapsed };
+            Children = { new MonoLabel(() => L10n.String("duplicates.clones"), MonoTone.Muted, 11, heading: true), _clonesBody },
+        }, radius: 18, padding: new(20, 14, 20, 14)) { Visibility = Microsoft.UI.Xaml.Visibility.Collapsed };
 
         var root = new Grid { RowSpacing = 14 };
         root.RowDefinitions.Add(new() { Height = GridLength.Auto });
@@ -108,13 +106,13 @@ sealed class DuplicatesResults : PainelView
         var caption = new Grid();
         caption.ColumnDefinitions.Add(new());
         caption.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
-        var rescan = new PainelButton(() => L10n.String("duplicates.rescan"), _channel.StartScan, icon: PainelIcon.Refresh, size: KeySize.Compact);
+        var rescan = new PainelButton(() => L10n.String("duplicates.rescan"), _channel.StartScan, icon: PainelIcon.Rescan, size: KeySize.Regular);
         Grid.SetColumn(rescan, 1);
-        caption.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Duplicates), MonoTone.Tertiary, 12, labeled: true));
+        caption.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Duplicates), MonoTone.Faint, 12, heading: true));
         caption.Children.Add(rescan);
 
         var texts = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center,
-            Children = { _detail, new PainelText(() => L10n.String("duplicates.found.note"), 13, MonoTone.Tertiary) },
+            Children = { _detail, new PainelText(() => L10n.String("duplicates.found.note"), 13, MonoTone.Faint) },
         };
         var line = new Grid { ColumnSpacing = 24 };
         line.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
@@ -141,7 +139,7 @@ sealed class DuplicatesResults : PainelView
         var rows = new StackPanel { Spacing = 10, Children = { caption, line } };
         rows.Children.Add(new ScrollViewer { IsTabStop = false, HorizontalScrollMode = ScrollMode.Auto,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden, VerticalScrollMode = ScrollMode.Disabled, Content = _filter });
-        return new PanelCard(rows, outlined: false, radius: 18, padding: new(24, 16, 24, 16));
+        return new PanelCard(rows, radius: 18, padding: new(24, 16, 24, 16));
     }
 
     FrameworkElement Nothing() => new StackPanel
@@ -150,8 +148,8 @@ sealed class DuplicatesResults : PainelView
         Visibility = Microsoft.UI.Xaml.Visibility.Collapsed,
         Children =
         {
-            new PainelText(() => L10n.String("duplicates.filtered.empty"), 16, MonoTone.Secondary, weight: FontWeights.SemiBold, center: true),
-            new PainelText(() => L10n.String("duplicates.filtered.empty.hint"), 13, MonoTone.Tertiary, center: true),
+            new PainelText(() => L10n.String("duplicates.filtered.empty"), 16, MonoTone.Muted, weight: FontWeights.SemiBold, centered: true),
+            new PainelText(() => L10n.String("duplicates.filtered.empty.hint"), 13, MonoTone.Faint, centered: true),
         },
     };
 
@@ -160,18 +158,18 @@ sealed class DuplicatesResults : PainelView
         var stack = new Grid();
         stack.Children.Add(_scroller);
         stack.Children.Add(_nothing);
-        return new PanelCard(stack, outlined: false, radius: 18, padding: new(14, 8, 14, 8));
+        return new PanelCard(stack, radius: 18, padding: new(14, 8, 14, 8));
     }
 
     FrameworkElement ActionBar()
     {
         var caption = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center };
-        caption.Children.Add(new MonoLabel(() => L10n.String("duplicates.selected"), MonoTone.Tertiary, 11, labeled: false).Silent());
+        caption.Children.Add(new MonoLabel(() => L10n.String("duplicates.selected"), MonoTone.Faint, 11, heading: false).Silent());
         caption.Children.Add(_selected);
         var title = new ScaledWidth(SpokenRow.Make(caption, () => L10n.String("duplicates.selected"),
             AutomationControlType.Text, SelectedText), 220);
 
-        var bar = new PanelCard(title, outlined: false, radius: 18, padding: new(22, 10, 22, 10));
+        var bar = new PanelCard(title, radius: 18, padding: new(22, 10, 22, 10));
         var content = new Grid { ColumnSpacing = 14 };
         content.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
         content.ColumnDefinitions.Add(new());
@@ -217,7 +215,7 @@ sealed class DuplicatesResults : PainelView
             foreach (var file in group.Files) _rows.Children.Add(new CopyRow(_channel, group, file));
         }
         if (groups.Count > MostGroupsShown)
-            _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", groups.Count - MostGroupsShown), 13, MonoTone.Tertiary)
+            _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", groups.Count - MostGroupsShown), 13, MonoTone.Faint)
                 { Margin = new(12, 6, 0, 10) });
         _scroller.Visibility = groups.Count > 0 ? Microsoft.UI.Xaml.Visibility.Visible : Microsoft.UI.Xaml.Visibility.Collapsed;
         _nothing.Visibility = groups.Count > 0 ? Microsoft.UI.Xaml.Visibility.Collapsed : Microsoft.UI.Xaml.Visibility.Visible;
@@ -261,11 +259,11 @@ sealed class DuplicatesResults : PainelView
             // The badge keeps at most four characters of the upper-cased extension; a name with no
             // extension gives an empty badge.
             var extension = Path.GetExtension(group.Name).TrimStart('.').ToUpper(CultureInfo.CurrentCulture);
-            var badge = new PainelText(() => extension.Length > 4 ? extension[..4] : extension, 10, MonoTone.Tertiary,
+            var badge = new PainelText(() => extension.Length > 4 ? extension[..4] : extension, 10, MonoTone.Faint,
                 PainelFonts.Mono, null, false).Silent();
-            var name = new PainelText(() => group.Name, 14, MonoTone.Secondary, null, FontWeights.SemiBold, false).Silent();
-            var count = new MonoLabel(() => L10n.String("duplicates.group.count %lld", group.Files.Count), MonoTone.Tertiary, 11, 0.12, false, labeled: false).Silent();
-            var number = LedNumber.Bytes(() => group.Size, 20, 20, ink: () => PainelContext.Palette.Text);
+            var name = new PainelText(() => group.Name, 14, MonoTone.Muted, null, FontWeights.SemiBold, false).Silent();
+            var count = new MonoLabel(() => L10n.String("duplicates.group.count %lld", group.Files.Count), MonoTone.Faint, 11, 0.12, false, heading: false).Silent();
+            var number = LedNumber.Bytes(() => group.Size, 20, 20, color: () => PainelContext.Palette.Text);
             number.HorizontalAlignment = HorizontalAlignment.Right;
 
             FrameworkElement[] row = { new ScaledWidth(badge, 36), name, count, new ScaledWidth(PainelA11y.Decoration(number), 104) };
@@ -297,7 +295,7 @@ sealed class DuplicatesResults : PainelView
         readonly MiddleTrimmedText _path = new();
         readonly string? _date;
 
-        public CopyRow(DuplicatesChannel channel, DuplicateGroup group, DuplicateFile file) : base(activatesOnClick: true)
+        public CopyRow(DuplicatesChannel channel, DuplicateGroup group, DuplicateFile file) : base(activates: true)
         {
             _channel = channel;
             _group = group;
@@ -313,7 +311,7 @@ sealed class DuplicatesResults : PainelView
             _keep.Decoration<Microsoft.UI.Xaml.Controls.Border>();
             FrameworkElement mark = _isKeeper ? _keep : _check.Decoration<CheckLed>();
             var date = new PainelText(() => _date ?? "—", 11, MonoTone.Muted, PainelFonts.Mono, null, false).Silent();
-            var preview = new PainelButton(() => L10n.String("duplicates.preview"), Preview, size: KeySize.Compact)
+            var preview = new PainelButton(() => L10n.String("duplicates.preview"), Preview, size: KeySize.Regular)
             {
                 Spoken = () => L10n.String("duplicates.preview.help") + ", " + file.Name,
             };
@@ -324,7 +322,7 @@ sealed class DuplicatesResults : PainelView
             var tag = Mark();
             if (tag is not null)
             {
-                var label = new MonoLabel(() => tag, MonoTone.Tertiary, 10, 0.1, labeled: false).Silent();
+                var label = new MonoLabel(() => tag, MonoTone.Faint, 10, 0.1, heading: false).Silent();
                 cells.Add(label);
             }
             cells.AddRange([new ScaledWidth(date, 84), preview, reveal]);
@@ -410,7 +408,7 @@ sealed class DuplicatesResults : PainelView
             PainelFonts.Set(_path.Inner, PainelFonts.Mono, 12);
             _path.Inner.Foreground = PainelBrushes.Brush(P.Text);
             _path.Text = _file.Path;
-            PainelFonts.Set(_keepText, PainelFonts.Mono, 10, letter: 0.12);
+            PainelFonts.Set(_keepText, PainelFonts.Mono, 10, trackingEm: 0.12);
             _keepText.Text = L10n.String("duplicates.keep").ToUpper(CultureInfo.CurrentCulture);
             _keepText.Foreground = PainelBrushes.Brush(P.Ok);
             _keep.BorderBrush = PainelBrushes.Brush(P.Ok);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using QuasaLor.App.Install;
 using QuasaLor.App.Shell;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Localization;
@@ -48,8 +47,8 @@ sealed class JunkChannel : UserControl
     public bool IsScanning => _phase.Phase == PainelPhase.Scanning;
 
     public bool IsBusy =>
-        _phase.Phase is PainelPhase.Scanning or PainelPhase.Confirming or
-            PainelPhase.Cleaning or PainelPhase.Done;
+        _phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or
+            PainelPhase.Cleaning or PainelPhase.Success;
 
     /// Whether the channel has scanned since it opened — until it has,
     /// the reading shows no figure rather than zero.
@@ -76,11 +75,11 @@ sealed class JunkChannel : UserControl
             () => L10n.String("junk.empty.message"),
             new ModulePhaseActions(
                 StartScan,
-                () => _phase.Show(PainelPhase.Findings),
+                () => _phase.Show(PainelPhase.Results),
                 Clean,
                 Finish,
                 () => _scan?.Cancel(),
-                () => services.Open?.Invoke(Channel.Settings),
+                () => services.Open?.Invoke(Channel.Trash),
                 DeselectTooBig,
                 null),
             _results)
@@ -138,7 +137,7 @@ sealed class JunkChannel : UserControl
     {
         // A second call while scanning, confirming or cleaning does nothing; a scan from Findings,
         // Empty, Done or Idle starts over.
-        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirming or
+        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or
             PainelPhase.Cleaning) return;
 
         _visited = true;
@@ -211,8 +210,8 @@ sealed class JunkChannel : UserControl
             {
                 // A cancelled scan leaves _groups and the selection untouched, so returning to
                 // Findings shows the previous results; any other earlier phase goes back to Idle.
-                _phase.Show(previous == PainelPhase.Findings
-                    ? PainelPhase.Findings
+                _phase.Show(previous == PainelPhase.Results
+                    ? PainelPhase.Results
                     : PainelPhase.Idle);
                 return;
             }
@@ -258,7 +257,7 @@ sealed class JunkChannel : UserControl
     void ShowFindings()
     {
         _phase.FoundBytes = AllItems.TotalSize();
-        _phase.Show(AllItems.Any() ? PainelPhase.Findings : PainelPhase.Empty);
+        _phase.Show(AllItems.Any() ? PainelPhase.Results : PainelPhase.Empty);
     }
 
     // MARK: - The selection — it outlives rebuilds, so the summary confirms
@@ -302,7 +301,7 @@ sealed class JunkChannel : UserControl
         _phase.Destination = _services.Destination;
         _phase.Summary = await CleanupFlow.Summary(
             PickedLines(), items, _services.Settings.Removal);
-        _phase.Show(PainelPhase.Confirming);
+        _phase.Show(PainelPhase.Confirm);
     }
 
     /// Skips what the summary flagged too big to move by default.
@@ -312,7 +311,7 @@ sealed class JunkChannel : UserControl
         foreach (var item in _phase.Summary?.TooBig ?? Array.Empty<WarnedItem>())
             _selection.Remove(item.Path);
         _results.Rebuild();
-        _phase.Show(PainelPhase.Findings);
+        _phase.Show(PainelPhase.Results);
     }
 
     /// Removes the selection, reporting as it goes. Whatever fails is
@@ -365,11 +364,11 @@ sealed class JunkChannel : UserControl
         _phase.Outcome = new CleanupOutcome(
             lines, report.Bytes, clock.Elapsed, _services.Destination,
             CleanupFlow.Failures(report), record);
-        _phase.Show(PainelPhase.Done);
+        _phase.Show(PainelPhase.Success);
     }
 
     /// <summary>
     /// After a clean, what remains decides between Findings and the all-clear.
     /// </summary>
-    void Finish() => _phase.Show(AllItems.Any() ? PainelPhase.Findings : PainelPhase.Empty);
+    void Finish() => _phase.Show(AllItems.Any() ? PainelPhase.Results : PainelPhase.Empty);
 }

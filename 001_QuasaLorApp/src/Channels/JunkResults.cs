@@ -47,26 +47,26 @@ internal sealed class JunkResults : PainelView
 
         // The headline totals every item found, selected or not, so it keeps growing during a scan
         // regardless of what the user ticks.
-        _found = LedNumber.Bytes(() => CleanupItems.TotalSize(channel.AllItems), size: 96, height: 34, spoken: () => L10n.String("junk.found"));
+        _found = LedNumber.Bytes(() => CleanupItems.TotalSize(channel.AllItems), size: 96, unitSize: 34, label: () => L10n.String("junk.found"));
 
         _selectedBytes = new PainelText(value: () => new ByteDisplay(CleanupItems.TotalSize(channel.SelectedItems)).Formatted, size: 30, tone: MonoTone.Text, weight: FontWeights.SemiBold);
-        _selectedDetail = new PainelText(value: SelectedDetail, size: 13, tone: MonoTone.Muted, italic: true);
+        _selectedDetail = new PainelText(value: SelectedDetail, size: 13, tone: MonoTone.Muted);
 
-        _clean = new PainelButton(label: CleanTitle, press: channel.AskToClean, kind: KeyKind.Primary, size: KeySize.Medium)
+        _clean = new PainelButton(title: CleanTitle, action: channel.AskToClean, kind: KeyKind.Accent, size: KeySize.Regular)
         {
             Spoken = () => L10n.String("junk.clean") + ", " + new ByteDisplay(CleanupItems.TotalSize(channel.SelectedItems)).Spoken,
         };
 
         _destination = new SegmentedPicker(
             label: () => L10n.String("junk.destination"),
-            options: new[] { new SegmentOption(() => CleanupText.Title(CleanDestination.Trash)), new SegmentOption(() => CleanupText.Title(CleanDestination.Permanent)) },
-            index: services.Destination == RemovalMode.PermanentDelete ? 1 : 0);
+            options: new[] { new SegmentOption(() => CleanupText.Title(CleanDestination.Trash)), new SegmentOption(() => CleanupText.Title(CleanDestination.Delete)) },
+            selected: services.Settings.Removal == RemovalMode.Delete ? 1 : 0);
         // Index 0 is recycling and 1 is permanent removal; this order must match the options array
         // above and the mapping on the next lines.
-        _destination.SelectionChanged += index => services.SetRemoval(index == 0 ? RemovalMode.TemporaryRemove : RemovalMode.PermanentDelete);
+        _destination.SelectionChanged += index => services.SetRemoval(index == 0 ? RemovalMode.Recycle : RemovalMode.Delete);
         // The picker also follows changes made elsewhere, so the two places that choose the
         // destination never disagree.
-        services.RemovalChanged += () => _destination.Show(services.Destination == RemovalMode.PermanentDelete ? 1 : 0);
+        services.RemovalChanged += () => _destination.Show(services.Settings.Removal == RemovalMode.Delete ? 1 : 0);
 
         var layout = new Grid { RowSpacing = 14 };
         layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -121,7 +121,7 @@ internal sealed class JunkResults : PainelView
         actions.ColumnDefinitions.Add(new ColumnDefinition());
         actions.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-        var rescan = new PainelButton(() => L10n.Painel("phase.rescan"), _channel.StartScan, KeyKind.Secondary, KeySize.Small, PainelIcon.Refresh, false) { VerticalAlignment = VerticalAlignment.Center };
+        var rescan = new PainelButton(() => L10n.Painel("phase.rescan"), _channel.StartScan, KeyKind.Raised, KeySize.Regular, PainelIcon.Rescan, false) { VerticalAlignment = VerticalAlignment.Center };
 
         Grid.SetColumn(selected, 1);
         Grid.SetColumn(rescan, 3);
@@ -129,7 +129,7 @@ internal sealed class JunkResults : PainelView
         actions.Children.Add(selected);
         actions.Children.Add(rescan);
         
-        return new PanelCard(actions, focusable: false, padding: new Thickness(28, 22, 28, 22));
+        return new PanelCard(actions, padding: new Thickness(28, 22, 28, 22));
     }
 
     private FrameworkElement ListCard()
@@ -142,7 +142,7 @@ internal sealed class JunkResults : PainelView
         PainelFocus.ScrollsWithKeyboard(scroll);
         AutomationProperties.SetName(_categories, L10n.String("junk.categories"));
 
-        return new PanelCard(scroll, focusable: false, padding: new Thickness(0));
+        return new PanelCard(scroll, padding: new Thickness(0));
     }
 
     private FrameworkElement ActionBar()
@@ -152,7 +152,7 @@ internal sealed class JunkResults : PainelView
             Spacing = 10,
             VerticalAlignment = VerticalAlignment.Center,
             Children = { new MonoLabel(() => L10n.String("junk.destination")).Silent(), _destination },
-        }, focusable: false, padding: new Thickness(22, 16, 22, 16));
+        }, padding: new Thickness(22, 16, 22, 16));
 
         var row = new Grid { ColumnSpacing = 14 };
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -373,7 +373,7 @@ internal sealed class JunkResults : PainelView
         public MoreLine(int count)
         {
             Margin = new Thickness(52, 6, 0, 10);
-            Content = new PainelText(value: () => L10n.String("windows.junk.more %lld", count), size: 13, tone: MonoTone.Muted, italic: true);
+            Content = new PainelText(value: () => L10n.String("windows.junk.more %lld", count), size: 13, tone: MonoTone.Muted);
         }
 
         public override void Refresh()
@@ -413,7 +413,7 @@ internal sealed class JunkResults : PainelView
         }
 
         public CategoryRow(JunkGroup group, double fraction, Action<bool> toggle, Action expand)
-            : base(focusable: true)
+            : base(activates: true)
         {
             Group = group;
             _fraction = fraction;
@@ -422,9 +422,9 @@ internal sealed class JunkResults : PainelView
 
             // A category of any size shows at least one of the 30 segments, so a small but
             // non-empty one never looks empty.
-            _meter = new LedMeter(IsEmpty ? 0 : Math.Max(fraction, 1d / 30), 30, () => group.Rule.Title, null, MeterTint.Warn, 0, false, 18, 3, 2);
+            _meter = new LedMeter(IsEmpty ? 0 : Math.Max(fraction, 1d / 30), 30, () => group.Rule.Title, null, MeterTint.Accent, 0, false, 18, 3, 2);
             
-            _size = LedNumber.Bytes(() => group.TotalSize, size: 28, height: 18, tone: () => P.Text);
+            _size = LedNumber.Bytes(() => group.TotalSize, size: 28, unitSize: 18, color: () => P.Text);
             
             // An empty category cannot be opened, matching the arrow keys and activation below.
             _chevron = new ChevronKey(expand) { IsEnabled = !IsEmpty };
@@ -497,7 +497,7 @@ internal sealed class JunkResults : PainelView
             _check.IsMixed = mixed;
             // The meter lights when the square is on or mixed and dims when nothing in the
             // category is selected.
-            _meter.Tint = Lit ? MeterTint.Warn : MeterTint.Muted;
+            _meter.Tint = Lit ? MeterTint.Accent : MeterTint.Muted;
 
             (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.ToggleChanged(previous, on);
             Refresh();
@@ -613,7 +613,7 @@ internal sealed class JunkResults : PainelView
                 set { _open = value; Refresh(); }
             }
 
-            public ChevronKey(Action action) : base(focusable: true)
+            public ChevronKey(Action action) : base(activates: true)
             {
                 _action = action;
                 _icon.RenderTransformOrigin = new global::Windows.Foundation.Point(0.5, 0.5);
@@ -659,7 +659,7 @@ internal sealed class JunkResults : PainelView
             header.Children.Add(total);
             stack.Children.Add(header);
 
-            stack.Children.Add(new PainelText(value: () => L10n.String("junk.kept.body"), size: 13, tone: MonoTone.Muted, italic: true));
+            stack.Children.Add(new PainelText(value: () => L10n.String("junk.kept.body"), size: 13, tone: MonoTone.Muted));
 
             foreach (var reason in Enum.GetValues<WorktreeKeptReason>())
             {
@@ -674,9 +674,9 @@ internal sealed class JunkResults : PainelView
                 var line = new global::Microsoft.UI.Xaml.Controls.Grid { ColumnSpacing = 12 };
                 line.ColumnDefinitions.Add(new ColumnDefinition());
                 line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                var number = new PainelText(value: () => count.ToString("N0", System.Globalization.CultureInfo.CurrentCulture), size: 12, tone: MonoTone.Muted, font: PainelFonts.Mono).Silent();
+                var number = new PainelText(value: () => count.ToString("N0", System.Globalization.CultureInfo.CurrentCulture), size: 12, tone: MonoTone.Muted, family: PainelFonts.Mono).Silent();
                 Grid.SetColumn(number, 1);
-                line.Children.Add(new PainelText(value: () => WorktreeKeptReasons.Title(reason), size: 13, tone: MonoTone.Text, italic: true).Silent());
+                line.Children.Add(new PainelText(value: () => WorktreeKeptReasons.Title(reason), size: 13, tone: MonoTone.Text).Silent());
                 line.Children.Add(number);
 
                 // The title and the number are read together as one row, while each text inside is

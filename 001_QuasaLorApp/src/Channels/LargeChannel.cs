@@ -68,7 +68,7 @@ sealed class LargeChannel : UserControl
             () => L10n.String("large.empty.message"),
             new ModulePhaseActions(StartScan, () => _phase.Show(PainelPhase.Results), Clean, Finish,
                 () => _scan?.Cancel(),
-                () => services.Open?.Invoke(Channel.Settings),
+                () => services.Open?.Invoke(Channel.Trash),
                 DeselectTooBig),
             _results)
         {
@@ -124,13 +124,13 @@ sealed class LargeChannel : UserControl
     public async void StartScan()
     {
         // A scan already running, or a confirmation or removal under way, is left alone.
-        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Removing)
+        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Cleaning)
         {
             return;
         }
         // Without a root the method returns before any phase change, so the screen stays as it
         // was.
-        var root = DiskRoot ?? SystemFacts.Root(KnownRoot.User);
+        var root = DiskRoot ?? SystemFacts.Root(KnownRoot.UserProfile);
         if (root is null)
         {
             return;
@@ -244,7 +244,7 @@ sealed class LargeChannel : UserControl
                                     State(current, ScanStepState.Done);
                                 }
                                 current = area;
-                                State(area, ScanStepState.Reading);
+                                State(area, ScanStepState.Running);
                             }
                             shownPath = into.Area;
                             break;
@@ -403,7 +403,7 @@ sealed class LargeChannel : UserControl
         var progress = new CleaningProgress();
         progress.Start(picked.Count);
         _phase.Cleaning = progress;
-        _phase.Show(PainelPhase.Removing);
+        _phase.Show(PainelPhase.Cleaning);
 
         var clock = Stopwatch.StartNew();
         var report = await _services.MakeCleaner().RemoveAsync(
@@ -424,7 +424,7 @@ sealed class LargeChannel : UserControl
         FiltersChanged();
 
         _phase.Outcome = new CleanupOutcome(removedLines, report.Bytes, clock.Elapsed, _services.Destination, CleanupFlow.Failures(report), ledger);
-        _phase.Show(PainelPhase.Result);
+        _phase.Show(PainelPhase.Success);
     }
 
     /// <summary>Goes back to the results, or to the empty state when nothing is left.</summary>

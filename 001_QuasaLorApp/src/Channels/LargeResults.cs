@@ -54,11 +54,11 @@ internal sealed class LargeResults : PainelView
  {
   _channel = channel;
   _total = LedNumber.Bytes(() => channel.Visible.Sum(file => file.Size), size: 72,
-   pitch: 28, title: () => L10n.String("large.found"));
+   unitSize: 28, label: () => L10n.String("large.found"));
   _totalDetail = new PainelText(() => L10n.String("large.found.detail %lld", channel.Visible.Count), size: 13,
-   tone: MonoTone.Ink3);
-  _selectedDetail = new PainelText(SelectedDetail, 20, MonoTone.Ink1, null, Microsoft.UI.Text.FontWeights.SemiBold, false);
-  _lastAccessNote = new PainelText(() => L10n.String("windows.large.lastAccess.off"), size: 12, tone: MonoTone.Ink3);
+   tone: MonoTone.Faint);
+  _selectedDetail = new PainelText(SelectedDetail, 20, MonoTone.Text, null, Microsoft.UI.Text.FontWeights.SemiBold, false);
+  _lastAccessNote = new PainelText(() => L10n.String("windows.large.lastAccess.off"), size: 12, tone: MonoTone.Faint);
 
   _filters = new Grid { ColumnSpacing = 30, RowSpacing = 14 };
 
@@ -66,21 +66,21 @@ internal sealed class LargeResults : PainelView
   _sortKeys =
   [
    new SortKey(channel, LargeFileSort.Name, () => L10n.String("large.column.file"), this),
-   new SortKey(channel, LargeFileSort.Date, () => L10n.String("large.column.lastUsed"), this),
+   new SortKey(channel, LargeFileSort.LastUsed, () => L10n.String("large.column.lastUsed"), this),
    new SortKey(channel, LargeFileSort.Size, () => L10n.String("large.column.size"), this),
   ];
 
   _destination = new SegmentedPicker(() => L10n.String("large.destination"), [
    new SegmentOption(() => CleanupText.Title(CleanDestination.Trash)),
    new SegmentOption(() => CleanupText.Title(CleanDestination.Delete))
-  ], services.Destination == RemovalMode.Delete ? 1 : 0 );
+  ], services.Settings.Removal == RemovalMode.Delete ? 1 : 0 );
   _destination.SelectionChanged += index =>
-   services.SetRemoval(index == 0 ? RemovalMode.Trash : RemovalMode.Delete);
+   services.SetRemoval(index == 0 ? RemovalMode.Recycle : RemovalMode.Delete);
   // Keeps the picker in step when the removal mode is changed elsewhere.
   services.RemovalChanged += () =>
-   _destination.Show(services.Destination == RemovalMode.Delete ? 1 : 0);
+   _destination.Show(services.Settings.Removal == RemovalMode.Delete ? 1 : 0);
 
-  _remove = new PainelButton(RemoveTitle, channel.AskToClean, KeyKind.Destructive, KeySize.Large, null, true)
+  _remove = new PainelButton(RemoveTitle, channel.AskToClean, KeyKind.Accent, KeySize.Large, null, true)
   {
    HorizontalAlignment = HorizontalAlignment.Stretch,
    VerticalAlignment = VerticalAlignment.Stretch,
@@ -124,7 +124,7 @@ internal sealed class LargeResults : PainelView
  {
   Spacing = 8,
   HorizontalAlignment = HorizontalAlignment.Left,
-  Children = { new MonoLabel(title, size: 11, tracking: 0.16).Silent(), picker },
+  Children = { new MonoLabel(title, size: 11, trackingEm: 0.16).Silent(), picker },
  };
 
  private FrameworkElement KindGroup()
@@ -188,10 +188,10 @@ internal sealed class LargeResults : PainelView
    () => DiskPicker.Present(_channel.DiskRoot, root => _channel.ChooseDisk(root, true)))
   { Spoken = () => L10n.String("disks.picker.hint") });
   navigation.Children.Add(new PainelButton(() => L10n.Painel("phase.rescan"),
-   _channel.StartScan, icon: PainelIcon.Refresh));
+   _channel.StartScan, icon: PainelIcon.Rescan));
   Grid.SetColumn(navigation, 1);
-  head.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.LargeFiles), size: 12, tracking: 0.16,
-   thick: true));
+  head.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Large), size: 12, trackingEm: 0.16,
+   medium: true));
   head.Children.Add(navigation);
 
   var total = new StackPanel { Spacing = 6 };
@@ -245,9 +245,9 @@ internal sealed class LargeResults : PainelView
    VerticalAlignment = VerticalAlignment.Center,
   };
   stack.Children.Add(new PainelText(() => L10n.String("large.filtered.empty"), size: 16,
-   tone: MonoTone.Ink1, weight: Microsoft.UI.Text.FontWeights.SemiBold, center: true));
+   tone: MonoTone.Text, weight: Microsoft.UI.Text.FontWeights.SemiBold, centered: true));
   stack.Children.Add(new PainelText(() => L10n.String("large.filtered.empty.hint"), size: 13,
-   tone: MonoTone.Ink3, center: true));
+   tone: MonoTone.Faint, centered: true));
   return stack;
  }
 
@@ -264,9 +264,9 @@ internal sealed class LargeResults : PainelView
   FrameworkElement[] headings =
   [
    _selectAll, _sortKeys[0],
-   new ScaledWidth(new MonoLabel(() => L10n.String("large.column.kind"), size: 11, tracking: 0.14), KindWidth),
+   new ScaledWidth(new MonoLabel(() => L10n.String("large.column.kind"), size: 11, trackingEm: 0.14), KindWidth),
    new ScaledWidth(_sortKeys[1], LastUsedWidth),
-   new ScaledWidth(new MonoLabel(() => L10n.String("large.column.weight"), size: 11, tracking: 0.14).Silent(), MeterWidth),
+   new ScaledWidth(new MonoLabel(() => L10n.String("large.column.weight"), size: 11, trackingEm: 0.14).Silent(), MeterWidth),
    new ScaledWidth(_sortKeys[2], SizeWidth),
    new ScaledWidth(PainelA11y.Decoration(new Grid()), 28),
   ];
@@ -302,7 +302,7 @@ internal sealed class LargeResults : PainelView
      VerticalAlignment = VerticalAlignment.Center,
      Children =
      {
-      new MonoLabel(() => L10n.String("large.selected"), size: 11, tracking: 0.16).Silent(),
+      new MonoLabel(() => L10n.String("large.selected"), size: 11, trackingEm: 0.16).Silent(),
       _selectedDetail,
      },
     }, () => L10n.String("large.selected"), AutomationControlType.Text, SelectedDetail), 240),
@@ -312,7 +312,7 @@ internal sealed class LargeResults : PainelView
   {
    Spacing = 8,
    VerticalAlignment = VerticalAlignment.Center,
-   Children = { new MonoLabel(() => L10n.String("large.destination"), size: 11, tracking: 0.16).Silent(), _destination },
+   Children = { new MonoLabel(() => L10n.String("large.destination"), size: 11, trackingEm: 0.16).Silent(), _destination },
   }, padding: new Thickness(22, 10, 22, 10));
 
   var grid = new Grid { ColumnSpacing = 14 };
@@ -362,7 +362,7 @@ internal sealed class LargeResults : PainelView
   if (files.Count > 500)
   {
    _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", files.Count - 500), size: 13,
-    tone: MonoTone.Ink3) { Margin = new Thickness(12, 6, 0, 10) });
+    tone: MonoTone.Faint) { Margin = new Thickness(12, 6, 0, 10) });
   }
 
   _scroller.Visibility = files.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -417,13 +417,13 @@ internal sealed class LargeResults : PainelView
    _file = file;
    // The meter never drops below one sixteenth, one of its 16 leds, so a tiny file next to a huge
    // one still shows one lit led instead of an empty bar.
-   _meter = new LedMeter(Math.Max(fraction, 0.0625), tint: MeterTint.Quiet, leds: 16, header: () => file.Name, height: 10, gap: 2, pegHalf: 2);
+   _meter = new LedMeter(Math.Max(fraction, 0.0625), tint: MeterTint.Muted, cells: 16, label: () => file.Name, thickness: 10, spacing: 2, cornerRadius: 2);
     // The date is formatted once, in local time and the current culture, when the row is made; a
     // missing date shows as a dash and is spoken as "no date".
     var used = file.LastUsed?.ToLocalTime().ToString("d", System.Globalization.CultureInfo.CurrentCulture);
-    var kinds = new PainelText(() => KindTag(file.Kind), 11, MonoTone.Ink1,
+    var kinds = new PainelText(() => KindTag(file.Kind), 11, MonoTone.Text,
      PainelFonts.Mono, null, false, false, false, true, 0.1).Silent();
-    var lastUsed = new PainelText(() => used ?? "—", 13, MonoTone.Ink3, null, null, false).Silent();
+    var lastUsed = new PainelText(() => used ?? "—", 13, MonoTone.Faint, null, null, false).Silent();
 
     var stack = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 14 };
     stack.Children.Add(new ScaledWidth(kinds, KindWidth));
@@ -441,8 +441,8 @@ internal sealed class LargeResults : PainelView
 
    // The row starts from the channel's current selection, and toggling it writes back to the
    // channel.
-   _row = new ItemRow(file.Path, file.Size, channel.IsSelected(file), folder: file.Folder,
-    badge: file.IsInCloud ? () => L10n.String("large.badge.icloud") : null, tail: stack, tailWidth: SizeWidth, extra: extra);
+   _row = new ItemRow(file.Path, file.Size, channel.IsSelected(file), subtitle: file.Folder,
+    badge: file.IsInCloud ? () => L10n.String("large.badge.icloud") : null, trailing: stack, sizeWidth: SizeWidth, details: extra);
    _row.Changed += on => channel.SetSelected(file, on);
    _row.KeyDown += OnArrow;
    // The row is the tab stop, not this wrapper.
@@ -466,7 +466,7 @@ internal sealed class LargeResults : PainelView
   {
    var on = _channel.IsSelected(_file);
    _row.IsSelected = on;
-   _meter.Tint = on ? MeterTint.Accent : MeterTint.Quiet;
+   _meter.Tint = on ? MeterTint.Accent : MeterTint.Muted;
   }
 
   /// <summary>Up and Down move the focus to the neighbouring row.</summary>
@@ -502,9 +502,9 @@ internal sealed class LargeResults : PainelView
    _sort = sort;
    _title = title;
    _results = results;
-   _label = new MonoLabel(title, size: 11, tracking: 0.14).Silent();
+   _label = new MonoLabel(title, size: 11, trackingEm: 0.14).Silent();
    // The arrow marks the column being sorted; size turns it the other way.
-   _arrow = PainelIcons.Make(PainelIcon.Chevron, 10, 1.8);
+   _arrow = PainelIcons.Make(PainelIcon.ChevronDown, 10, 1.8);
    _arrow.RenderTransformOrigin = new Point(0.5, 0.5);
    // Size sorts the other way, so its arrow is turned to point the opposite direction.
    _arrow.RenderTransform = new RotateTransform { Angle = sort == LargeFileSort.Size ? 90 : -90 };

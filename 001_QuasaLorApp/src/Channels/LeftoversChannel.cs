@@ -1,11 +1,9 @@
 using QuasaLor.App.Shell;
-using QuasaLor.Core.Apps;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
 using QuasaLor.Platform.Apps;
-using QuasaLor.Platform.Cleaning;
 using QuasaLor.Platform.Files;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -42,7 +40,7 @@ sealed class LeftoversChannel : UserControl
     /// <summary>
     /// Done counts as busy until the user leaves the outcome screen through Finish.
     /// </summary>
-    public bool IsBusy => _phase.Phase is PainelPhase.Scanning or PainelPhase.ConfirmClean or PainelPhase.Cleaning or PainelPhase.Done;
+    public bool IsBusy => _phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Cleaning or PainelPhase.Success;
     public bool HasScanned { get; private set; }
 
     public IEnumerable<CleanupItem> AllItems => Groups.SelectMany(group => group.Items);
@@ -60,11 +58,11 @@ sealed class LeftoversChannel : UserControl
             emptyMessage: () => L10n.String("leftovers.empty.message"),
             new ModulePhaseActions(
                 Scan: StartScan,
-                BackToVitrine: () => _phase.Show(PainelPhase.Results),
-                Clean: Clean,
+                CancelConfirm: () => _phase.Show(PainelPhase.Results),
+                Confirm: Clean,
                 Done: Finish,
-                Cancel: () => _scan?.Cancel(),
-                Open: () => services.Open?.Invoke(Channel.Settings)),
+                Stop: () => _scan?.Cancel(),
+                EmptyTrash: () => services.Open?.Invoke(Channel.Trash)),
             _results)
         {
             ConfirmNote = () => L10n.String("leftovers.confirm.note"),
@@ -99,7 +97,7 @@ sealed class LeftoversChannel : UserControl
     {
         // A scan is refused while a scan, a confirmation or a cleaning is under way. A second scan
         // would replace _scan and the groups being shown.
-        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.ConfirmClean or PainelPhase.Cleaning)
+        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Cleaning)
             return;
         // Set here rather than in Loaded, so a scan started by hand also stops the automatic scan
         // on the first Loaded.
@@ -110,7 +108,7 @@ sealed class LeftoversChannel : UserControl
         {
             var steps = new[]
             {
-                new ScanStep("apps", L10n.String("apps.step.apps"), ScanStepState.Active),
+                new ScanStep("apps", L10n.String("apps.step.apps"), ScanStepState.Running),
                 new ScanStep("appdata", L10n.String("leftovers.step.library")),
             };
             var count = 0;
@@ -128,7 +126,7 @@ sealed class LeftoversChannel : UserControl
                     // Runs on the worker thread, so the step changes are queued to the UI thread.
                     // steps is a captured array that only the UI thread reads, and ReportProgress
                     // copies it, so each progress snapshot is taken whole.
-                    _ui.TryEnqueue(() => { steps[0] = steps[0] with { State = ScanStepState.Done }; steps[1] = steps[1] with { State = ScanStepState.Active }; ReportProgress(null); });
+                    _ui.TryEnqueue(() => { steps[0] = steps[0] with { State = ScanStepState.Done }; steps[1] = steps[1] with { State = ScanStepState.Running }; ReportProgress(null); });
                     // Cada pasta órfã encontrada avança o contador da etapa.
                     return new LeftoverScanner(PathGate.ForThisUser(), LeftoverRoots.ForThisUser()).FindOrphans(installed, folder => _ui.TryEnqueue(() =>
                     {
@@ -146,7 +144,7 @@ sealed class LeftoversChannel : UserControl
             {
                 // Cancelling goes back to the results only if the scan was started from them. From
                 // any other phase, such as Empty, Done or Idle, it goes to the Vitrine.
-                _phase.Show(previous == PainelPhase.Results ? PainelPhase.Results : PainelPhase.Vitrine);
+                _phase.Show(previous == PainelPhase.Results ? PainelPhase.Results : PainelPhase.Idle);
                 return;
             }
             finally { _scan = null; }
@@ -200,7 +198,7 @@ sealed class LeftoversChannel : UserControl
         if (!_services.Gate.Allows(LicenceAction.Clean, AskToClean)) return;
         _phase.Destination = _services.Destination;
         _phase.Summary = await CleanupFlow.Summary(Lines(), items, _services.Settings.Removal);
-        _phase.Show(PainelPhase.ConfirmClean);
+        _phase.Show(PainelPhase.Confirm);
     }
 
     private async void Clean()
@@ -238,7 +236,7 @@ sealed class LeftoversChannel : UserControl
         _results.Rebuild();
         _phase.Outcome = new CleanupOutcome(lines, report.Bytes, clock.Elapsed, _services.Destination,
             CleanupFlow.Failures(report), reading);
-        _phase.Show(PainelPhase.Done);
+        _phase.Show(PainelPhase.Success);
     }
 
     private void Finish()

@@ -1,12 +1,9 @@
-using QuasaLor.App.Channels;
 using QuasaLor.App.Shell;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Disk;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
-using QuasaLor.Painel.Tokens;
-using QuasaLor.Platform.Cleaning;
 using QuasaLor.Platform.Disk;
 using QuasaLor.Platform.Files;
 using Microsoft.UI;
@@ -15,11 +12,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System.Diagnostics;
 using System.IO;
-using QuasaLor.Platform.Apps;
-using QuasaLor.Core.Apps;
-using Windows.UI;
 using Microsoft.Windows.Storage.Pickers;
-using WinRT.Interop;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
 
@@ -32,7 +25,7 @@ sealed class LensChannel : UserControl
 	readonly ModulePhaseView _phase;
 	readonly LensResults _results;
 	readonly DispatcherQueue _ui = DispatcherQueue.GetForCurrentThread();
-	readonly string _home = SystemFacts.Root(KnownRoot.Home) ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+	readonly string _home = SystemFacts.Root(KnownRoot.UserProfile) ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 	readonly HashSet<string> _marked = new(StringComparer.OrdinalIgnoreCase);
 	CancellationTokenSource? _scan;
 	string? _scanRoot;
@@ -85,7 +78,7 @@ sealed class LensChannel : UserControl
 				Clean,
 				() => _phase.Show(PainelPhase.Results),
 				() => _scan?.Cancel(),
-				() => services.Open?.Invoke(Channel.Home),
+				() => services.Open?.Invoke(Channel.Trash),
 				null,
 				(() => L10n.String("lens.idle.chooseOther"), ChooseFolder)),
 			_results)
@@ -354,6 +347,6 @@ sealed class LensChannel : UserControl
 		Hovered = Cursor = null;
 		_results.FocusChanged(false);
 		_phase.Outcome = new CleanupOutcome(lines, report.Bytes, clock.Elapsed, _services.Destination, CleanupFlow.Failures(report), ledger);
-		_phase.Show(PainelPhase.Done);
+		_phase.Show(PainelPhase.Success);
 	}
 }

@@ -9,7 +9,6 @@ using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
-using Microsoft.UI.Input;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -20,7 +19,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.Foundation;
 using Windows.System;
-using WinRT;
 using Grid = Microsoft.UI.Xaml.Controls.Grid;
 using Panel = Microsoft.UI.Xaml.Controls.Panel;
 using Path = Microsoft.UI.Xaml.Shapes.Path;
@@ -51,28 +49,28 @@ internal sealed class LensResults : PainelView
     {
         _channel = channel;
         _map = new SunburstView(channel);
-        _up = new PainelButton(() => L10n.String("lens.up"), () => channel.GoUp(), icon: PainelIcon.ChevronLeft);
+        _up = new PainelButton(() => L10n.String("lens.up"), () => channel.GoUp(false), icon: PainelIcon.ArrowLeft);
 
         _folderLabel = new MonoLabel(FolderLabel, default, 11, 0.16, false, true, false);
         // Reads zero when nothing is in focus.
-        _folderSize = LedNumber.Bytes(() => channel.Focused?.Size ?? 0, 56, 22, color: () => P.Text, spokenName: () => L10n.String("lens.size"));
+        _folderSize = LedNumber.Bytes(() => channel.Focused?.Size ?? 0, 56, 22, color: () => P.Text, label: () => L10n.String("lens.size"));
 
         _rowScroller = new ScrollViewer { IsTabStop = false, HorizontalScrollMode = ScrollMode.Disabled, Content = _rows };
         AutomationProperties.SetName(_rows, L10n.String("lens.list"));
 
         _destination = new SegmentedPicker(() => L10n.String("lens.destination"),
             [
-                new SegmentOption(() => CleanupText.Title(CleanDestination.Recycle)),
+                new SegmentOption(() => CleanupText.Title(CleanDestination.Trash)),
                 new SegmentOption(() => CleanupText.Title(CleanDestination.Delete)),
             ],
-            services.Destination == RemovalMode.Recycle ? 0 : 1);
+            services.Settings.Removal == RemovalMode.Recycle ? 0 : 1);
         // Index 0 is the recycle bin and index 1 deletes, matching the order of the two options
         // above.
         _destination.SelectionChanged += index => services.SetRemoval(index == 0 ? RemovalMode.Recycle : RemovalMode.Delete);
         // Changes made elsewhere are shown in the picker as well, keeping both in step.
-        services.RemovalChanged += () => _destination.Show(services.Destination == RemovalMode.Recycle ? 0 : 1);
+        services.RemovalChanged += () => _destination.Show(services.Settings.Removal == RemovalMode.Recycle ? 0 : 1);
 
-        _remove = new PainelButton(RemoveTitle, channel.AskToClean, KeyKind.Accent, KeySize.Compact, fill: true)
+        _remove = new PainelButton(RemoveTitle, channel.AskToClean, KeyKind.Accent, KeySize.Regular)
         {
             Spoken = () => L10n.String("lens.remove") + ", " + new ByteDisplay(channel.MarkedBytes).Spoken,
             HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -90,7 +88,7 @@ internal sealed class LensResults : PainelView
 
         AddShortcut(VirtualKey.R, channel.StartScan);
         AddShortcut(VirtualKey.O, channel.ChooseFolder);
-        AddShortcut(VirtualKey.Up, () => channel.GoUp());
+        AddShortcut(VirtualKey.Up, () => channel.GoUp(true));
         // The Ctrl shortcuts work but no tooltip advertises them.
         KeyboardAcceleratorPlacementMode = KeyboardAcceleratorPlacementMode.Hidden;
     }
@@ -117,7 +115,7 @@ internal sealed class LensResults : PainelView
         StackPanel actions = new() { Orientation = Orientation.Horizontal, Spacing = 10, HorizontalAlignment = HorizontalAlignment.Right };
         actions.Children.Add(new PainelButton(() => L10n.String("lens.chooseOther"), _channel.ChooseFolder, icon: PainelIcon.Folder));
         actions.Children.Add(new PainelButton(() => DiskPicker.KeyTitle(_channel.DiskRoot), () => DiskPicker.Present(_channel.DiskRoot, _channel.ChooseDisk)) { Spoken = () => L10n.String("disks.picker.hint") });
-        actions.Children.Add(new PainelButton(() => L10n.Painel("phase.rescan"), _channel.StartScan, icon: PainelIcon.Refresh));
+        actions.Children.Add(new PainelButton(() => L10n.Painel("phase.rescan"), _channel.StartScan, icon: PainelIcon.Rescan));
 
         Grid mapPanel = new() { RowSpacing = 12 };
         foreach (GridLength height in new[] { GridLength.Auto, GridLength.Auto, new GridLength(1, GridUnitType.Star), GridLength.Auto })
@@ -194,7 +192,7 @@ internal sealed class LensResults : PainelView
         // when it is cut short.
         if (focused.Children.Count > MostRowsShown)
         {
-            _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", focused.Children.Count - MostRowsShown), size: 13, muted: true)
+            _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", focused.Children.Count - MostRowsShown), size: 13, tone: MonoTone.Muted)
             {
                 Margin = new Thickness(10, 6, 0, 10)
             });
@@ -217,7 +215,7 @@ internal sealed class LensResults : PainelView
         // Focus waits for a low-priority pass so the freshly built rows are in the tree before one
         // of them takes the keyboard; it returns to the row under the channel's cursor, else the
         // first row.
-        DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
+        DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, () =>
         {
             Row? cursor = _rows.Children.OfType<Row>().FirstOrDefault(row => row.Node == _channel.Cursor);
             (cursor ?? _rows.Children.OfType<Row>().FirstOrDefault())?.Focus(FocusState.Keyboard);
@@ -383,7 +381,7 @@ internal sealed class LensResults : PainelView
         /// Only a folder with children can be opened; an empty folder has nothing to show.
         /// </summary>
         private bool CanOpen => Node.IsDirectory && Node.Children.Count > 0;
-        private string Share => DiskNode.Share(Node.Size, _parentSize);
+        private string Share => DiskNode.Share(Node.Size, _parentSize, System.Globalization.CultureInfo.CurrentCulture);
 
         public bool IsHighlighted
         {
@@ -400,20 +398,20 @@ internal sealed class LensResults : PainelView
             }
         }
 
-        public Row(LensChannel channel, DiskNode node, DiskNode parent, double fraction) : base(canFocus: false)
+        public Row(LensChannel channel, DiskNode node, DiskNode parent, double fraction) : base(activates: false)
         {
             _channel = channel;
             Node = node;
             _parentSize = parent.Size;
             _title = channel.DisplayName(node);
-            _share = new PainelText(() => Share, size: 12, font: PainelFonts.Mono) { VerticalAlignment = VerticalAlignment.Center }; _share.Silent();
+            _share = new PainelText(() => Share, size: 12, family: PainelFonts.Mono) { VerticalAlignment = VerticalAlignment.Center }; _share.Silent();
             // Every row gets at least one of the 24 segments lit, so even a tiny item stays
             // visible next to the largest one.
-            _meter = new LedMeter(Math.Max(fraction, 1 / 24.0), 24, () => _title, tint: node.IsAggregate ? MeterTint.Muted : MeterTint.Accent, topK: 6, lit: 2, unlit: 2);
+            _meter = new LedMeter(Math.Max(fraction, 1 / 24.0), 24, () => _title, tint: node.IsAggregate ? MeterTint.Muted : MeterTint.Accent, thickness: 6, spacing: 2, cornerRadius: 2);
 
             // A row that cannot open keeps its key in the layout but hides and disables it, so
             // columns line up across rows.
-            _open = new OpenKey(() => channel.Open(node)) { VerticalAlignment = VerticalAlignment.Center, Opacity = CanOpen ? 1 : 0, IsEnabled = CanOpen };
+            _open = new OpenKey(() => channel.Open(node, false)) { VerticalAlignment = VerticalAlignment.Center, Opacity = CanOpen ? 1 : 0, IsEnabled = CanOpen };
 
             Grid text = new() { ColumnSpacing = 8 };
             text.ColumnDefinitions.Add(new ColumnDefinition());
@@ -463,7 +461,7 @@ internal sealed class LensResults : PainelView
             GotFocus += (_, _) => channel.SetCursor(node);
             PointerEntered += (_, _) => channel.SetHovered(node);
             PointerExited += (_, _) => channel.SetHovered(null);
-            DoubleTapped += (_, _) => channel.Open(node);
+            DoubleTapped += (_, _) => channel.Open(node, false);
             Refresh();
         }
 
@@ -533,7 +531,7 @@ internal sealed class LensResults : PainelView
             // Aggregate slots hide their check, and items the channel will not mark show it dimmed
             // at half opacity.
             _checkBox.Opacity = Node.IsAggregate ? 0 : _channel.CanMark(Node) ? 1 : 0.5;
-            _meter.Tint = IsHighlighted ? MeterTint.Highlight : Node.IsAggregate ? MeterTint.Muted : MeterTint.Accent;
+            _meter.Tint = IsHighlighted ? MeterTint.Accent : Node.IsAggregate ? MeterTint.Muted : MeterTint.Accent;
             _grid.Background = PainelBrushes.Brush(IsHighlighted ? P.Raised : Microsoft.UI.Colors.Transparent);
             _grid.CornerRadius = new CornerRadius(10);
             RefreshFocus(radius: 10);
@@ -571,7 +569,7 @@ internal sealed class LensResults : PainelView
             Select = () => _channel.SetCursor(Node),
         };
 
-        // The key that opens a folder: the door icon, turned a quarter.
+        // The key that opens a folder: the chevron, turned a quarter.
         private sealed class OpenKey : Pressable
         {
             private readonly Path _icon;
@@ -579,11 +577,11 @@ internal sealed class LensResults : PainelView
 
             public OpenKey(Action action) : base(true)
             {
-                _icon = PainelIcons.Make(PainelIcon.Door, 11, 1.8);
+                _icon = PainelIcons.Make(PainelIcon.ChevronDown, 11, 1.8);
                 _action = action;
                 IsTabStop = false;
                 _icon.RenderTransformOrigin = new Point(0.5, 0.5);
-                // Turned a quarter so the door icon points toward the folder's contents.
+                // Turned a quarter so the chevron points toward the folder's contents.
                 _icon.RenderTransform = new RotateTransform { Angle = -90 };
                 Content = new Border { Background = PainelBrushes.Brush(Microsoft.UI.Colors.Transparent), Child = _icon };
                 this.Decoration();

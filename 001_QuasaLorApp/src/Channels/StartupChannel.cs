@@ -9,8 +9,6 @@ using QuasaLor.Core.Startup;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
-using QuasaLor.Painel.Controls;
-using QuasaLor.Platform.Apps;
 using QuasaLor.Platform.Elevation;
 using QuasaLor.Platform.Startup;
 
@@ -66,10 +64,10 @@ internal sealed class StartupChannel : UserControl
     public async void Read()
     {
         // A read already in progress is not started twice; the phase itself is the guard.
-        if (_phase.Phase == PainelPhase.Progress) return;
+        if (_phase.Phase == PainelPhase.Scanning) return;
         _phase.Progress = new ScanProgress(
-            new[] { new ScanStep("read", L10n.String("startup.step.read"), ScanStepState.Active) }, 0);
-        _phase.Show(PainelPhase.Progress);
+            new[] { new ScanStep("read", L10n.String("startup.step.read"), ScanStepState.Running) }, 0);
+        _phase.Show(PainelPhase.Scanning);
         _services.Readings.Report(Channel.Startup, ChannelReading.Scanning);
 
         var inventory = new StartupInventory(_hives, _tasks);
@@ -164,18 +162,18 @@ internal sealed class StartupChannel : UserControl
         var mode = _services.Settings.Removal;
 
         var content = new StackPanel { Spacing = 14, MaxWidth = 720 };
-        content.Children.Add(new MonoLabel(() => L10n.String("startup.confirm.title"), letterSpacing: 0.16, bold: true));
+        content.Children.Add(new MonoLabel(() => L10n.String("startup.confirm.title"), trackingEm: 0.16, medium: true));
         content.Children.Add(new PainelText(() => string.Join(" · ", orphans.Select(item => item.Name)),
-            16, MonoTone.Primary, null, FontWeights.SemiBold));
+            16, MonoTone.Text, null, FontWeights.SemiBold));
         content.Children.Add(Explain("startup.confirm.disable.title", "startup.confirm.disable.body"));
         content.Children.Add(Explain("startup.confirm.remove.title",
-            mode == RemovalMode.RecycleBin ? "startup.confirm.remove.body.trash" : "startup.confirm.remove.body.delete"));
+            mode == RemovalMode.Recycle ? "startup.confirm.remove.body.trash" : "startup.confirm.remove.body.delete"));
 
         var admins = orphans.Count(item => item.NeedsAdmin);
         if (admins > 0)
         {
             content.Children.Add(new PainelText(() => L10n.String("startup.confirm.password %lld", admins),
-                13, MonoTone.Secondary));
+                13, MonoTone.Muted));
         }
 
         var cancel = new PainelButton(() => L10n.Painel("action.cancel"), layer.Close);
@@ -183,7 +181,7 @@ internal sealed class StartupChannel : UserControl
             () => { layer.Close(); TurnOff(orphans); })
         { IsEnabled = orphans.Any(item => item.IsOn && item.CanToggle) };
         var remove = new PainelButton(() => L10n.String("startup.confirm.remove %lld", orphans.Count),
-            () => { layer.Close(); Remove(orphans, mode); }, KeyKind.Destructive);
+            () => { layer.Close(); Remove(orphans, mode); }, KeyKind.Accent);
 
         var actions = new StackPanel
         {
@@ -214,8 +212,8 @@ internal sealed class StartupChannel : UserControl
         Spacing = 2,
         Children =
         {
-            new PainelText(() => L10n.String(title), 14, MonoTone.Primary, null, FontWeights.SemiBold),
-            new PainelText(() => L10n.String(body), 13, MonoTone.Secondary)
+            new PainelText(() => L10n.String(title), 14, MonoTone.Text, null, FontWeights.SemiBold),
+            new PainelText(() => L10n.String(body), 13, MonoTone.Muted)
         }
     };
 

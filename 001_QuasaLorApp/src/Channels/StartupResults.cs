@@ -40,14 +40,14 @@ internal sealed class StartupResults : PainelView
             L10n.String("startup.items %lld", channel.Items.Count)),
             72, 26, null, null, () => L10n.String("startup.count"));
         // Summary is the number of orphans, or none found.
-        _title = new PainelText(() => channel.Orphans.Any() ? L10n.String("startup.summary.orphans %lld", channel.Orphans.Count()) : L10n.String("startup.summary.title"), 16, MonoTone.Primary, null, FontWeights.SemiBold);
+        _title = new PainelText(() => channel.Orphans.Any() ? L10n.String("startup.summary.orphans %lld", channel.Orphans.Count()) : L10n.String("startup.summary.title"), 16, MonoTone.Text, null, FontWeights.SemiBold);
         // With no failure the text is empty and starts collapsed; ItemsMoved shows it only when a
         // failure exists.
-        _failure = new PainelText(() => channel.Failure ?? "", 13, MonoTone.Error) { Visibility = Visibility.Collapsed };
-        _stats = new PainelText(() => $"{L10n.String("startup.stat.on")} {channel.OnCount} · {L10n.String("startup.stat.off")} {channel.OffCount} · {L10n.String("startup.stat.orphans")} {channel.Orphans.Count()}", 12, MonoTone.Dim, PainelFonts.Mono, null, false);
+        _failure = new PainelText(() => channel.Failure ?? "", 13, MonoTone.Warn) { Visibility = Visibility.Collapsed };
+        _stats = new PainelText(() => $"{L10n.String("startup.stat.on")} {channel.OnCount} · {L10n.String("startup.stat.off")} {channel.OffCount} · {L10n.String("startup.stat.orphans")} {channel.Orphans.Count()}", 12, MonoTone.Muted, PainelFonts.Mono, null, false);
 
         // The label carries the orphan count, so it must be refreshed each time the items change.
-        _remove = new PainelButton(() => L10n.String("startup.remove.orphans %lld", channel.Orphans.Count()), channel.AskAboutOrphans, KeyKind.Primary, KeySize.Large, null, true)
+        _remove = new PainelButton(() => L10n.String("startup.remove.orphans %lld", channel.Orphans.Count()), channel.AskAboutOrphans, KeyKind.Accent, KeySize.Large, null, true)
         { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
 
         var layout = new Grid { RowSpacing = 14 };
@@ -88,14 +88,14 @@ internal sealed class StartupResults : PainelView
                 new ColumnDefinition(),
                 new ColumnDefinition { Width = GridLength.Auto }
             } };
-            var rescan = new PainelButton(() => L10n.Painel("phase.rescan"), _channel.Read, KeyKind.Plain, KeySize.Regular, PainelIcon.Sweep);
+            var rescan = new PainelButton(() => L10n.Painel("phase.rescan"), _channel.Read, KeyKind.Raised, KeySize.Regular, PainelIcon.Rescan);
             Grid.SetColumn(rescan, 1);
-            control.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Startup), MonoTone.Dim, fixedSize: 12, spacing: 0.16, false, true, false));
+            control.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Startup), MonoTone.Muted, 12, 0.16, false, true, false));
             control.Children.Add(rescan);
 
             var texts = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center };
             texts.Children.Add(_title);
-            texts.Children.Add(new PainelText(() => L10n.String("startup.summary.detail"), 13, MonoTone.Dim));
+            texts.Children.Add(new PainelText(() => L10n.String("startup.summary.detail"), 13, MonoTone.Muted));
             texts.Children.Add(_stats);
             texts.Children.Add(_failure);
 
@@ -140,7 +140,7 @@ internal sealed class StartupResults : PainelView
             Spoken = () => L10n.String("startup.loginItems.open") + ", " + L10n.String("startup.loginItems.note")
         };
         Grid.SetColumn(open, 1);
-        var note = new PainelText(() => L10n.String("startup.loginItems.note"), 13, MonoTone.Dim) { VerticalAlignment = VerticalAlignment.Center };
+        var note = new PainelText(() => L10n.String("startup.loginItems.note"), 13, MonoTone.Muted) { VerticalAlignment = VerticalAlignment.Center };
         layout.Children.Add(note);
         layout.Children.Add(open);
 
@@ -226,8 +226,8 @@ internal sealed class StartupResults : PainelView
                 _ => ("startup.section.services", "windows.startup.services.hint")
             };
             var words = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, Padding = new Thickness(8, 14, 8, 6) };
-            words.Children.Add(new MonoLabel(() => L10n.String(title), MonoTone.Dim, fixedSize: 11, spacing: 0.16, false, false, false).Silent());
-            words.Children.Add(new PainelText(() => L10n.String(hint), 12, MonoTone.Third, null, null, false).Silent());
+            words.Children.Add(new MonoLabel(() => L10n.String(title), MonoTone.Muted, 11, 0.16, false, false, false).Silent());
+            words.Children.Add(new PainelText(() => L10n.String(hint), 12, MonoTone.Faint, null, null, false).Silent());
             // As a level-2 heading, a screen reader can jump between sections.
             AutomationProperties.SetHeadingLevel(this, AutomationHeadingLevel.Level2);
             // Headings are not tab stops; focus moves only between rows.

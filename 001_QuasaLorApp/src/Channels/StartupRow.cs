@@ -40,7 +40,7 @@ internal sealed class StartupRow : Pressable
         _state = new MonoLabel(() => L10n.String(_item.IsOn ? "startup.state.on" : "startup.state.off"), MonoTone.Muted, 11, 0.1).Silent();
 
         // The name, the owner, the command, the cells: the switch is a LED.
-        PainelText name = new PainelText(() => item.Name, 14, MonoTone.Strong, null, FontWeights.SemiBold);
+        PainelText name = new PainelText(() => item.Name, 14, MonoTone.Text, null, FontWeights.SemiBold);
         name.Silent();
         PainelText owner = new PainelText(OwnerText, 12, MonoTone.Muted);
         owner.Silent();

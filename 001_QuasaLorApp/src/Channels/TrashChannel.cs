@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using QuasaLor.App.Shell;
-using QuasaLor.App.Windows;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
@@ -86,12 +85,12 @@ internal sealed class TrashChannel : UserControl
     {
         // A read already in flight, or a removal under way, wins; this call is dropped rather than
         // queued, so a Reactivated during emptying is lost until Empty's own Reread.
-        if (_isReading || _phase.Phase == PainelPhase.Removing) return;
+        if (_isReading || _phase.Phase == PainelPhase.Cleaning) return;
         _isReading = true;
         var steps = new[] { new ScanStep("trash", L10n.String("channel.trash.title"), ScanStepState.Running, 0, null) };
         // Once the results of an emptying are on screen, a read refreshes data behind them without
         // switching back to the scanning view.
-        if (showsProgress && _phase.Phase != PainelPhase.Done)
+        if (showsProgress && _phase.Phase != PainelPhase.Success)
         {
             _phase.Progress = new ScanProgress(steps, 0, null);
             _phase.Show(PainelPhase.Scanning);
@@ -127,7 +126,7 @@ internal sealed class TrashChannel : UserControl
             _results.Rebuild();
         _phase.FoundBytes = TotalBytes;
         // Done stays on screen until Finish; the fresh data only updates the figures behind it.
-        if (_phase.Phase == PainelPhase.Done) return;
+        if (_phase.Phase == PainelPhase.Success) return;
         var previous = _phase.Phase;
         _phase.Show(Items.Count > 0 ? PainelPhase.Results : PainelPhase.Idle);
         // A read that started from the scanning view does not announce, so a progress-showing
@@ -177,7 +176,7 @@ internal sealed class TrashChannel : UserControl
         progress.Start(items.Count);
         _phase.Summary = new CleanupSummary(Lines(items));
         _phase.Cleaning = progress;
-        _phase.Show(PainelPhase.Removing);
+        _phase.Show(PainelPhase.Cleaning);
 
         var clock = Stopwatch.StartNew();
         var backend = RemovalBackends.ForThisMachine();
@@ -193,7 +192,7 @@ internal sealed class TrashChannel : UserControl
             CleanDestination.Trash,
             [.. report.Left.Select(item => new RemovalFailure(item.OriginalPath, failure))],
             Ledger: _services.RecordBinEmptied(report.Removed));
-        _phase.Show(PainelPhase.Done);
+        _phase.Show(PainelPhase.Success);
         // What stayed is shown at once, before the confirming reread replaces it with a fresh
         // listing.
         Items = report.Left;

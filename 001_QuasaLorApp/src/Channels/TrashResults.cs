@@ -48,10 +48,10 @@ internal sealed class TrashResults : PainelView
         _channel = channel;
         _size = LedNumber.Bytes(() => channel.TotalBytes, 120, 40, null, null, () => L10n.String("trash.size"));
         _listHeader = new MonoLabel(() => L10n.String("trash.list.header %lld", channel.Items.Count),
-            size: 11, track: .16, sectionStyle: true);
+            size: 11, trackingEm: .16, heading: true);
         _key = new HoldToConfirmButton(() => L10n.String("trash.empty.key"),
             () => channel.Empty(), () => L10n.String("trash.empty.confirm.title"), ConfirmMessage,
-            KeySize.Large, hold: () => L10n.String("trash.empty.hold")) { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
+            KeySize.Large, caption: () => L10n.String("trash.empty.hold")) { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
         AutomationProperties.SetName(_key, L10n.String("trash.empty.action"));
 
         Grid infoSide = new() { RowSpacing = 14 };
@@ -106,9 +106,9 @@ internal sealed class TrashResults : PainelView
         Grid headline = new();
         headline.ColumnDefinitions.Add(new ColumnDefinition());
         headline.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        PainelButton rescan = new(() => L10n.Painel("phase.rescan"), _channel.Rescan, icon: PainelIcon.SweepClean);
+        PainelButton rescan = new(() => L10n.Painel("phase.rescan"), _channel.Rescan, icon: PainelIcon.Rescan);
         Grid.SetColumn(rescan, 1);
-        headline.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Trash), size: 12, track: .16, sectionStyle: true));
+        headline.Children.Add(new MonoLabel(() => ChannelInfo.Header(Channel.Trash), size: 12, trackingEm: .16, heading: true));
         headline.Children.Add(rescan);
         return new PanelCard(new StackPanel
         {
@@ -122,7 +122,7 @@ internal sealed class TrashResults : PainelView
         // Horizontal scrolling is off so long paths are trimmed in the middle instead of widening
         // the list.
         ScrollViewer scroll = new() { IsTabStop = false, HorizontalScrollMode = ScrollMode.Disabled, Content = _rows };
-        scroll.ScrollsWithKeyboard();
+        PainelFocus.ScrollsWithKeyboard(scroll);
         AutomationProperties.SetName(_rows, L10n.String("trash.list"));
         Grid rows = new() { RowSpacing = 8 };
         rows.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -137,13 +137,13 @@ internal sealed class TrashResults : PainelView
     private FrameworkElement BinsPanel() => new PanelCard(new StackPanel
     {
         Spacing = 12,
-        Children = { new MonoLabel(() => L10n.String("trash.bins"), size: 11, track: .16, sectionStyle: true), _bins },
+        Children = { new MonoLabel(() => L10n.String("trash.bins"), size: 11, trackingEm: .16, heading: true), _bins },
     }, padding: new Thickness(20));
 
     private FrameworkElement WarningPanel()
     {
         StackPanel heading = new() { Orientation = Orientation.Horizontal, Spacing = 10,
-            Children = { new AccentDot(), new MonoLabel(() => L10n.String("trash.warning.title"), tone: MonoTone.Warn, size: 11, track: .16) .Silent() },
+            Children = { new AccentDot(), new MonoLabel(() => L10n.String("trash.warning.title"), tone: MonoTone.Warn, size: 11, trackingEm: .16) .Silent() },
         };
         StackPanel body = new() { Spacing = 10, Children = { heading } };
         body.Children.Add(new PainelText(() => L10n.String("trash.warning.body"), 14) .Silent());
@@ -226,17 +226,17 @@ internal sealed class TrashResults : PainelView
         public ItemLine(RecycleBinItem item, double fraction) : base(false)
         {
             _item = item;
-            string name = Path.GetFileName(item.OriginalPath);
+            string name = System.IO.Path.GetFileName(item.OriginalPath);
             // A path ending in a separator yields an empty file name, so the full path is shown
             // instead of a blank row.
             _name.Text = name.Length > 0 ? name : item.OriginalPath;
             // Deletion day first, then the folder the file came from, so rows with the same name
             // can be told apart.
-            _detail.Text = When(item.DeletedAt) + " · " + Path.GetDirectoryName(item.OriginalPath);
+            _detail.Text = When(item.DeletedAt) + " · " + System.IO.Path.GetDirectoryName(item.OriginalPath);
             StackPanel text = new() { Spacing = 2, VerticalAlignment = VerticalAlignment.Center, Children = { _name, _detail } };
             // A sixteenth is the smallest bar shown, so even a tiny file lights at least one of
             // the sixteen segments.
-            _meter = new LedMeter(Math.Max(fraction, 1 / 16.0), 16, GetName, null, MeterTint.Danger);
+            _meter = new LedMeter(Math.Max(fraction, 1 / 16.0), 16, GetName, null, MeterTint.Accent);
             _meterBox = new ScaledWidth(_meter.Decoration(), 130);
             _sizeBox = new ScaledWidth(LedNumber.Bytes(() => item.Size, 20, 14, () => P.Text).Decoration(), 110);
             _grid.Fill(text, _meterBox, _sizeBox);
@@ -280,7 +280,7 @@ internal sealed class TrashResults : PainelView
             // this running when the pointer state changes.
             _grid.Background = PainelBrushes.Brush(Hovered ? P.Raised : Colors.Transparent);
             ToolTipService.SetToolTip(this, L10n.Painel("item.reveal"));
-            RefreshFocus();
+            RefreshFocus(8);
         }
 
         /// <summary>
@@ -318,9 +318,9 @@ internal sealed class TrashResults : PainelView
             line.ColumnDefinitions.Add(new ColumnDefinition());
             line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             // Drives holding nothing are shown faint and those holding bytes in the danger tone.
-            PainelText letter = new(() => title, 14, bytes > 0 ? MonoTone.Danger : MonoTone.Faint);
+            PainelText letter = new(() => title, 14, bytes > 0 ? MonoTone.Warn : MonoTone.Faint);
             letter.Silent();
-            PainelText figures = new(() => new ByteDisplay(bytes).Formatted, 13, bytes > 0 ? MonoTone.Danger : MonoTone.Faint, PainelFonts.Mono);
+            PainelText figures = new(() => new ByteDisplay(bytes).Formatted, 13, bytes > 0 ? MonoTone.Warn : MonoTone.Faint, PainelFonts.Mono);
             figures.Silent();
             Grid.SetColumn(figures, 1);
             line.Children.Add(letter);

@@ -1,5 +1,4 @@
 using QuasaLor.App.Shell;
-using QuasaLor.Core.Infrastructure;
 using QuasaLor.Core.Localization;
 using QuasaLor.Core.TuneUp;
 using QuasaLor.Painel;
@@ -69,9 +68,9 @@ sealed class TuneUpChannel : UserControl
         _summary = new StackPanel { Spacing = 6 };
         _list = new StackPanel { TabFocusNavigation = KeyboardNavigationMode.Once };
         _live = new StackPanel { Spacing = 8 };
-        _key = new PainelButton(KeyTitle, Primary, KeyKind.Key, KeySize.Key, null, true)
+        _key = new PainelButton(KeyTitle, Primary, KeyKind.Raised, KeySize.Regular, null, true)
         { HorizontalAlignment = HorizontalAlignment.Stretch };
-        _keyCaption = new PainelText(KeyCaption, 12, MonoTone.Secondary, null, null, true, true, false, false, 0);
+        _keyCaption = new PainelText(KeyCaption, 12, MonoTone.Muted, null, null, true, true, false, false, 0);
 
         var left = new Grid { RowSpacing = 14 };
         left.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -200,10 +199,10 @@ sealed class TuneUpChannel : UserControl
             // The helper's progress lines are heard on the UI thread as they arrive.
             var request = new ElevatedRequest(machine
                 .Select(task => new ElevatedTask(task.HelperAction))
-                .ToList(), line => _ui.TryEnqueue(() => Heard(line)));
+                .ToList());
             // A null result means nothing on the machine side ran; only then is the run marked
             // cancelled.
-            var result = await _services.ElevatedHelperFollowing()(request);
+            var result = await _services.ElevatedHelperFollowing()(request, line => _ui.TryEnqueue(() => Heard(line)));
             if (result is null)
             {
                 // Cancelled or the helper would not start: nothing ran, so the machine half simply did not happen.
@@ -327,15 +326,15 @@ sealed class TuneUpChannel : UserControl
         bool done = Phase == RunPhase.Done;
         _summary.Children.Add(new MonoLabel(
             () => done ? L10n.String("tuneUp.done.header", ChannelInfo.Header(Channel.TuneUp))
-                       : ChannelInfo.Header(Channel.TuneUp), MonoTone.Secondary, 12, 0.16, false, true, false));
+                       : ChannelInfo.Header(Channel.TuneUp), MonoTone.Muted, 12, 0.16, false, true, false));
         _summary.Children.Add(new PainelText(() => done ? Headline() : L10n.String("tuneUp.summary.title"),
-            20, MonoTone.Primary, null, FontWeights.SemiBold, true, false, false, false, 0));
+            20, MonoTone.Text, null, FontWeights.SemiBold, true, false, false, false, 0));
         bool anyFailed = _results.Values.Any(result => !result.Succeeded);
         _summary.Children.Add(new PainelText(
             () => L10n.String(done
                     ? (anyFailed ? "tuneUp.done.body.failed" : "tuneUp.done.body.ok")
                     : "tuneUp.summary.body"),
-            13, MonoTone.Secondary, null, null, true, false, false, false, 0));
+            13, MonoTone.Muted, null, null, true, false, false, false, 0));
     }
 
     void ShowList()
@@ -372,15 +371,15 @@ sealed class TuneUpChannel : UserControl
                   + L10n.String("tuneUp.result.failed");
         var words = new StackPanel { Spacing = 2 };
         words.Children.Add(new PainelText(() => L10n.String(task.Text + ".name"),
-            14, MonoTone.Primary, null, FontWeights.SemiBold, true, false, false, false, 0).Silent());
+            14, MonoTone.Text, null, FontWeights.SemiBold, true, false, false, false, 0).Silent());
         words.Children.Add(new PainelText(Outcome,
-            13, MonoTone.Secondary, null, null, true, false, false, false, 0).Silent());
+            13, MonoTone.Muted, null, null, true, false, false, false, 0).Silent());
         var row = new Grid { ColumnSpacing = 14, Padding = new(8, 10, 8, 10) };
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         row.ColumnDefinitions.Add(new ColumnDefinition());
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         var mark = new ScaledWidth(new MonoLabel(() => L10n.String(status),
-            finished?.Succeeded == true ? MonoTone.Good : MonoTone.Bad, 11, 0.16, false, false, false).Silent(), 70);
+            finished?.Succeeded == true ? MonoTone.Ok : MonoTone.Warn, 11, 0.16, false, false, false).Silent(), 70);
         Grid.SetColumn(words, 1);
         row.Children.Add(mark);
         row.Children.Add(words);
@@ -389,7 +388,7 @@ sealed class TuneUpChannel : UserControl
             // A failure offers the one thing it can mean here: try this key again, now. The run is already over,
             // so the button runs this key alone rather than the whole list again.
             var retry = new PainelButton(() => L10n.String("tuneUp.failure.retry"),
-                () => Run([task]), KeyKind.Action, KeySize.Action, null, false) { VerticalAlignment = VerticalAlignment.Center };
+                () => Run([task]), KeyKind.Raised, KeySize.Large, null, false) { VerticalAlignment = VerticalAlignment.Center };
             Grid.SetColumn(retry, 2);
             row.Children.Add(retry);
         }
@@ -408,18 +407,18 @@ sealed class TuneUpChannel : UserControl
             _live.Children.Add(new MonoLabel(() => L10n.String("tuneUp.password.status"), MonoTone.Accent,
                 11, 0.16, false, true, false));
             _live.Children.Add(new PainelText(() => L10n.String("tuneUp.password.title"),
-                16, MonoTone.Primary, null, FontWeights.SemiBold, true, false, false, false, 0));
+                16, MonoTone.Text, null, FontWeights.SemiBold, true, false, false, false, 0));
             _live.Children.Add(new PainelText(() => L10n.String("tuneUp.password.body"),
-                13, MonoTone.Secondary, null, null, true, false, false, false, 0));
+                13, MonoTone.Muted, null, null, true, false, false, false, 0));
             _live.Children.Add(new PainelText(() => L10n.String("tuneUp.password.privacy"),
-                13, MonoTone.Secondary, null, null, true, false, false, false, 0));
+                13, MonoTone.Muted, null, null, true, false, false, false, 0));
             return;
         }
         if (Phase == RunPhase.Done)
         {
             // The answer, plainly and not just at a glance: what ended, how many worked out, how long it took.
             int failed = _results.Values.Count(result => !result.Succeeded);
-            _live.Children.Add(new MonoLabel(() => L10n.String("tuneUp.done.status"), MonoTone.Good,
+            _live.Children.Add(new MonoLabel(() => L10n.String("tuneUp.done.status"), MonoTone.Ok,
                 11, 0.16, false, true, false));
             // Example: 4 asked, 3 results, 1 failure shows "2" of "4"; the unanswered task counts
             // against the total but not as a failure.
@@ -430,16 +429,16 @@ sealed class TuneUpChannel : UserControl
                 56, 18, null, null, () => L10n.String("tuneUp.done.cells")));
             _live.Children.Add(new PainelText(
                 () => L10n.String("tuneUp.done.duration") + ": " + CleanupText.Duration(_took),
-                13, MonoTone.Secondary, null, null, true, false, false, false, 0));
-            // Emptying the recycle bin is told about rather than hidden by a round number.
-            if (_results.ContainsKey(TuneUpTaskId.RecycleBin))
+                13, MonoTone.Muted, null, null, true, false, false, false, 0));
+            // The search index rebuilds after the run, which is told about rather than left to surprise.
+            if (_results.ContainsKey(TuneUpTaskId.Search))
                 _live.Children.Add(new PainelText(() => L10n.String("tuneUp.done.spotlight"),
-                    13, MonoTone.Secondary, null, null, true, false, false, false, 0));
+                    13, MonoTone.Muted, null, null, true, false, false, false, 0));
             // The cancelled note appears in the report only when some tasks did finish; a fully
             // cancelled run has already gone back to Idle.
             if (_cancelled)
                 _live.Children.Add(new PainelText(() => L10n.String("tuneUp.live.cancelled"),
-                    13, MonoTone.Bad, null, null, true, false, false, false, 0));
+                    13, MonoTone.Warn, null, null, true, false, false, false, 0));
             return;
         }
         bool running = Phase == RunPhase.Running;
@@ -447,11 +446,11 @@ sealed class TuneUpChannel : UserControl
         var asked = running
             ? TuneUpTasks.All.Where(task => _asked.Contains(task.Id)).ToList() : Selected.ToList();
         _live.Children.Add(new MonoLabel(() => L10n.String("tuneUp.live"),
-            MonoTone.Secondary, 11, 0.16, false, true, false));
+            MonoTone.Muted, 11, 0.16, false, true, false));
         _live.Children.Add(new PainelText(
             () => running ? L10n.String("tuneUp.live.running %lld %lld", Math.Min(_results.Count + 1, asked.Count), asked.Count)
                           : L10n.String("tuneUp.live.ready %lld", asked.Count),
-            14, MonoTone.Primary, null, FontWeights.SemiBold, true, false, false, false, 0));
+            14, MonoTone.Text, null, FontWeights.SemiBold, true, false, false, false, 0));
         foreach (var task in asked)
         {
             var finished = _results.GetValueOrDefault(task.Id);
@@ -459,7 +458,7 @@ sealed class TuneUpChannel : UserControl
                 ? (_running == task.Id ? "tuneUp.status.running" : "tuneUp.status.queued")
                 : finished.Succeeded ? "tuneUp.status.ok" : "tuneUp.status.failed";
             var mark = finished is not null
-                ? (finished.Succeeded ? MonoTone.Good : MonoTone.Bad)
+                ? (finished.Succeeded ? MonoTone.Ok : MonoTone.Warn)
                 : (_running == task.Id ? MonoTone.Accent : MonoTone.Faint);
             var line = new Grid { ColumnSpacing = 8 };
             line.ColumnDefinitions.Add(new ColumnDefinition());
@@ -467,7 +466,7 @@ sealed class TuneUpChannel : UserControl
             var status = new MonoLabel(() => L10n.String(state), mark, 10, 0.16, false, false, false).Silent();
             Grid.SetColumn(status, 1);
             line.Children.Add(new PainelText(() => L10n.String(task.Text + ".short"),
-                13, MonoTone.Primary, null, null, false, false, false, false, 0).Silent());
+                13, MonoTone.Text, null, null, false, false, false, false, 0).Silent());
             line.Children.Add(status);
             // The whole row is one item: the name announced once, then whether it is queued, running, done or
             // failed - not a fragment of this tile repeated for every child.

@@ -29,7 +29,7 @@ internal sealed class TuneUpRow : Pressable
     };
 
     public TuneUpRow(TuneUpChannel channel, TuneUpTask task, DateTime? lastRun)
-        : base(arrowNav: true)
+        : base(activates: true)
     {
         _channel = channel;
         _task = task;
@@ -38,12 +38,12 @@ internal sealed class TuneUpRow : Pressable
         var stack = new StackPanel { Spacing = 2 };
         stack.Children.Add(new PainelText(
             () => L10n.String(_task.Text + ".name"),
-            14, MonoTone.MonoStrong, fontWeight: Microsoft.UI.Text.FontWeights.SemiBold)
+            14, MonoTone.Text, weight: Microsoft.UI.Text.FontWeights.SemiBold)
             .Silent());
         stack.Children.Add(new PainelText(() => L10n.String(_task.Text + ".purpose"), 13).Silent());
         if (_last is not null)
             stack.Children.Add(new PainelText(() => L10n.String("tuneUp.row.lastRun", _last),
-                12, MonoTone.MonoMuted).Silent());
+                12, MonoTone.Muted).Silent());
 
         // A marca vai escalada com o resto: um brinquedo minúsculo ao lado de letra dupla.
         var cells = new System.Collections.Generic.List<FrameworkElement>
@@ -55,7 +55,7 @@ internal sealed class TuneUpRow : Pressable
             () => _task.NeedsAdmin ? L10n.String("tuneUp.row.password") : "").Silent(), 48));
         cells.Add(new ScaledWidth(new PainelText(
             () => Channels.TuneUpChannel.Estimate(_task.EstimateSeconds),
-            12, MonoTone.MonoMuted, fontFamily: PainelFonts.Mono, fontWeight: null, false).Silent(), 72));
+            12, MonoTone.Muted, family: PainelFonts.Mono, weight: null, false).Silent(), 72));
         var grid = new Grid { ColumnSpacing = 12 };
         for (var i = 0; i < cells.Count; i++)
         {
@@ -116,7 +116,7 @@ internal sealed class TuneUpRow : Pressable
             ? PainelView.P.Raised
             : Microsoft.UI.Colors.Transparent);
 
-        RefreshFocus(strokeCorner: 8);
+        RefreshFocus(8);
     }
 
     /// <summary>A linha numa fala: para que serve, quanto demora, o que custa e quando correu.</summary>

@@ -43,14 +43,14 @@ internal sealed class UpdatesResults : PainelView
         // D2 pads the count to two digits, so 3 shows as "03". The spoken text uses the unpadded
         // number.
         _behind = LedNumber.Parts(() => (channel.Pending.ToString("D2", CultureInfo.CurrentCulture), null, null, L10n.String("updates.apps %lld", channel.Pending)),
-            digitSize: 72, label: () => L10n.String("updates.outdated.label"));
+            size: 72, label: () => L10n.String("updates.outdated.label"));
 
         _winget = new PainelText(() => channel.Count(UpdateSource.Winget).ToString(CultureInfo.CurrentCulture),
-            size: 26, tone: MonoTone.On, face: PainelFonts.Doto);
+            size: 26, tone: MonoTone.Text, family: PainelFonts.Doto);
         _store = new PainelText(() => channel.Count(UpdateSource.Store).ToString(CultureInfo.CurrentCulture),
-            size: 26, tone: MonoTone.On, face: PainelFonts.Doto);
-        _checked = new MonoLabel(CheckedText, size: 11, letterSpacing: 0.16);
-        _ignored = new MonoLabel(() => L10n.String("updates.ignored %lld", channel.Ignored), tone: MonoTone.Accent, size: 11, letterSpacing: 0.16);
+            size: 26, tone: MonoTone.Text, family: PainelFonts.Doto);
+        _checked = new MonoLabel(CheckedText, size: 11, trackingEm: 0.16);
+        _ignored = new MonoLabel(() => L10n.String("updates.ignored %lld", channel.Ignored), tone: MonoTone.Accent, size: 11, trackingEm: 0.16);
 
         // Once mode makes the list a single tab stop; arrow keys in each Row move focus inside it.
         _rows = new StackPanel { TabFocusNavigation = KeyboardNavigationMode.Once };
@@ -62,7 +62,7 @@ internal sealed class UpdatesResults : PainelView
         _missing = Missing();
 
         _installAll = new PainelButton(InstallTitle, () => channel.AskToInstall(channel.Selected),
-            KeyKind.Primary, KeySize.Big, null, true)
+            KeyKind.Accent, KeySize.Large, null, true)
         { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
         AutomationProperties.SetHelpText(_installAll, L10n.String("updates.installAll.hint"));
 
@@ -119,11 +119,11 @@ internal sealed class UpdatesResults : PainelView
     {
         var left = new StackPanel { Spacing = 6 };
         left.Children.Add(new MonoLabel(() => ChannelInfo.Header(QuasaLor.Painel.Channel.Updates),
-            size: 12, letterSpacing: 0.16, bold: true));
+            size: 12, trackingEm: 0.16, medium: true));
 
         var lead = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 14 };
         lead.Children.Add(_behind);
-        var outdated = new PainelText(() => L10n.String("updates.outdated"), 18, MonoTone.On,
+        var outdated = new PainelText(() => L10n.String("updates.outdated"), 18, MonoTone.Text,
             PainelFonts.Doto, null, true, false, false, true).Silent();
         outdated.VerticalAlignment = VerticalAlignment.Bottom;
         outdated.Margin = new Thickness(0, 0, 0, 6);
@@ -138,7 +138,7 @@ internal sealed class UpdatesResults : PainelView
         _checked.HorizontalAlignment = HorizontalAlignment.Right;
         checkedBox.Children.Add(_checked);
         checkedBox.Children.Add(new PainelButton(() => L10n.String("updates.recheck"), _channel.StartScan,
-            kind: KeyKind.Default, size: KeySize.Small, icon: PainelIcon.Refresh)
+            kind: KeyKind.Raised, size: KeySize.Regular, icon: PainelIcon.Rescan)
         { HorizontalAlignment = HorizontalAlignment.Right });
 
         var layout = new Grid { ColumnSpacing = 34 };
@@ -156,7 +156,7 @@ internal sealed class UpdatesResults : PainelView
     private FrameworkElement Source(Func<string> title, PainelText count, UpdateSource source)
     {
         var stack = new StackPanel { Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
-        stack.Children.Add(new MonoLabel(title, size: 11, letterSpacing: 0.16).Silent());
+        stack.Children.Add(new MonoLabel(title, size: 11, trackingEm: 0.16).Silent());
         stack.Children.Add(count.Silent());
 
         // The source column is read aloud as one text item announcing its found count, while its
@@ -190,7 +190,7 @@ internal sealed class UpdatesResults : PainelView
 
     private FrameworkElement ListCard()
     {
-        MonoLabel Head(string key) => new(() => L10n.String(key), size: 11, letterSpacing: 0.14).Silent();
+        MonoLabel Head(string key) => new MonoLabel(() => L10n.String(key), size: 11, trackingEm: 0.14).Silent();
         // The empty 58-wide decoration in the header stands in for each row's check and icon cell,
         // keeping the header columns aligned over the rows.
         var header = Columns(
@@ -220,10 +220,10 @@ internal sealed class UpdatesResults : PainelView
     private static FrameworkElement UpToDate()
     {
         var stack = new StackPanel { Spacing = 8, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
-        stack.Children.Add(new PainelText(() => L10n.String("updates.upToDate.title"), 22, MonoTone.On,
+        stack.Children.Add(new PainelText(() => L10n.String("updates.upToDate.title"), 22, MonoTone.Text,
             null, FontWeights.SemiBold, true, true, true));
-        stack.Children.Add(new PainelText(() => L10n.String("updates.upToDate.message"), size: 14, tone: MonoTone.Dim,
-            center: true, wrap: true));
+        stack.Children.Add(new PainelText(() => L10n.String("updates.upToDate.message"), size: 14, tone: MonoTone.Muted,
+            centered: true, wraps: true));
         return stack;
     }
 
@@ -234,7 +234,7 @@ internal sealed class UpdatesResults : PainelView
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
         var restore = new PainelButton(() => L10n.String("updates.ignored.restore"),
-            _channel.RestoreIgnored, size: KeySize.Small);
+            _channel.RestoreIgnored, size: KeySize.Regular);
         Grid.SetColumn(restore, 1);
         _ignored.VerticalAlignment = VerticalAlignment.Center;
         grid.Children.Add(_ignored);
@@ -247,18 +247,18 @@ internal sealed class UpdatesResults : PainelView
         var stack = new StackPanel { Spacing = 12, HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center, MaxWidth = 520 };
         stack.Children.Add(new MonoLabel(() => ChannelInfo.Header(QuasaLor.Painel.Channel.Updates),
-            size: 12, letterSpacing: 0.16, bold: true) { HorizontalAlignment = HorizontalAlignment.Center });
-        stack.Children.Add(new PainelText(() => L10n.String("windows.updates.noWinget.title"), 22, MonoTone.On,
+            size: 12, trackingEm: 0.16, medium: true) { HorizontalAlignment = HorizontalAlignment.Center });
+        stack.Children.Add(new PainelText(() => L10n.String("windows.updates.noWinget.title"), 22, MonoTone.Text,
             null, FontWeights.SemiBold, true, true, true));
-        stack.Children.Add(new PainelText(() => L10n.String("windows.updates.noWinget.message"), size: 14, tone: MonoTone.Dim,
-            center: true, wrap: true));
+        stack.Children.Add(new PainelText(() => L10n.String("windows.updates.noWinget.message"), size: 14, tone: MonoTone.Muted,
+            centered: true, wraps: true));
 
         var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12,
             HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 6, 0, 0) };
         actions.Children.Add(new PainelButton(() => L10n.String("windows.updates.noWinget.install"),
-            UpdatesChannel.OpenWingetDownload, kind: KeyKind.Primary));
+            UpdatesChannel.OpenWingetDownload, kind: KeyKind.Accent));
         actions.Children.Add(new PainelButton(() => L10n.String("updates.recheck"), _channel.StartScan,
-            kind: KeyKind.Default, icon: PainelIcon.Refresh));
+            kind: KeyKind.Raised, icon: PainelIcon.Rescan));
         stack.Children.Add(actions);
 
         return new PanelCard(stack);
@@ -336,33 +336,33 @@ internal sealed class UpdatesResults : PainelView
 
         public AppUpdate Update { get; }
 
-        public Row(UpdatesChannel channel, AppUpdate update) : base(pressAccessible: true)
+        public Row(UpdatesChannel channel, AppUpdate update) : base(activates: true)
         {
             _channel = channel;
             Update = update;
-            _note = new PainelText(Note, size: 12, tone: MonoTone.Dim).Silent();
-            _working = new MonoLabel(WorkingText, tone: MonoTone.Error, size: 11, letterSpacing: 0.16).Silent();
+            _note = new PainelText(Note, size: 12, tone: MonoTone.Muted).Silent();
+            _working = new MonoLabel(WorkingText, tone: MonoTone.Warn, size: 11, trackingEm: 0.16).Silent();
             _key = new PainelButton(() => L10n.String(update.Source == UpdateSource.Store ? "updates.action.open" : "updates.action.install"),
-                Primary, kind: KeyKind.Default, size: KeySize.Small);
+                Primary, kind: KeyKind.Raised, size: KeySize.Regular);
             _ignore = new PainelButton(() => L10n.String("windows.updates.ignore"), () => channel.Ignore(update),
-                kind: KeyKind.Default, size: KeySize.Small)
+                kind: KeyKind.Raised, size: KeySize.Regular)
             {
                 Spoken = () => L10n.String("updates.menu.ignore")
             };
 
             var head = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10 };
             head.Children.Add(_check.Decoration());
-            var icon = new AppIcon(channel.IconApp(update), size: 28);
+            var icon = new AppIcon(channel.IconApp(update), side: 28);
             head.Children.Add(icon);
             _check.VerticalAlignment = VerticalAlignment.Center;
 
             var app = new StackPanel { Spacing = 2 };
-            app.Children.Add(new PainelText(() => update.Name, size: 14, tone: MonoTone.On,
-                bold: FontWeights.Medium).Silent());
+            app.Children.Add(new PainelText(() => update.Name, size: 14, tone: MonoTone.Text,
+                weight: FontWeights.Medium).Silent());
             app.Children.Add(_note);
             var version = new PainelText(() => $"{update.CurrentVersion} → {update.NewVersion}",
-                size: 12, tone: MonoTone.On, face: PainelFonts.Mono).Silent();
-            var source = new MonoLabel(() => UpdatesText.Source(update.Source), size: 11, letterSpacing: 0.16).Silent();
+                size: 12, tone: MonoTone.Text, family: PainelFonts.Mono).Silent();
+            var source = new MonoLabel(() => UpdatesText.Source(update.Source), size: 11, trackingEm: 0.16).Silent();
 
             _keys.Children.Add(_key);
             _keys.Children.Add(_ignore);
@@ -420,7 +420,8 @@ internal sealed class UpdatesResults : PainelView
             UpdatesChannel.RowState.Working { Stage: UpdateStage.Downloading } => L10n.String("updates.stage.downloading"),
             UpdatesChannel.RowState.Working { Stage: UpdateStage.Queued } => L10n.String("windows.updates.stage.queued"),
             UpdatesChannel.RowState.Working => L10n.String("updates.stage.installing"),
-            UpdatesChannel.RowState.Ended { Result: UpdateResult.Installed } => L10n.String("updates.row.installed"),
+            UpdatesChannel.RowState.Ended { Result: UpdateResult.Updated } => L10n.String("updates.row.installed"),
+            UpdatesChannel.RowState.Ended { Result: UpdateResult.Restart } => L10n.String("windows.updates.row.restart"),
             UpdatesChannel.RowState.Ended { Result: UpdateResult.Rehearsal } => L10n.String("windows.updates.row.rehearsal"),
             _ => ""
         };
@@ -432,17 +433,19 @@ internal sealed class UpdatesResults : PainelView
             var working = WorkingText();
             _check.IsOn = _channel.IsSelected(Update);
             _check.Opacity = selectable ? 1 : .35;
-            _working.Refresh();
+            // A finished update, restart or not, reads in the success tone; a stage under way keeps its own.
+            _working.Tone = state is UpdatesChannel.RowState.Ended { Result: UpdateResult.Updated or UpdateResult.Restart }
+                ? MonoTone.Ok : MonoTone.Warn;
             _note.Refresh();
-            // Only an ended state whose result is neither Installed nor Rehearsal colours the note
+            // Only an ended state whose result is none of Updated, Restart and Rehearsal colours the note
             // as an error. Every other state, including Working, keeps it dim.
             _note.Tone = state is UpdatesChannel.RowState.Ended
-            { Result: not (UpdateResult.Installed or UpdateResult.Rehearsal) }
-                ? MonoTone.Error
-                : MonoTone.Dim;
+            { Result: not (UpdateResult.Updated or UpdateResult.Restart or UpdateResult.Rehearsal) }
+                ? MonoTone.Warn
+                : MonoTone.Muted;
 
             // A non-empty working text means the row is downloading, queued, installing, or has
-            // just ended as installed or rehearsal. While it shows, the action buttons are hidden,
+            // just ended as updated, needing a restart, or rehearsed. While it shows, the action buttons are hidden,
             // so the status and the buttons never appear together in the same cell.
             _working.Visibility = working.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
             _keys.Visibility = working.Length > 0 ? Visibility.Collapsed : Visibility.Visible;

@@ -1,6 +1,4 @@
 using QuasaLor.App.Channels;
-using QuasaLor.App.Chores;
-using QuasaLor.Core.Apps;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
 using QuasaLor.Core.Schedule;
@@ -86,7 +84,7 @@ internal sealed class BackgroundChores(
             AppNotices.Post(
                 L10n.String("schedule.notify.title %@", new ByteDisplay(found).Formatted),
                 L10n.String("schedule.notify.body"),
-                Channel.Sweep);
+                Channel.Junk);
         }
     }
 
@@ -111,7 +109,7 @@ internal sealed class BackgroundChores(
             AppNotices.Post(
                 L10n.String("menubar.notify.title %lld", check.Updates.Count),
                 L10n.String("menubar.notify.body"),
-                Channel.Outdated);
+                Channel.Updates);
         }
     }
 }

@@ -3,8 +3,6 @@ using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using static QuasaLor.Painel.Components.PhaseTone;
-using static QuasaLor.Painel.Components.MonoTone;
 
 namespace QuasaLor.App.Shell;
 
@@ -18,7 +16,7 @@ internal sealed class ChannelPlaceholder : PainelView
     public ChannelPlaceholder(Channel channel)
     {
         var column = new StackPanel { Spacing = 18 };
-        column.Children.Add(new PhaseHeader(() => ChannelInfo.Header(channel), info));
+        column.Children.Add(new PhaseHeader(() => ChannelInfo.Header(channel), PhaseTone.Muted));
         column.Children.Add(new MonoLabel(() => L10n.String("windows.channel.notYet")));
 
         Content = new PanelCard(column) { VerticalAlignment = VerticalAlignment.Stretch };

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
-using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
 
 namespace QuasaLor.App.Shell;

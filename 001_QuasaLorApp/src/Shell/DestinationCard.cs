@@ -29,10 +29,52 @@ internal sealed class DestinationCard : Pressable
     /// A card is chosen when both the service destination and this card's mode are Trash, or when
     /// neither is, so every non-Trash mode pairs with every non-Trash destination.
     /// </summary>
-    private bool Chosen => (_services.Destination == CleanDestination.Trash) == (_mode == RemovalMode.Trash);
+    private bool Chosen => (_services.Destination == CleanDestination.Trash) == (_mode == RemovalMode.Recycle);
 
-    private string NameKey => _mode == RemovalMode.Trash ? "onboarding.preferences.trash" : "onboarding.preferences.delete";
+    private string NameKey => _mode == RemovalMode.Recycle ? "onboarding.preferences.trash" : "onboarding.preferences.delete";
     private string DetailKey => NameKey + ".detail";
+
+    public DestinationCard(RemovalMode mode, AppServices services)
+        : base(activates: true)
+    {
+        _mode = mode;
+        _services = services;
+        // The light sits in the top-right corner, so the name keeps clear of it.
+        _name = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 24, 0) };
+        _led = new Ellipse { HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top };
+        _glow = new GlowLayer(_led) { HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top };
+        _detail = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        // Only the trash is recommended: what it takes can still be put back. The peer already says
+        // so in the card's name, so the label itself stays silent.
+        _recommended = mode == RemovalMode.Recycle
+            ? new MonoLabel(() => L10n.String("onboarding.preferences.recommended"), MonoTone.Accent, 10, 0.16).Silent()
+            : null;
+
+        var head = new Grid { Children = { _name.Decoration(), _glow.Decoration(), _led.Decoration() } };
+        var copy = new StackPanel { Spacing = 8, VerticalAlignment = VerticalAlignment.Bottom };
+        if (_recommended is not null)
+        {
+            copy.Children.Add(_recommended);
+        }
+        copy.Children.Add(_detail.Decoration());
+
+        // The second row takes the rest of the height, so the detail sits at the bottom of a card
+        // stretched beside the other one.
+        var column = new Grid { RowSpacing = 12 };
+        column.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        column.RowDefinitions.Add(new RowDefinition());
+        Grid.SetRow(copy, 1);
+        column.Children.Add(head);
+        column.Children.Add(copy);
+        _border = new Border { CornerRadius = new CornerRadius(16), Child = column };
+        Content = _border;
+
+        // Choosing either card changes what both show, so each follows the choice while it is on
+        // screen.
+        Loaded += (_, _) => services.RemovalChanged += Refresh;
+        Unloaded += (_, _) => services.RemovalChanged -= Refresh;
+        Refresh();
+    }
 
     protected override void Activate()
     {

@@ -1,10 +1,13 @@
 using QuasaLor.App.Channels;
-using QuasaLor.App.Components;
 using QuasaLor.Core.Licensing;
 using QuasaLor.Core.Localization;
+using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Automation.Peers;
+using Microsoft.UI.Xaml.Controls;
 
 namespace QuasaLor.App.Shell;
 
@@ -28,8 +31,8 @@ sealed class EndOfTrialPaywall : PainelView
         _surface.Children.Add(top);
 
         StackPanel panel = new() { Spacing = 22 };
-        panel.Children.Add(new MonoLabel(() => L10n.String("paywall.trialOver %lld", 7), MonoTone.Ink, 12, 0.16, all: true));
-        panel.Children.Add(LedMeter.Trial(0, 7, MeterTint.Max, cell: 16, gap: 6));
+        panel.Children.Add(new MonoLabel(() => L10n.String("paywall.trialOver %lld", 7), MonoTone.Text, 12, 0.16));
+        panel.Children.Add(LedMeter.Trial(0, 7, MeterTint.Accent, thickness: 16, spacing: 6));
         panel.Children.Add(new Headline(["paywall.end.headline1", "paywall.end.headline2", "paywall.end.headline3"], 54, () => P.Text, AutomationHeadingLevel.Level1));
 
         // The recap shows only when some space has been freed; at zero the screen offers free
@@ -37,23 +40,23 @@ sealed class EndOfTrialPaywall : PainelView
         long freed = services.Ledger.Total;
         if (freed > 0)
         {
-            panel.Children.Add(new MonoLabel(() => L10n.String("paywall.end.recap %lld", 7), MonoTone.Accent, 11, 0.16, all: true));
+            panel.Children.Add(new MonoLabel(() => L10n.String("paywall.end.recap %lld", 7), MonoTone.Accent, 11, 0.16));
             StackPanel recap = new() { Spacing = 6 };
             recap.Children.Add(LedNumber.Bytes(() => freed, 28, null, null, null, () => L10n.String("paywall.end.recap.freed")));
             // Silent, presumably because the freed-bytes number already carries this text as its
             // spoken label, so a screen reader hears it once.
-            recap.Children.Add(new PainelText(() => L10n.String("paywall.end.recap.freed")).Silent());
+            recap.Children.Add(new PainelText(() => L10n.String("paywall.end.recap.freed"), 13).Silent());
             panel.Children.Add(recap);
         }
         else
         {
-            panel.Children.Add(new PainelText(() => L10n.String("paywall.end.scanFree")));
+            panel.Children.Add(new PainelText(() => L10n.String("paywall.end.scanFree"), 14));
         }
 
         StackPanel offer = new() { Spacing = 16 };
         Grid head = new() { ColumnDefinitions = { new ColumnDefinition(), new ColumnDefinition { Width = GridLength.Auto } }, ColumnSpacing = 12 };
-        head.Children.Add(new MonoLabel(() => L10n.String("paywall.end.licenseHeader"), MonoTone.Accent, 12, 0.16, all: true));
-        LicencePrice price = new(() => services.Settings.PriceCurrency, titleSize: 92, symbol: 30);
+        head.Children.Add(new MonoLabel(() => L10n.String("paywall.end.licenseHeader"), MonoTone.Accent, 12, 0.16));
+        LicencePrice price = new(() => services.Settings.PriceCurrency, size: 92, symbolSize: 30);
         // Declared before the currency picker so its callback can refresh the button; the
         // null-conditional call covers a currency change before the button is assigned.
         PainelButton unlock = null!;
@@ -78,7 +81,7 @@ sealed class EndOfTrialPaywall : PainelView
             Grid row = new() { ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Auto }, new ColumnDefinition() }, ColumnSpacing = 8 };
             // The bullet is decorative and kept silent so only the perk text is read.
             row.Children.Add(new PainelText(() => "●", 13, MonoTone.Faint, PainelFonts.Mono).Silent());
-            PainelText p = new(() => L10n.String(perk), 13, MonoTone.Soft);
+            PainelText p = new(() => L10n.String(perk), 13, MonoTone.Muted);
             Grid.SetColumn(p, 1);
             row.Children.Add(p);
             offer.Children.Add(row);
@@ -89,7 +92,7 @@ sealed class EndOfTrialPaywall : PainelView
         unlock = new PainelButton(
             () => L10n.String("paywall.end.unlock %@", LicenceText.Price(services.Settings.PriceCurrency)),
             () => { LicenceText.OpenBuyPage(services.Licence, services.Settings.PriceCurrency); activate(); },
-            KeyKind.Primary, KeySize.Grand, enabled: true)
+            KeyKind.Accent, KeySize.Large)
         { HorizontalAlignment = HorizontalAlignment.Stretch, Spoken = () => L10n.String("paywall.end.unlock %@", LicenceText.SpokenPrice(services.Settings.PriceCurrency)) };
         AutomationProperties.SetHelpText(unlock, L10n.String("paywall.buy.hint"));
         // The buy button is exposed as the first focus target.
@@ -99,7 +102,7 @@ sealed class EndOfTrialPaywall : PainelView
         Grid payment = new() { ColumnDefinitions = { new ColumnDefinition(), new ColumnDefinition { Width = GridLength.Auto } }, ColumnSpacing = 12 };
         // Payment copy follows the chosen currency: BRL has its own text and every other currency
         // uses the USD text.
-        PainelText method = new(() => L10n.String(services.Settings.PriceCurrency == PriceCurrency.BRL ? "paywall.payment.brl" : "paywall.payment.usd"), 12, MonoTone.Muted) { VerticalAlignment = VerticalAlignment.Center };
+        PainelText method = new(() => L10n.String(services.Settings.PriceCurrency == PriceCurrency.Brl ? "paywall.payment.brl" : "paywall.payment.usd"), 12, MonoTone.Muted) { VerticalAlignment = VerticalAlignment.Center };
         payment.Children.Add(method);
         PainelButton keepScanning = new(() => L10n.String("paywall.end.keepScanning"), close);
         Grid.SetColumn(keepScanning, 1);

@@ -3,6 +3,9 @@ namespace QuasaLor.App.Shell;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Shapes;
 
 /// <summary>
 /// A display heading in the dot-matrix face, one uppercase line per key. A line

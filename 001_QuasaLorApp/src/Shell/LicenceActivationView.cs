@@ -1,5 +1,4 @@
 using QuasaLor.App.Channels;
-using QuasaLor.Core.Licensing;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
@@ -60,10 +59,9 @@ internal sealed class LicenceActivationView : PainelView
         bar.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         bar.Children.Add(new MonoLabel(
             () => L10n.String("license.topBar"),
-            MonoTone.Dim,
+            MonoTone.Muted,
             size: 12,
-            letterSpacing: 0.2,
-            uppercase: true)
+            trackingEm: 0.2)
         {
             VerticalAlignment = VerticalAlignment.Center,
         });
@@ -71,7 +69,7 @@ internal sealed class LicenceActivationView : PainelView
             () => L10n.String("license.close"),
             close,
             KeyKind.Accent,
-            KeySize.Small,
+            KeySize.Regular,
             null,
             false);
         Grid.SetColumn(dismiss, 1);
@@ -82,15 +80,14 @@ internal sealed class LicenceActivationView : PainelView
 
         left.Children.Add(new MonoLabel(
             () => L10n.String("license.activate.eyebrow"),
-            MonoTone.Dim,
+            MonoTone.Muted,
             size: 12,
-            letterSpacing: 0.16,
-            uppercase: true));
+            trackingEm: 0.16));
         left.Children.Add(new PainelText(
             () => L10n.String("license.activate.headline"),
             30,
-            MonoTone.Body,
-            fontWeight: FontWeights.SemiBold));
+            MonoTone.Text,
+            weight: FontWeights.SemiBold));
 
         left.Children.Add(_field);
         left.Children.Add(_error);
@@ -98,7 +95,7 @@ internal sealed class LicenceActivationView : PainelView
         _activate = new PainelButton(
             () => L10n.String(services.Licence.IsWorking ? "license.activating" : "license.activate"),
             Activate,
-            KeyKind.Primary,
+            KeyKind.Accent,
             KeySize.Regular,
             null,
             true)
@@ -121,7 +118,7 @@ internal sealed class LicenceActivationView : PainelView
                 () => L10n.String("license.buy"),
                 () => LicenceText.OpenBuyPage(services.Licence, services.Settings.PriceCurrency),
                 KeyKind.Accent,
-                KeySize.Small,
+                KeySize.Regular,
                 null,
                 false)
             {
@@ -235,7 +232,7 @@ internal sealed class LicenceActivationView : PainelView
         PainelA11y.Announce(
             this,
             L10n.String("license.activated.announce"),
-            assertive: false);
+            highPriority: false);
 
         // Disabled explicitly as well, because Changed only fires on edits and the button would
         // otherwise stay lit after success.
@@ -256,10 +253,9 @@ internal sealed class LicenceActivationView : PainelView
 
         panel.Children.Add(new MonoLabel(
             () => L10n.String(active ? "license.done.status" : "license.pending.status"),
-            active ? MonoTone.Bright : MonoTone.Dim,
+            active ? MonoTone.Text : MonoTone.Muted,
             size: 12,
-            letterSpacing: 0.16,
-            uppercase: true));
+            trackingEm: 0.16));
 
         panel.Children.Add(active
             ? new Headline(
@@ -282,7 +278,7 @@ internal sealed class LicenceActivationView : PainelView
         panel.Children.Add(new PainelText(
             () => L10n.String(active ? "license.done.body" : "license.pending.body"),
             16,
-            active ? MonoTone.Body : MonoTone.Dim));
+            active ? MonoTone.Text : MonoTone.Muted));
 
         // What activation actually changed, one per channel. An unlit
         // channel stays in shape so the grid never reflows.
@@ -295,7 +291,7 @@ internal sealed class LicenceActivationView : PainelView
             var go = new PainelButton(
                 () => L10n.String("license.done.go"),
                 _close,
-                KeyKind.Primary,
+                KeyKind.Accent,
                 KeySize.Regular,
                 null,
                 true) { HorizontalAlignment = HorizontalAlignment.Stretch };
@@ -339,16 +335,15 @@ internal sealed class ChannelLights : ContentControl
             // SpokenRow rather than every cell.
             cell.Children.Add(new MonoLabel(
                     () => ChannelInfo.Number(channel) + " " + ChannelInfo.ShortLabel(channel),
-                    lit ? MonoTone.Body : MonoTone.Muted,
+                    lit ? MonoTone.Text : MonoTone.Muted,
                     size: 10,
-                    letterSpacing: 0,
-                    uppercase: false)
+                    trackingEm: 0)
                 .Silent());
 
             var dot = new PainelText(
                     () => "●",
                     10,
-                    lit ? MonoTone.Bright : MonoTone.Muted,
+                    lit ? MonoTone.Text : MonoTone.Muted,
                     PainelFonts.Mono)
                 .Silent();
             Grid.SetColumn(dot, 1);

@@ -1,9 +1,7 @@
-using QuasaLor.App.Channels;
 using QuasaLor.Core.Licensing;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
-using QuasaLor.Painel.Components;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
@@ -111,7 +109,7 @@ internal sealed class LicenceKeyField : PainelView {
 /// <summary>The inline line carrying the last activation failure, announced as it appears.</summary>
 internal sealed class LicenceErrorLine : PainelView {
 	readonly TextBlock _text = new() { TextWrapping = TextWrapping.Wrap };
-	readonly Microsoft.UI.Xaml.Shapes.Path _mark = PainelIcons.Make(PainelIcon.Info, 14, 1.8);
+	readonly Microsoft.UI.Xaml.Shapes.Path _mark = PainelIcons.Make(PainelIcon.Warning, 14, 1.8);
 
 	public LicenceErrorLine() {
 		var row = new Grid { ColumnSpacing = 8 };

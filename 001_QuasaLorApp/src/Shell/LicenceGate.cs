@@ -2,9 +2,6 @@ using QuasaLor.Core.Licensing;
 
 namespace QuasaLor.App.Shell;
 
-/// What names the action behind the gate.
-internal enum LicenceAction { Clean, Uninstall, Update }
-
 /// The gate in front of an action that takes something away.
 /// `Present` is what shows the paywall and runs the action
 /// afterwards.
@@ -23,7 +20,7 @@ internal sealed class LicenceGate(LicenceController licence)
         var entitlement = licence.Entitlement;
         // Any entitlement kind except Blocked lets the action run immediately. Resume is then not
         // called, because the caller goes ahead on its own.
-        if (entitlement.Kind != EntitlementKind.Blocked) return true;
+        if (entitlement.Kind != EntitlementKind.ReadOnly) return true;
 
         var reason = action switch
         {

@@ -124,7 +124,7 @@ internal sealed class LicenceScreens(PainelRoot root, AppServices services)
             // Resume is cleared before the entitlement test, so a blocked answer drops the action
             // instead of keeping it for a later close.
             _resume = null;
-            if (Licence.Entitlement.Kind != EntitlementKind.Blocked)
+            if (Licence.Entitlement.Kind != EntitlementKind.ReadOnly)
                 resume();
         }
 

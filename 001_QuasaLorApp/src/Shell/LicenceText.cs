@@ -9,17 +9,17 @@ namespace QuasaLor.App.Shell;
 /// already exists everywhere else (GA-022) rather than from the
 /// server's own paragraph: a sentence named nowhere in `L10n` is
 /// a sentence nobody signed. The server's message still wins for
-/// a bad answer, where it is the more specific one.
+/// a refusal, where it is the more specific one.
 internal static class LicenceText
 {
     /// <summary>
     /// Failures the switch does not list fall back to the generic bad-answer wording. The server's
-    /// own message is used only for BadAnswer.
+    /// own message is used only for Refused.
     /// </summary>
     public static string Failure(LicenceOutcome outcome) =>
         outcome.Failure switch
         {
-            LicenceFailure.BadAnswer => outcome.ServerMessage ?? L10n.String("license.error.badAnswer"),
+            LicenceFailure.Refused => outcome.ServerMessage ?? L10n.String("license.error.badAnswer"),
             LicenceFailure.KeyShape => L10n.String("license.error.keyShape"),
             LicenceFailure.Busy => L10n.String("license.error.busy"),
             LicenceFailure.NotActivated => L10n.String("license.error.notActivated"),

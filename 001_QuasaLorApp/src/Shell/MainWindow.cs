@@ -105,7 +105,7 @@ internal sealed class MainWindow : Window
 			services.WindowReactivated();
 		};
 
-		_chrome = new WindowChrome(this, view.Band, taskbar: true);
+		_chrome = new WindowChrome(this, view.Band, hasMinimum: true);
 		_chrome.Center(1280, 800);
 
 		// Closing the window is never let through: it either goes to the tray or
@@ -221,7 +221,7 @@ internal sealed class MainWindow : Window
 		Channel.Junk => services.Junk,
 		Channel.Lens => services.Lens,
 		Channel.Large => services.Large,
-		Channel.Upgrade => new AppsChannel(services),
+		Channel.Apps => new AppsChannel(services),
 		Channel.Leftovers => services.Leftovers,
 		Channel.Trash => services.Trash,
 		Channel.Updates => new UpdatesChannel(services),

@@ -2,6 +2,9 @@ namespace QuasaLor.App.Shell;
 
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Shapes;
 
 /// <summary>
 /// A page indicator: one pill per step (the active one elongated in the

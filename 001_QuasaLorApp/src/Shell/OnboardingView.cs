@@ -251,11 +251,11 @@ internal sealed class OnboardingView : PainelView
         return grid;
     }
 
-    private PainelButton BackKey() => new(() => L10n.String("onboarding.back"), Back, KeyKind.Secondary, KeySize.Passive, null, false);
+    private PainelButton BackKey() => new(() => L10n.String("onboarding.back"), Back, KeyKind.Raised, KeySize.Regular, null, false);
 
-    private PainelButton ContinueKey() => new(() => L10n.String("onboarding.continue"), Next, KeyKind.Primary, KeySize.Passive, null, true);
+    private PainelButton ContinueKey() => new(() => L10n.String("onboarding.continue"), Next, KeyKind.Accent, KeySize.Regular, null, true);
 
-    private static PainelText Body(string key, double size = 15, MonoTone tone = MonoTone.Lo) =>
+    private static PainelText Body(string key, double size = 15, MonoTone tone = MonoTone.Muted) =>
         new(() => L10n.String(key), size, tone, null, null, true, false, false, false, 0);
 
     // --- os seis passos ------------------------------------------------------------------------
@@ -268,14 +268,14 @@ internal sealed class OnboardingView : PainelView
         var content = new StackPanel { Spacing = 26, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center, Padding = new(0, 12, 0, 12) };
         content.Children.Add(logoBox);
         var lockup = new StackPanel { Spacing = 10 };
-        var wordmark = new PainelText(() => "QuasaLor", 88, MonoTone.Snow, PainelFonts.Doto, FontWeights.Black, false, true, true, true, 0.04);
+        var wordmark = new PainelText(() => "QuasaLor", 88, MonoTone.Text, PainelFonts.Doto, FontWeights.Black, false, true, true, true, 0.04);
         lockup.Children.Add(new Viewbox { Child = wordmark, StretchDirection = StretchDirection.DownOnly });
-        lockup.Children.Add(new MonoLabel(() => L10n.String("onboarding.power.tagline"), MonoTone.Lo, 13, 0.3, false, false, true) { HorizontalAlignment = HorizontalAlignment.Center });
+        lockup.Children.Add(new MonoLabel(() => L10n.String("onboarding.power.tagline"), MonoTone.Muted, 13, 0.3, false, false, true) { HorizontalAlignment = HorizontalAlignment.Center });
         content.Children.Add(lockup);
 
         var controls = new StackPanel { Spacing = 14 };
         controls.Children.Add(key);
-        controls.Children.Add(new MonoLabel(() => L10n.String("onboarding.power.hint"), MonoTone.Dim, 12, 0.24, false, false, false) { HorizontalAlignment = HorizontalAlignment.Center }.Silent());
+        controls.Children.Add(new MonoLabel(() => L10n.String("onboarding.power.hint"), MonoTone.Muted, 12, 0.24, false, false, false) { HorizontalAlignment = HorizontalAlignment.Center }.Silent());
         content.Children.Add(controls);
 
         // Sem licenciamento (GateOff) não há o que ativar, e o botão fica de fora.
@@ -283,7 +283,7 @@ internal sealed class OnboardingView : PainelView
         {
             // LicenceScreens may be absent; the null-conditional call then makes the key do
             // nothing.
-            content.Children.Add(new PainelButton(() => L10n.String("onboarding.activate"), () => _services.LicenceScreens?.Activation(), KeyKind.Secondary, KeySize.Compact, null, false)
+            content.Children.Add(new PainelButton(() => L10n.String("onboarding.activate"), () => _services.LicenceScreens?.Activation(), KeyKind.Raised, KeySize.Regular, null, false)
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
             });
@@ -351,7 +351,7 @@ internal sealed class OnboardingView : PainelView
         };
         return new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, Children =
         {
-            new MonoLabel(() => L10n.String("settings.language.title"), MonoTone.Dim, 11, 0.2, false, false, false)
+            new MonoLabel(() => L10n.String("settings.language.title"), MonoTone.Muted, 11, 0.2, false, false, false)
             {
                 VerticalAlignment = VerticalAlignment.Center,
             }.Silent(),
@@ -379,7 +379,7 @@ internal sealed class OnboardingView : PainelView
         // Headline and intro sit side by side when wide enough and stack once the width drops
         // below 720.
         columns.Children.Add(new Headline(["onboarding.channels.headline1", "onboarding.channels.headline2"], 60, null, AutomationHeadingLevel.Level1));
-        var intro = Body("onboarding.channels.intro", 15, MonoTone.Lo);
+        var intro = Body("onboarding.channels.intro", 15, MonoTone.Muted);
         intro.VerticalAlignment = VerticalAlignment.Bottom;
         columns.Children.Add(intro);
         grid.Children.Add(columns);
@@ -437,10 +437,10 @@ internal sealed class OnboardingView : PainelView
         // Tray and destination are not decided yet, so they are passed as null and show a dash
         // with their own spoken text.
         ask.Children.Add(Checklist(DiskLine(), SystemLine(), TrayLine(null), DestinationLine(null)));
-        ask.Children.Add(Body("onboarding.disk.safety", 12, tone: MonoTone.Lo));
+        ask.Children.Add(Body("onboarding.disk.safety", 12, tone: MonoTone.Muted));
 
         var promises = new StackPanel { Spacing = 20 };
-        promises.Children.Add(new PainelText(() => L10n.String("windows.onboarding.permissions.title"), 34, MonoTone.Snow, null, FontWeights.SemiBold, true, false, true, false, 0));
+        promises.Children.Add(new PainelText(() => L10n.String("windows.onboarding.permissions.title"), 34, MonoTone.Text, null, FontWeights.SemiBold, true, false, true, false, 0));
         promises.Children.Add(Body("onboarding.disk.body", 16));
         promises.Children.Add(Promise("windows.onboarding.permissions.reads", "windows.onboarding.permissions.reads.body"));
         promises.Children.Add(Promise("windows.onboarding.permissions.never", "windows.onboarding.permissions.never.body"));
@@ -460,8 +460,8 @@ internal sealed class OnboardingView : PainelView
     private static FrameworkElement Promise(string titleKey, string bodyKey) =>
         new StackPanel { Spacing = 4, Children =
         {
-            new MonoLabel(() => L10n.String(titleKey), MonoTone.Cool, 11, 0.16, false, true, true),
-            Body(bodyKey, 15, MonoTone.Lo),
+            new MonoLabel(() => L10n.String(titleKey), MonoTone.Accent, 11, 0.16, false, true, true),
+            Body(bodyKey, 15, MonoTone.Muted),
         } };
 
     /// <summary>A lista de verificação: rótulo, estado e uma fala que junta os dois.</summary>
@@ -474,8 +474,8 @@ internal sealed class OnboardingView : PainelView
             row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             row.ColumnDefinitions.Add(new ColumnDefinition());
             row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            row.Children.Add(new PainelText(() => "›", 14, MonoTone.Dim, PainelFonts.Mono, null, true, false, false, false, 0));
-            var text = new PainelText(line.Label, 14, MonoTone.Snow, PainelFonts.Mono, null, true, false, false, true, 0);
+            row.Children.Add(new PainelText(() => "›", 14, MonoTone.Muted, PainelFonts.Mono, null, true, false, false, false, 0));
+            var text = new PainelText(line.Label, 14, MonoTone.Text, PainelFonts.Mono, null, true, false, false, true, 0);
             Grid.SetColumn(text, 1);
             row.Children.Add(text);
             var result = new MonoLabel(line.Status, line.Tone, 14, 0, false, false, false);
@@ -500,7 +500,7 @@ internal sealed class OnboardingView : PainelView
         {
             // The drive is the one holding the system directory, so the line describes the system
             // volume.
-            var drive = new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory)!);
+            var drive = new DriveInfo(System.IO.Path.GetPathRoot(Environment.SystemDirectory)!);
             // With an empty volume label only the drive name appears without its trailing
             // backslash, for example "C:".
             var name = drive.VolumeLabel.Length > 0
@@ -513,7 +513,7 @@ internal sealed class OnboardingView : PainelView
         {
             // If the drive cannot be read, the line falls back to the drive root alone, with no
             // label and no size.
-            return Path.GetPathRoot(Environment.SystemDirectory)!.TrimEnd('\\');
+            return System.IO.Path.GetPathRoot(Environment.SystemDirectory)!.TrimEnd('\\');
         }
     });
 
@@ -535,24 +535,24 @@ internal sealed class OnboardingView : PainelView
     /// decidido.</summary>
     private static CheckLine DestinationLine(RemovalMode? mode) => mode is not { } value
         ? NotYet("onboarding.check.destination")
-        : new(() => L10n.String("onboarding.check.destination"), () => L10n.String(value == RemovalMode.MoveToTrash ? "onboarding.check.trash" : "onboarding.check.delete"), MonoTone.Accent);
+        : new(() => L10n.String("onboarding.check.destination"), () => L10n.String(value == RemovalMode.Recycle ? "onboarding.check.trash" : "onboarding.check.delete"), MonoTone.Accent);
 
     /// <summary>Ainda não decidido: o rótulo, um traço no lugar do valor e uma frase própria para a
     /// fala.</summary>
     private static CheckLine NotYet(string labelKey) =>
-        new(() => L10n.String(labelKey), () => "—", MonoTone.Dim, () => L10n.String("onboarding.check.notYet"));
+        new(() => L10n.String(labelKey), () => "—", MonoTone.Muted, () => L10n.String("onboarding.check.notYet"));
 
     /// <summary>As preferências: o destino da remoção, a barra de menus, a abertura no login, o
     /// aviso de apps desatualizados, a cor de destaque e a linguagem.</summary>
     private (UIElement Panel, Control Primary) PreferencesStep()
     {
-        var trash = new DestinationCard(RemovalMode.MoveToTrash, _services);
+        var trash = new DestinationCard(RemovalMode.Recycle, _services);
         var delete = new DestinationCard(RemovalMode.Delete, _services);
         var destinations = new TwoColumns { Threshold = 340, Spacing = 12 };
         destinations.Children.Add(trash);
         destinations.Children.Add(delete);
         var destination = new StackPanel { Spacing = 14 };
-        destination.Children.Add(new MonoLabel(() => L10n.String("onboarding.preferences.destination"), MonoTone.Lo, 11, 0.16, false, true, true));
+        destination.Children.Add(new MonoLabel(() => L10n.String("onboarding.preferences.destination"), MonoTone.Muted, 11, 0.16, false, true, true));
         destination.Children.Add(destinations);
 
         // The tray toggle starts from the saved setting; a change is saved and applied to the tray
@@ -566,10 +566,10 @@ internal sealed class OnboardingView : PainelView
         };
         // The login toggle reads the current startup state from Windows, not from the settings.
         // Its change goes straight to Windows and nothing is saved here.
-        var login = new PainelToggle(() => L10n.String("settings.toggle.launchAtLogin"), WindowsPermissions.StartupApp() == PermissionState.Granted);
+        var login = new PainelToggle(() => L10n.String("settings.toggle.launchAtLogin"), WindowsPermissions.StartupApp() == PermissionState.Allowed);
         login.Changed += WindowsPermissions.SetStartupApp;
         var toggles = new StackPanel { Spacing = 2 };
-        toggles.Children.Add(new MonoLabel(() => L10n.String("onboarding.preferences.menuBar"), MonoTone.Lo, 11, 0.16, false, true, false));
+        toggles.Children.Add(new MonoLabel(() => L10n.String("onboarding.preferences.menuBar"), MonoTone.Muted, 11, 0.16, false, true, false));
         toggles.Children.Add(tray);
         toggles.Children.Add(Body("onboarding.preferences.menuBar.detail", 12));
         toggles.Children.Add(login);
@@ -595,7 +595,7 @@ internal sealed class OnboardingView : PainelView
         var accentRow = new Grid { ColumnSpacing = 12 };
         accentRow.ColumnDefinitions.Add(new ColumnDefinition());
         accentRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        var accentLabel = Body("settings.accent.title", 14, MonoTone.Snow).Silent();
+        var accentLabel = Body("settings.accent.title", 14, MonoTone.Text).Silent();
         accentLabel.VerticalAlignment = VerticalAlignment.Center;
         accentRow.Children.Add(accentLabel);
         Grid.SetColumn(accent, 1);
@@ -640,7 +640,7 @@ internal sealed class OnboardingView : PainelView
         trial.Children.Add(new PainelText(
             () => L10n.String("onboarding.offer.pitch %@", PriceText()).Replace("**", ""),
             17,
-            MonoTone.Snow,
+            MonoTone.Text,
             null,
             null,
             true,
@@ -666,7 +666,7 @@ internal sealed class OnboardingView : PainelView
         var currencyRow = new Grid { ColumnSpacing = 12 };
         currencyRow.ColumnDefinitions.Add(new ColumnDefinition());
         currencyRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        currencyRow.Children.Add(new MonoLabel(() => L10n.String("onboarding.offer.license"), MonoTone.Lo, 12, 0.16, false, true, true)
+        currencyRow.Children.Add(new MonoLabel(() => L10n.String("onboarding.offer.license"), MonoTone.Muted, 12, 0.16, false, true, true)
         {
             VerticalAlignment = VerticalAlignment.Center,
         });
@@ -680,7 +680,7 @@ internal sealed class OnboardingView : PainelView
         Grid.SetColumn(currencyPicker, 1);
         currencyRow.Children.Add(currencyPicker);
 
-        var symbol = new PainelText(Symbol, 30, MonoTone.Snow, PainelFonts.Doto, FontWeights.Black, false, false, false, false, 0).Silent();
+        var symbol = new PainelText(Symbol, 30, MonoTone.Text, PainelFonts.Doto, FontWeights.Black, false, false, false, false, 0).Silent();
         symbol.VerticalAlignment = VerticalAlignment.Bottom;
         symbol.Margin = new(0, 0, 0, 12);
         var number = LedNumber.Parts(
@@ -722,7 +722,7 @@ internal sealed class OnboardingView : PainelView
         };
         license.Children.Add(currencyRow);
         license.Children.Add(new Viewbox { Child = symbolPrice, StretchDirection = StretchDirection.DownOnly, HorizontalAlignment = HorizontalAlignment.Left });
-        license.Children.Add(Body("onboarding.offer.oneTime", 15, MonoTone.Snow));
+        license.Children.Add(Body("onboarding.offer.oneTime", 15, MonoTone.Text));
         var perks = new StackPanel { Spacing = 8 };
         foreach (var key in (string[])[
             "onboarding.offer.perk.channels", "onboarding.offer.perk.menuBar", "onboarding.offer.perk.updater", "onboarding.offer.perk.updates",
@@ -738,8 +738,8 @@ internal sealed class OnboardingView : PainelView
             var buy = new PainelButton(
                 () => L10n.String("onboarding.offer.buy %@", PriceText()),
                 () => LicenceText.OpenBuyPage(_services.Licence, _currency),
-                KeyKind.Secondary,
-                KeySize.Passive,
+                KeyKind.Raised,
+                KeySize.Regular,
                 null,
                 false)
             {
@@ -750,8 +750,8 @@ internal sealed class OnboardingView : PainelView
             license.Children.Add(new PainelButton(
                 () => L10n.String("onboarding.offer.haveKey"),
                 () => _services.LicenceScreens?.Activation(),
-                KeyKind.Secondary,
-                KeySize.Compact,
+                KeyKind.Raised,
+                KeySize.Regular,
                 null,
                 false)
             {
@@ -777,8 +777,8 @@ internal sealed class OnboardingView : PainelView
             buyOrContinue = new PainelButton(
                 () => L10n.String("onboarding.offer.startTrial %lld", 7),
                 StartTrial,
-                KeyKind.Primary,
-                KeySize.Passive,
+                KeyKind.Accent,
+                KeySize.Regular,
                 null,
                 true);
         }
@@ -832,7 +832,7 @@ internal sealed class OnboardingView : PainelView
         grid.ColumnDefinitions.Add(new ColumnDefinition());
         // The bullet is silent, so screen readers read only the perk text.
         grid.Children.Add(new PainelText(() => "●", size, MonoTone.Accent, PainelFonts.Mono, null, true, false, false, false, 0).Silent());
-        var text = new PainelText(() => L10n.String(key), size, MonoTone.Snow, family, null, true, false, false, false, 0);
+        var text = new PainelText(() => L10n.String(key), size, MonoTone.Text, family, null, true, false, false, false, 0);
         Grid.SetColumn(text, 1);
         grid.Children.Add(text);
         return grid;
@@ -869,8 +869,8 @@ internal sealed class OnboardingView : PainelView
         var scan = new PainelButton(
             () => L10n.String("onboarding.ready.scan"),
             () => Finish(true),
-            KeyKind.Primary,
-            KeySize.Passive,
+            KeyKind.Accent,
+            KeySize.Regular,
             null,
             true)
         {
@@ -880,8 +880,8 @@ internal sealed class OnboardingView : PainelView
         PainelButton primary = scan;
 
         var questions = new StackPanel { Spacing = 20 };
-        questions.Children.Add(new MonoLabel(() => L10n.String("onboarding.ready.firstScan"), MonoTone.Lo, 12, 0.16, false, true, false));
-        questions.Children.Add(new PainelText(() => L10n.String("onboarding.ready.question"), 34, MonoTone.Snow, null, FontWeights.SemiBold, true, false, false, false, 0));
+        questions.Children.Add(new MonoLabel(() => L10n.String("onboarding.ready.firstScan"), MonoTone.Muted, 12, 0.16, false, true, false));
+        questions.Children.Add(new PainelText(() => L10n.String("onboarding.ready.question"), 34, MonoTone.Text, null, FontWeights.SemiBold, true, false, false, false, 0));
         questions.Children.Add(Body("onboarding.ready.body", 16));
         questions.Children.Add(ignitor);
         questions.Children.Add(scan);
@@ -889,10 +889,10 @@ internal sealed class OnboardingView : PainelView
         var pick = new Grid();
         pick.ColumnDefinitions.Add(new ColumnDefinition());
         pick.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        var back = new PainelButton(() => L10n.String("onboarding.back"), Back, KeyKind.Secondary, KeySize.Compact, null, false) { HorizontalAlignment = HorizontalAlignment.Left };
+        var back = new PainelButton(() => L10n.String("onboarding.back"), Back, KeyKind.Raised, KeySize.Regular, null, false) { HorizontalAlignment = HorizontalAlignment.Left };
         pick.Children.Add(back);
         // Going home also completes onboarding, but without asking for the first scan.
-        var strip = new PainelButton(() => L10n.String("onboarding.ready.goHome"), () => Finish(false), KeyKind.Secondary, KeySize.Compact, null, false);
+        var strip = new PainelButton(() => L10n.String("onboarding.ready.goHome"), () => Finish(false), KeyKind.Raised, KeySize.Regular, null, false);
         Grid.SetColumn(strip, 1);
         pick.Children.Add(strip);
         questions.Children.Add(pick);

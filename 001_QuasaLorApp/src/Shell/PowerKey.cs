@@ -3,8 +3,10 @@ namespace QuasaLor.App.Shell;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Shapes;
+using Microsoft.UI.Xaml.Controls;
 
 /// <summary>
 /// A large power button: an accent disc set in a bezel, inside a soft accent glow,
@@ -26,7 +28,7 @@ internal sealed class PowerKey : Pressable
     private readonly Action action;
 
     public PowerKey(Func<string> label, Func<string> hint, Action action)
-        : base(focusable: true)
+        : base(activates: true)
     {
         this.label = label;
         this.hint = hint;

@@ -4,6 +4,7 @@ using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Licensing;
 using QuasaLor.Core.Localization;
+using QuasaLor.Core.Schedule;
 using QuasaLor.Core.Settings;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Accessibility;
@@ -144,11 +145,11 @@ internal sealed partial class SettingsPage : PainelView
                 new SegmentOption(() => L10n.String("settings.cleaning.trash"), () => L10n.Painel("destination.trash")),
                 new SegmentOption(() => L10n.String("settings.cleaning.delete"), () => L10n.Painel("destination.delete")),
             },
-            settings.Removal == RemovalMode.Trash ? 0 : 1);
+            settings.Removal == RemovalMode.Recycle ? 0 : 1);
         // Kept so FocusFirst can put the window's initial focus on this picker.
         _destination = destination;
         destination.SelectionChanged += index =>
-            setRemoval(index == 0 ? RemovalMode.Trash : RemovalMode.Permanent);
+            setRemoval(index == 0 ? RemovalMode.Recycle : RemovalMode.Delete);
 
         var stack = new StackPanel { Spacing = 2 };
         stack.Children.Add(new PageText(() => L10n.String("settings.cleaning.title"), 14, MonoTone.Text,
@@ -181,7 +182,7 @@ internal sealed partial class SettingsPage : PainelView
         // Start at login reflects the system's startup-app state, not a saved setting. Toggling it
         // writes to the system directly and does not call save.
         var login = new PainelToggle(() => L10n.String("settings.toggle.launchAtLogin"),
-                                     WindowsPermissions.StartupApp() == PermissionState.Granted);
+                                     WindowsPermissions.StartupApp() == PermissionState.Allowed);
         login.Changed += WindowsPermissions.SetStartupApp;
 
         var stack = new StackPanel { Spacing = 10 };
@@ -403,7 +404,7 @@ internal sealed partial class SettingsPage : PainelView
         var (state, tone) = licence.Status switch
         {
             LicenceStatus.Trial trial => (L10n.Painel("meter.trial.label") + " · " +
-                                          L10n.Painel("meter.days.value", trial.DaysLeft, TrialDays), MonoTone.Warn),
+                                          L10n.Painel("meter.days.value %lld %lld", trial.DaysLeft, TrialDays), MonoTone.Warn),
             LicenceStatus.Lapsed => (L10n.String("settings.license.trialOver"), MonoTone.Warn),
             LicenceStatus.Licensed => (L10n.String("settings.license.active"), MonoTone.Ok),
             _ => (L10n.String("settings.license.notActivated"), MonoTone.Muted),
@@ -478,7 +479,7 @@ internal sealed partial class SettingsPage : PainelView
                 var ended = licensed.Receipt.UpdatesUntil < DateTimeOffset.Now;
                 column.Children.Add(new MonoLabel(
                     () => L10n.String(ended ? "settings.license.updatesEnded %@" : "settings.license.updatesUntil %@", until),
-                    ended ? MonoTone.Alert : MonoTone.Faint, 10, 0.08, false, false, true));
+                    ended ? MonoTone.Warn : MonoTone.Faint, 10, 0.08, false, false, true));
                 break;
             }
 
@@ -522,7 +523,7 @@ internal sealed partial class SettingsPage : PainelView
 
                 activate = new PainelButton(
                     () => L10n.String(licence.IsWorking ? "license.activating" : "settings.license.activate"),
-                    Activate, KeyKind.Primary)
+                    Activate, KeyKind.Accent)
                 {
                     IsEnabled = false,
                 };
@@ -650,6 +651,138 @@ internal sealed partial class SettingsPage : PainelView
         // Unsubscribes on unload, matching the subscription above, so repeated visits do not stack
         // handlers.
         stack.Unloaded += (_, _) => updater.Changed -= Sync;
+        return new PanelCard(stack);
+    }
+
+    /// <summary>
+    /// The scheduled scan: on or off, on which day of the week or of the month, in which part of
+    /// that day, and how much it must find before the tray says so.
+    /// </summary>
+    private static FrameworkElement ScheduleCard(AppSettings settings, Action save)
+    {
+        var rule = settings.ScanSchedule.Rule;
+        // Both days are kept, so going from weekly to monthly and back finds the day chosen before.
+        var monthly = rule.Frequency.Day is not null;
+        var weekday = rule.Frequency.Weekday ?? DayOfWeek.Sunday;
+        var monthDay = rule.Frequency.Day ?? 1;
+        var period = rule.Period;
+
+        var next = new PageText(() => settings.ScanSchedule.IsActive
+            ? L10n.String("settings.schedule.next %@", settings.ScanSchedule.NextRun(DateTimeOffset.Now, TimeZoneInfo.Local)
+                .ToLocalTime().ToString("f", Culture))
+            : L10n.String("settings.schedule.off"), 12, MonoTone.Muted);
+
+        // Every change of the rule goes through the schedule, which moves its base to now when it
+        // is on, so a slot already past under the new rule does not run at once.
+        void Apply()
+        {
+            var frequency = monthly ? ScanFrequency.Monthly(monthDay) : ScanFrequency.Weekly(weekday);
+            settings.ScanSchedule = settings.ScanSchedule.ChangeRule(new ScanRule(frequency, period), DateTimeOffset.Now);
+            save();
+            next.Refresh();
+        }
+
+        var active = new PainelToggle(() => L10n.String("settings.schedule.toggle"), settings.ScanSchedule.IsActive);
+        active.Changed += on =>
+        {
+            settings.ScanSchedule = on
+                ? settings.ScanSchedule.Activate(DateTimeOffset.Now)
+                : settings.ScanSchedule.Deactivate();
+            save();
+            next.Refresh();
+        };
+
+        // The week starts where the app's language starts it; the names follow a language change.
+        var first = (int)Culture.DateTimeFormat.FirstDayOfWeek;
+        var days = Enumerable.Range(0, 7).Select(offset => (DayOfWeek)((first + offset) % 7)).ToArray();
+        var weekdays = new SegmentedPicker(
+            () => L10n.String("settings.schedule.day"),
+            days.Select(day => new SegmentOption(() => Culture.DateTimeFormat.GetAbbreviatedDayName(day),
+                                                 () => Culture.DateTimeFormat.GetDayName(day))).ToArray(),
+            Array.IndexOf(days, weekday));
+        weekdays.SelectionChanged += index =>
+        {
+            weekday = days[index];
+            Apply();
+        };
+
+        // A day of the month is stepped, from 1 to 28, the last day every month has.
+        var dayOfMonth = new MonoLabel(() => L10n.String("settings.schedule.dayOfMonth %lld", monthDay), MonoTone.Text,
+                                       12, 0.1, true, false, false)
+        {
+            VerticalAlignment = VerticalAlignment.Center,
+        };
+        void Step(int by)
+        {
+            monthDay = Math.Clamp(monthDay + by, 1, 28);
+            dayOfMonth.Refresh();
+            PainelA11y.Announce(dayOfMonth, L10n.String("settings.schedule.dayOfMonth %lld", monthDay), false);
+            Apply();
+        }
+        var stepper = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Spacing = 10,
+            HorizontalAlignment = HorizontalAlignment.Left,
+            Children =
+            {
+                new PainelButton(() => "−", () => Step(-1)) { Spoken = () => L10n.String("settings.schedule.earlier") },
+                dayOfMonth,
+                new PainelButton(() => "+", () => Step(1)) { Spoken = () => L10n.String("settings.schedule.later") },
+            }
+        };
+
+        void ShowDay()
+        {
+            weekdays.Visibility = monthly ? Visibility.Collapsed : Visibility.Visible;
+            stepper.Visibility = monthly ? Visibility.Visible : Visibility.Collapsed;
+        }
+        ShowDay();
+
+        // The option orders match: weekly then monthly, and the ScanPeriod values morning,
+        // afternoon, evening.
+        var frequencyRow = Choice("settings.schedule.frequency", ["settings.schedule.weekly", "settings.schedule.monthly"],
+                               monthly ? 1 : 0, index =>
+                               {
+                                   monthly = index == 1;
+                                   ShowDay();
+                                   Apply();
+                               });
+        var dayRow = new Grid { Children = { weekdays, stepper } };
+        var periodRow = Choice("settings.schedule.period",
+                          ["settings.schedule.morning", "settings.schedule.afternoon", "settings.schedule.evening"],
+                          (int)period, index =>
+                          {
+                              period = (ScanPeriod)index;
+                              Apply();
+                          });
+
+        // A minimum saved outside the offered ones shows as the default until another is chosen.
+        var chosen = Array.IndexOf(Minimums, settings.ScanMinimumBytes);
+        var minimum = new SegmentedPicker(
+            () => L10n.String("settings.schedule.minimum"),
+            Minimums.Select(bytes => new SegmentOption(() => new ByteDisplay(bytes, null).Formatted,
+                                                       () => new ByteDisplay(bytes, null).Spoken)).ToArray(),
+            chosen >= 0 ? chosen : Array.IndexOf(Minimums, ScanSchedule.DefaultMinimumBytes));
+        minimum.SelectionChanged += index =>
+        {
+            settings.ScanMinimumBytes = Minimums[index];
+            save();
+        };
+
+        var stack = new StackPanel { Spacing = 10 };
+        stack.Children.Add(active);
+        stack.Children.Add(new Rule());
+        stack.Children.Add(frequencyRow);
+        stack.Children.Add(new TitledRow(new PageText(() => L10n.String("settings.schedule.day"), 14, MonoTone.Text,
+                                                      silent: true), dayRow));
+        stack.Children.Add(periodRow);
+        stack.Children.Add(new Rule());
+        stack.Children.Add(new TitledRow(new PageText(() => L10n.String("settings.schedule.minimum"), 14, MonoTone.Text,
+                                                      silent: true), minimum));
+        stack.Children.Add(new Rule());
+        stack.Children.Add(next);
+        stack.Children.Add(new PageText(() => L10n.String("settings.schedule.footnote"), 12, MonoTone.Muted));
         return new PanelCard(stack);
     }
 
@@ -933,8 +1066,8 @@ internal sealed partial class SettingsPage : PainelView
         private string StateText() => L10n.String(_state switch
         {
             null => "windows.permissions.whenNeeded",
-            PermissionState.Granted => "settings.disk.granted",
-            PermissionState.Denied => "settings.disk.off",
+            PermissionState.Allowed => "settings.disk.granted",
+            PermissionState.Off => "settings.disk.off",
             _ => "settings.permissions.notAsked",
         });
 
@@ -1003,7 +1136,7 @@ internal sealed partial class SettingsPage : PainelView
 
             public override void Refresh()
             {
-                var granted = _owner._state == PermissionState.Granted;
+                var granted = _owner._state == PermissionState.Allowed;
                 // Sizes are set in Refresh rather than the constructor, so a change to the metric
                 // scale is picked up on the next refresh.
                 _led.Width = _led.Height = _glow.Width = _glow.Height = PainelContext.Metric(10);

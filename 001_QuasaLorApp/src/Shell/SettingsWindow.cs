@@ -6,6 +6,7 @@ using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
 using PanelGrid = Microsoft.UI.Xaml.Controls.Grid;
 
 namespace QuasaLor.App.Shell;
@@ -37,9 +38,9 @@ internal sealed class SettingsWindow : Window
         // Once the page is loaded, focus goes to its first field.
         page.Loaded += (_, _) => page.FocusFirst();
 
-        // interactive false: nothing clickable sits in the band, so the whole band can serve as
-        // the drag region.
-        _chrome = new WindowChrome(this, band, interactive: false);
+        // No minimum size, the window is fixed (below); nothing clickable sits in the band, so the
+        // whole band can serve as the drag region.
+        _chrome = new WindowChrome(this, band, hasMinimum: false);
         // Size and position are set once here; the presenter below then forbids resizing, so these
         // stay the window's size.
         _chrome.Center(DefaultWidth, DefaultHeight);

@@ -56,7 +56,7 @@ internal sealed class ShortPaywall : PainelView {
 		// day; in every other case the trial-over text is shown with 7.
 		top.Children.Add(new MonoLabel(() => reason == PaywallReason.Buy && days is > 0
 			? L10n.String("paywall.short.trialLeft %lld", days!.Value)
-			: L10n.String("paywall.trialOver %lld", 7), MonoTone.Warn, 12, 0.16, live: true));
+			: L10n.String("paywall.trialOver %lld", 7), MonoTone.Warn, 12, 0.16));
 		var price = new LicencePrice(() => services.Settings.PriceCurrency, 56, 22);
 		// A currency change re-shades the price, which reads the newly saved setting.
 		var currency = LicenceParts.CurrencyPicker(services, price.Update);
@@ -64,16 +64,16 @@ internal sealed class ShortPaywall : PainelView {
 		top.Children.Add(currency);
 		stack.Children.Add(top);
 
-		stack.Children.Add(new PainelText(() => L10n.String("paywall.short.headline." + name), 28, MonoTone.Accent, weight: FontWeights.SemiBold, wrap: true, heading: true));
-		stack.Children.Add(new PainelText(() => L10n.String("paywall.short.body." + name), wrap: true));
+		stack.Children.Add(new PainelText(() => L10n.String("paywall.short.headline." + name), 28, MonoTone.Accent, weight: FontWeights.SemiBold, wraps: true, heading: true));
+		stack.Children.Add(new PainelText(() => L10n.String("paywall.short.body." + name), 14, wraps: true));
 
 		// The price beside what it buys.
 		var priceRow = new Grid { ColumnSpacing = 16, Padding = new(0, 6, 0, 6) };
 		priceRow.ColumnDefinitions.Add(new() { Width = new(1, GridUnitType.Star) });
 		priceRow.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
 		var terms = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center };
-		terms.Children.Add(new MonoLabel(() => L10n.String("paywall.lifetime"), size: 11, tracking: 0.16));
-		terms.Children.Add(new PainelText(() => L10n.String("paywall.oneTime"), 13, MonoTone.Accent, wrap: true));
+		terms.Children.Add(new MonoLabel(() => L10n.String("paywall.lifetime"), size: 11, trackingEm: 0.16));
+		terms.Children.Add(new PainelText(() => L10n.String("paywall.oneTime"), 13, MonoTone.Accent, wraps: true));
 		priceRow.Children.Add(terms);
 		Grid.SetColumn(price, 1);
 		priceRow.Children.Add(price);
@@ -85,7 +85,7 @@ internal sealed class ShortPaywall : PainelView {
 			// the same moment, so a key bought there can be pasted straight in.
 			LicenceText.OpenBuyPage(services.Licence, services.Settings.PriceCurrency);
 			OpenEntry();
-		}, KeyKind.Primary, KeySize.Large, null, true) { HorizontalAlignment = HorizontalAlignment.Stretch };
+		}, KeyKind.Accent, KeySize.Large, null, true) { HorizontalAlignment = HorizontalAlignment.Stretch };
 		AutomationProperties.SetHelpText(unlock, L10n.String("paywall.buy.hint"));
 		First = unlock;
 		stack.Children.Add(First);
@@ -96,7 +96,7 @@ internal sealed class ShortPaywall : PainelView {
 		have.Children.Add(_field);
 		// The label depends on IsWorking, which is why Activate refreshes the button after the
 		// await.
-		_activate = new PainelButton(() => L10n.String(services.Licence.IsWorking ? "license.activating" : "license.activate"), Activate, KeyKind.Secondary) {
+		_activate = new PainelButton(() => L10n.String(services.Licence.IsWorking ? "license.activating" : "license.activate"), Activate, KeyKind.Raised) {
 			IsEnabled = false
 		};
 		Grid.SetColumn(_activate, 1);

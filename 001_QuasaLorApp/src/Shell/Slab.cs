@@ -1,7 +1,8 @@
 namespace QuasaLor.App.Shell;
 
 using QuasaLor.Painel;
-using QuasaLor.Painel.Components;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
 
 /// <summary>
 /// A rounded, outlined background that holds its content with a scaled padding;

@@ -1,4 +1,3 @@
-using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
 using Microsoft.UI;

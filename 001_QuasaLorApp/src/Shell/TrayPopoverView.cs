@@ -63,6 +63,8 @@ namespace QuasaLor.App.Shell
         readonly StackPanel _column = new() { Spacing = 10, Padding = new Thickness(14) };
         readonly List<HogRow> _rows = [];
         SystemSnapshot _now = SystemSampler.Summary();
+        /// <summary>The rates need two samples, so the summary and a first reading carry none yet.</summary>
+        bool HasRates => _now.Down is not null && _now.Up is not null;
 
         public TrayPopoverView(AppServices services,
             Action<Channel?> open, Action openSettings)
@@ -86,7 +88,7 @@ namespace QuasaLor.App.Shell
             top.Children.Add(status);
 
             var uptime = new MonoLabel(() => L10n.String("menubar.uptime %@", Uptime(_now.Uptime)),
-                MonoTone.Dim, 11, 0, false, false, false)
+                MonoTone.Muted, 11, 0, false, false, false)
             { VerticalAlignment = VerticalAlignment.Center };
             Grid.SetColumn(uptime, 2);
             top.Children.Add(uptime);
@@ -141,7 +143,7 @@ namespace QuasaLor.App.Shell
             network.Children.Add(battery);
 
             Func<string> hogsEmpty = () => L10n.String("menubar.hogs.empty");
-            _hogsEmpty = new PainelText(hogsEmpty, 12, MonoTone.Muted, wrap: true);
+            _hogsEmpty = new PainelText(hogsEmpty, 12, MonoTone.Muted, wraps: true);
 
             var hogsCard = new StackPanel { Spacing = 8 };
             hogsCard.Children.Add(new MonoLabel(() => L10n.String("menubar.hogs.title"), MonoTone.Muted, 10, 0.16, false, true, false));
@@ -155,7 +157,7 @@ namespace QuasaLor.App.Shell
             PainelFocus.ScrollsWithKeyboard(_hogsList);
             hogsCard.Children.Add(_hogsList);
 
-            _junk = new PainelButton(JunkTitle, JunkAction, KeyKind.Primary, KeySize.Regular, null, true)
+            _junk = new PainelButton(JunkTitle, JunkAction, KeyKind.Accent, KeySize.Regular, null, true)
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
             };
@@ -163,31 +165,31 @@ namespace QuasaLor.App.Shell
             var foot = new Grid { ColumnSpacing = 8 };
             foot.ColumnDefinitions.Add(new ColumnDefinition());
             foot.ColumnDefinitions.Add(new ColumnDefinition());
-            foot.Children.Add(new PainelButton(() => L10n.String("menubar.action.emptyTrash"), () => _open(Channel.Zones),
-                KeyKind.Secondary, KeySize.Small)
+            foot.Children.Add(new PainelButton(() => L10n.String("menubar.action.emptyTrash"), () => _open(Channel.Trash),
+                KeyKind.Raised, KeySize.Regular)
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
             });
-            var open = new PainelButton(() => L10n.String("menubar.action.open"), () => _open(null),
-                KeyKind.Secondary, KeySize.Small)
+            var openKey = new PainelButton(() => L10n.String("menubar.action.open"), () => _open(null),
+                KeyKind.Raised, KeySize.Regular)
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
             };
-            Grid.SetColumn(open, 1);
-            foot.Children.Add(open);
+            Grid.SetColumn(openKey, 1);
+            foot.Children.Add(openKey);
 
             var footVersion = AppVersion.Of(Assembly.GetEntryAssembly());
             var footRow = new Grid { ColumnSpacing = 10 };
             footRow.ColumnDefinitions.Add(new ColumnDefinition());
             footRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             footRow.Children.Add(new MonoLabel(() => L10n.String("settings.about.version %@", footVersion),
-                MonoTone.Dim, 10, 0.1, false, false, true) { VerticalAlignment = VerticalAlignment.Center });
+                MonoTone.Muted, 10, 0.1, false, false, true) { VerticalAlignment = VerticalAlignment.Center });
             _updateKey = new FootKey(UpdateTitle, UpdateAction);
             Grid.SetColumn(_updateKey, 1);
             footRow.Children.Add(_updateKey);
 
             _updateStatus = new PainelText(_services.Updater.StatusText, 11,
-                MonoTone.Muted, wrap: true);
+                MonoTone.Muted, wraps: true);
 
             _column.Children.Add(top);
             _column.Children.Add(_ledger);
@@ -414,7 +416,7 @@ namespace QuasaLor.App.Shell
                 ? Visibility.Collapsed : Visibility.Visible;
             // Only stages that carry news are announced, so the progress stages do not flood the
             // screen reader.
-            if (updater.Stage is UpdateStage.Available or UpdateStage.Ready
+            if (updater.Stage is UpdateStage.Ready
                 or UpdateStage.Withheld or UpdateStage.Failed)
                 PainelA11y.Announce(_updateStatus, updater.StatusText());
         }
@@ -469,7 +471,7 @@ namespace QuasaLor.App.Shell
             public MetricCard(Func<string> title, Func<string> label, Func<string> detail)
             {
                 _detailText = detail;
-                _detail = new PainelText(detail, 11, MonoTone.Muted, wrap: true);
+                _detail = new PainelText(detail, 11, MonoTone.Muted, wraps: true);
 
                 _meter = new LedMeter(0, 10, label, () => _percent == "--" ? L10n.String("menubar.measuring") : _percent, MeterTint.Accent,
                     3, false, 14, 2, 1.5);
@@ -567,7 +569,7 @@ namespace QuasaLor.App.Shell
                 _line.ColumnDefinitions.Add(new ColumnDefinition());
                 _line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                 _line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                var name = new PainelText(() => App.Name, 13, MonoTone.Text, wrap: false)
+                var name = new PainelText(() => App.Name, 13, MonoTone.Text, wraps: false)
                 { VerticalAlignment = VerticalAlignment.Center };
                 _line.Children.Add(name);
                 _bytes = new PainelText(() => new ByteDisplay(App.Bytes).Formatted,
@@ -575,16 +577,16 @@ namespace QuasaLor.App.Shell
                 { VerticalAlignment = VerticalAlignment.Center };
                 Grid.SetColumn(_bytes, 1);
                 _line.Children.Add(_bytes);
-                _quit = new PainelButton(() => L10n.String("menubar.hogs.quit"), Ask, KeyKind.Secondary,
-                    KeySize.Small)
+                _quit = new PainelButton(() => L10n.String("menubar.hogs.quit"), Ask, KeyKind.Raised,
+                    KeySize.Regular)
                 {
                     Spoken = () => L10n.String("menubar.hogs.quit.a11y %@", App.Name),
                 };
                 Grid.SetColumn(_quit, 2);
                 _line.Children.Add(_quit);
 
-                _ask.Children.Add(new PainelText(() => L10n.String("menubar.hogs.confirm %@", App.Name), 13, MonoTone.Text, wrap: true));
-                _ask.Children.Add(new PainelText(() => L10n.String("menubar.hogs.confirm.hint"), 11, MonoTone.Muted, wrap: true));
+                _ask.Children.Add(new PainelText(() => L10n.String("menubar.hogs.confirm %@", App.Name), 13, MonoTone.Text, wraps: true));
+                _ask.Children.Add(new PainelText(() => L10n.String("menubar.hogs.confirm.hint"), 11, MonoTone.Muted, wraps: true));
                 var decide = new StackPanel
                 {
                     Orientation = Orientation.Horizontal,
@@ -592,9 +594,9 @@ namespace QuasaLor.App.Shell
                     HorizontalAlignment = HorizontalAlignment.Right,
                 };
                 decide.Children.Add(new PainelButton(() => L10n.String("menubar.hogs.cancel"), CancelAsk,
-                    KeyKind.Secondary, KeySize.Small));
+                    KeyKind.Raised, KeySize.Regular));
                 decide.Children.Add(new PainelButton(() => L10n.String("menubar.hogs.quit"), Close,
-                    KeyKind.Primary, KeySize.Small));
+                    KeyKind.Accent, KeySize.Regular));
                 _ask.Children.Add(decide);
 
                 var column = new StackPanel();

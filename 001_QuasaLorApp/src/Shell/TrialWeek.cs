@@ -1,7 +1,6 @@
 using System.Globalization;
 using QuasaLor.Core.Localization;
 using QuasaLor.Painel;
-using QuasaLor.Painel.Accessibility;
 using QuasaLor.Painel.Components;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation.Peers;

@@ -1,6 +1,9 @@
 namespace QuasaLor.App.Shell;
 
 using QuasaLor.Painel;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Windows.Foundation;
 
 /// <summary>
 /// Lays panels side by side in equal columns once the content area reaches
