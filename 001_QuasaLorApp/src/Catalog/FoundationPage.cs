@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using QuasaLor.App.Shell;
 using QuasaLor.Core.Localization;
 using QuasaLor.Core.Settings;
 using QuasaLor.Painel;
@@ -26,7 +27,7 @@ internal sealed class FoundationPage : PainelView
     public FoundationPage(AppSettings settings, PainelTheme theme, PainelSystemSettings system, Action save)
     {
         var column = new StackPanel { Spacing = 28, Padding = new Thickness(32) };
-        column.Children.Add(Switches(settings, theme, save));
+        column.Children.Add(SettingsPage.Appearance(settings, theme, save));
         // The system's own settings, read again whenever the painel refreshes.
         column.Children.Add(new MonoLabel(() => string.Format(CultureInfo.InvariantCulture,
             "contrast {0} · text ×{1:0.##} · animations {2} · transparency {3}",
@@ -52,32 +53,6 @@ internal sealed class FoundationPage : PainelView
     }
 
     /// <summary>The appearance and the accent, each applied to the theme at once and saved, as in Settings.</summary>
-    private static FrameworkElement Switches(AppSettings settings, PainelTheme theme, Action save)
-    {
-        // The option order is the AppearanceChoice order: dark, light, system.
-        var appearance = new SegmentedPicker(
-            () => L10n.String("settings.theme.title"),
-            new[] { "settings.theme.dark", "settings.theme.light", "settings.theme.system" }
-                .Select(key => new SegmentOption(() => L10n.String(key))).ToArray(),
-            (int)settings.Appearance);
-        appearance.SelectionChanged += index =>
-        {
-            settings.Appearance = (AppearanceChoice)index;
-            theme.Appearance = settings.Appearance;
-            save();
-        };
-
-        var accent = new AccentPicker(() => L10n.String("settings.accent.title"), settings.Accent);
-        accent.Changed += choice =>
-        {
-            settings.Accent = choice;
-            theme.Accent = choice;
-            save();
-        };
-
-        return new StackPanel { Orientation = Orientation.Horizontal, Spacing = 24, Children = { appearance, accent } };
-    }
-
     private static FrameworkElement Section(string name, UIElement body) => new StackPanel
     {
         Spacing = 12,

@@ -221,7 +221,7 @@ internal sealed partial class SettingsPage : PainelView
         return new PanelCard(stack);
     }
 
-    private static FrameworkElement Appearance(AppSettings settings, PainelTheme theme, Action save)
+    internal static FrameworkElement Appearance(AppSettings settings, PainelTheme theme, Action save)
     {
         var stack = new StackPanel { Spacing = 10 };
 
