@@ -396,8 +396,8 @@ sealed class LargeChannel : UserControl
             return;
         }
         var removal = _services.Settings.Removal;
-        // Files over the removal rule's limit are handed to the cleaner as refused, so they are
-        // passed over even if they are still selected.
+        // Files over the bin's limit that stayed selected were confirmed on the sheet as deleted for
+        // good, so the cleaner is told they were acknowledged.
         var refused = (_phase.Summary?.TooBig ?? []).Select(item => item.Path).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         var progress = new CleaningProgress();

@@ -98,10 +98,9 @@ public sealed class DuplicateFinder
                 DuplicateScanStage.Full, null, buffer, events, cancel)
             .Select(group => MakeGroup(group.Digest, group.Files, cancel))
             .ToList();
-        // Each group keeps one copy, so what can be removed is every file beyond the first in each
-        // group.
+        // The last stage counts the groups of duplicates it settled, as the progress shows them.
         events?.Invoke(new DuplicateScanEvent.FinishedStage(
-            DuplicateScanStage.Full, groups.Sum(group => group.Files.Count - 1)));
+            DuplicateScanStage.Full, groups.Count));
 
         // Groups that free the most space come first. Ties are ordered by the keeper's path,
         // ignoring case, so the order stays stable.
