@@ -24,12 +24,15 @@ public sealed record LaunchOptions(
     bool Popover = false,
     string? ActivationKey = null) {
 
-    /// <summary>Reads <c>--name</c> and <c>--name=value</c> words; unknown words are passed over.</summary>
+    /// <summary>
+    /// Reads <c>--name</c> and <c>--name=value</c> words; unknown words are passed over, and an
+    /// empty value counts as not given.
+    /// </summary>
     public static LaunchOptions Parse(IEnumerable<string> args) {
         var options = new LaunchOptions();
         foreach (var arg in args) {
             var at = arg.IndexOf('=');
-            var (name, value) = at < 0 ? (arg, null) : (arg[..at], arg[(at + 1)..]);
+            var (name, value) = at < 0 ? (arg, null) : (arg[..at], at + 1 < arg.Length ? arg[(at + 1)..] : null);
             options = name switch {
                 "--theme" => options with { Theme = value },
                 "--accent" => options with { Accent = value },

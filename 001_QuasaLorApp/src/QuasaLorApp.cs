@@ -69,8 +69,8 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
         // Options given on the command line this run, for showing the app at its
         // different sizes and themes. They replace the saved choice only for this
         // run: nothing is written back to the settings file.
-        if (Enum.TryParse(po.Theme, true, out AppearanceChoice theme)) { settings.Appearance = theme; }
-        if (Enum.TryParse(po.Accent, true, out AccentChoice accent)) { settings.Accent = accent; }
+        var appearance = Enum.TryParse(po.Theme, true, out AppearanceChoice theme) ? theme : settings.Appearance;
+        var accentChoice = Enum.TryParse(po.Accent, true, out AccentChoice accent) ? accent : settings.Accent;
         // A language given for this run wins; otherwise the saved choice is resolved against the
         // system interface culture.
         L10n.Language = po.Language ?? AppLanguage.Resolve(settings.Language, CultureInfo.CurrentUICulture.Name);
@@ -79,7 +79,7 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
         PainelSound.Enabled = settings.PanelSounds;
 
         _system = new PainelSystemSettings(DispatcherQueue.GetForCurrentThread());
-        _theme = new PainelTheme(_system, settings.Appearance, settings.Accent);
+        _theme = new PainelTheme(_system, appearance, accentChoice);
 
         PainelContext.Install(_theme, _system);
 

@@ -52,7 +52,7 @@ internal sealed class FoundationPage : PainelView
         }
     }
 
-    /// <summary>The appearance and the accent, each applied to the theme at once and saved, as in Settings.</summary>
+    /// <summary>A titled block: the section's name over its body.</summary>
     private static FrameworkElement Section(string name, UIElement body) => new StackPanel
     {
         Spacing = 12,

@@ -186,7 +186,7 @@ internal sealed class DisksChannel : UserControl
         if (!_ejecting.Add(disk.Root)) return;
         _results.Rebuild();
 
-        var outcome = await Task.Run(() => DiskEjector.Eject(disk.Root, out _));
+        var outcome = await Task.Run(() => DiskEjector.Eject(disk.Root));
         _ejecting.Remove(disk.Root);
 
         if (outcome == EjectOutcome.Ejected)

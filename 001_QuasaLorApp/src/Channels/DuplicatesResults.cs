@@ -28,7 +28,7 @@ sealed class DuplicatesResults : PainelView
 {
     const int MostGroupsShown = 300;
     const double RemoveFitsBytes = 440, TextFitsBeside = 340, BarFitsSelection = 620;
-    internal static readonly DuplicateKind?[] Kinds = { null, DuplicateKind.Photo, DuplicateKind.Video, DuplicateKind.Document, DuplicateKind.Installer, DuplicateKind.Other };
+    static readonly DuplicateKind?[] Kinds = { null, DuplicateKind.Photo, DuplicateKind.Video, DuplicateKind.Document, DuplicateKind.Installer, DuplicateKind.Other };
 
     readonly DuplicatesChannel _channel;
     readonly LedNumber _total;

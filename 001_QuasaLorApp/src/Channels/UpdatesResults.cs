@@ -433,9 +433,7 @@ internal sealed class UpdatesResults : PainelView
             var working = WorkingText();
             _check.IsOn = _channel.IsSelected(Update);
             _check.Opacity = selectable ? 1 : .35;
-            // A finished update, restart or not, reads in the success tone; a stage under way keeps its own.
-            _working.Tone = state is UpdatesChannel.RowState.Ended { Result: UpdateResult.Updated or UpdateResult.Restart }
-                ? MonoTone.Ok : MonoTone.Warn;
+            _working.Refresh();
             _note.Refresh();
             // Only an ended state whose result is none of Updated, Restart and Rehearsal colours the note
             // as an error. Every other state, including Working, keeps it dim.

@@ -1,4 +1,5 @@
 using QuasaLor.App.Channels;
+using QuasaLor.Core.Apps;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
 using QuasaLor.Core.Schedule;
@@ -103,11 +104,13 @@ internal sealed class BackgroundChores(
         // given no cancellation token, so it cannot be cancelled.
         var check = await Task.Run(() => WingetCatalog.ForThisMachine().Check(CancellationToken.None));
 
-        // An empty result posts nothing, but the day still counts as checked.
-        if (check.Updates.Count > 0)
+        // Only the updates the Updates screen shows are counted. An empty result posts nothing,
+        // but the day still counts as checked.
+        var visible = check.Updates.Visible(settings.IgnoredUpdates);
+        if (visible.Count > 0)
         {
             AppNotices.Post(
-                L10n.String("menubar.notify.title %lld", check.Updates.Count),
+                L10n.String("menubar.notify.title %lld", visible.Count),
                 L10n.String("menubar.notify.body"),
                 Channel.Updates);
         }

@@ -404,7 +404,7 @@ internal sealed partial class SettingsPage : PainelView
         var (state, tone) = licence.Status switch
         {
             LicenceStatus.Trial trial => (L10n.Painel("meter.trial.label") + " · " +
-                                          L10n.Painel("meter.days.value %lld %lld", trial.DaysLeft, TrialDays), MonoTone.Warn),
+                                          L10n.Painel("meter.days.value", trial.DaysLeft, TrialDays), MonoTone.Warn),
             LicenceStatus.Lapsed => (L10n.String("settings.license.trialOver"), MonoTone.Warn),
             LicenceStatus.Licensed => (L10n.String("settings.license.active"), MonoTone.Ok),
             _ => (L10n.String("settings.license.notActivated"), MonoTone.Muted),

@@ -74,6 +74,15 @@ public static class SafetyGuard
     private static bool IsWindowsJunk(string path, string windows) =>
         WindowsJunkFolders.Any(folder => PathForms.IsInside(path, windows + "\\" + folder));
 
+    // A shortcut in the Start menu, or an entry directly inside the Startup folder, under either
+    // Microsoft folder (the user's or ProgramData's); the rest of those trees stays protected.
+    private static bool IsMenuEntry(string path, string microsoft)
+    {
+        var programs = microsoft + @"\Windows\Start Menu\Programs";
+        return PathForms.IsSame(PathForms.Parent(path), programs + @"\Startup")
+            || (PathForms.IsInside(path, programs) && path.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase));
+    }
+
     private static bool IsProtected(string path, SafetyContext context)
     {
         // Three characters or fewer is at most a drive root such as "C:\", which is always
@@ -116,12 +125,14 @@ public static class SafetyGuard
         // Direct children of ProgramData and everything under ProgramData\Microsoft are protected,
         // while deeper app folders stay cleanable.
         if (PathForms.IsSame(PathForms.Parent(path), context.ProgramData)
-            || PathForms.IsInside(path, context.ProgramData + @"\Microsoft"))
+            || (PathForms.IsInside(path, context.ProgramData + @"\Microsoft")
+                && !IsMenuEntry(path, context.ProgramData + @"\Microsoft")))
             return true;
         // Anything under Users outside the current profile belongs to another user.
         if (PathForms.IsInside(path, context.Users) && !PathForms.IsInside(path, profile))
             return true;
-        if (ProfileTrees.Any(tree => PathForms.IsInside(path, profile + "\\" + tree)))
+        if (ProfileTrees.Any(tree => PathForms.IsInside(path, profile + "\\" + tree))
+            && !IsMenuEntry(path, profile + @"\AppData\Roaming\Microsoft"))
             return true;
         // Package folders themselves are protected, but their contents may be cleaned.
         if (PathForms.IsSame(PathForms.Parent(path), profile + @"\AppData\Local\Packages"))

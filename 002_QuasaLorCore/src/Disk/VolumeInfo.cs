@@ -25,9 +25,11 @@ public sealed record VolumeInfo(
     public string Title => Label.Length > 0 ? $"{Label} ({Letter})" : Letter;
 
     /// <summary>
-    /// Whether the drive is protected: read-only, a fixed disk or the system drive.
+    /// Whether the drive is protected: read-only, a fixed disk, the system drive, a network
+    /// share or a mounted disk image.
     /// </summary>
-    public bool IsProtected => IsReadOnly || Kind is VolumeKind.Fixed or VolumeKind.System;
+    public bool IsProtected => IsReadOnly
+        || Kind is VolumeKind.Fixed or VolumeKind.System or VolumeKind.Network or VolumeKind.DiskImage;
 
     /// <summary>Whether this drive type can be ejected.</summary>
     public bool CanEject => Kind is VolumeKind.Removable or VolumeKind.Network;

@@ -27,15 +27,13 @@ public static class DiskEjector
     private const int MillisecondsBetweenTries = 300;
 
     /// <param name="root">The drive's root, as <c>E:\</c>.</param>
-    /// <param name="error">The Windows error of the step that failed; zero when ejected.</param>
-    public static EjectOutcome Eject(string root, out int error)
+    public static EjectOutcome Eject(string root)
     {
         var letter = root.TrimEnd('\\');
         if (new DriveInfo(root).DriveType == DriveType.Network)
         {
             // Open files are not forced closed: the drive stays until they are.
-            error = WNetCancelConnection2W(letter, 0, false);
-            return error switch
+            return WNetCancelConnection2W(letter, 0, false) switch
             {
                 0 => EjectOutcome.Ejected,
                 ErrorOpenFiles or ErrorDeviceInUse => EjectOutcome.InUse,
@@ -47,7 +45,6 @@ public static class DiskEjector
             Native.Share.Read | Native.Share.Write, 0, Native.OpenExisting, 0, 0);
         if (volume.IsInvalid)
         {
-            error = Marshal.GetLastPInvokeError();
             return EjectOutcome.Failed;
         }
 
@@ -60,8 +57,7 @@ public static class DiskEjector
         }
         if (!locked)
         {
-            error = Marshal.GetLastPInvokeError();
-            return error is ErrorAccessDenied or ErrorSharingViolation ? EjectOutcome.InUse : EjectOutcome.Failed;
+            return Marshal.GetLastPInvokeError() is ErrorAccessDenied or ErrorSharingViolation ? EjectOutcome.InUse : EjectOutcome.Failed;
         }
 
         // Dismounting writes everything out; the medium may then be allowed out and ejected.
@@ -69,10 +65,8 @@ public static class DiskEjector
             || !Control(volume, IoctlStorageMediaRemoval, [0])
             || !Control(volume, IoctlStorageEjectMedia, null))
         {
-            error = Marshal.GetLastPInvokeError();
             return EjectOutcome.Failed;
         }
-        error = 0;
         return EjectOutcome.Ejected;
     }
 

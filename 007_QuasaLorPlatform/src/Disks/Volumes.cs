@@ -57,33 +57,13 @@ public static class Volumes
         return drive.DriveType switch
         {
             DriveType.Removable or DriveType.CDRom => VolumeKind.Removable,
-            DriveType.Fixed => BusType(drive.Name) is BusUsb or Bus1394 or BusSd or BusMmc
+            DriveType.Fixed => SystemFacts.BusType(drive.Name) is BusUsb or Bus1394 or BusSd or BusMmc
                 ? VolumeKind.External : VolumeKind.Fixed,
             DriveType.Ram => VolumeKind.Fixed,
             _ => null,
         };
     }
 
-    /// <summary>
-    /// The bus the drive's disk hangs on, from STORAGE_DEVICE_DESCRIPTOR; -1 when the volume will
-    /// not say (one spread over several disks, for one).
-    /// </summary>
-    private static int BusType(string root)
-    {
-        // Zero access is enough for the property query and needs no administrator rights.
-        using var volume = Native.CreateFileW(@"\\.\" + root.TrimEnd('\\'), 0,
-            Native.Share.Read | Native.Share.Write, 0, Native.OpenExisting, 0, 0);
-        if (volume.IsInvalid) return -1;
-        // A zeroed query asks for the standard device property.
-        var query = new byte[12];
-        var descriptor = new byte[1024];
-        return DeviceIoControl(volume, IoctlStorageQueryProperty, query, (uint)query.Length,
-                   descriptor, (uint)descriptor.Length, out var returned, 0) && returned >= 32
-            ? BitConverter.ToInt32(descriptor, 28)
-            : -1;
-    }
-
-    private const uint IoctlStorageQueryProperty = 0x002D1400;
     private const int Bus1394 = 0x04, BusUsb = 0x07, BusSd = 0x0C, BusMmc = 0x0D;
 
     [DllImport("kernel32")]

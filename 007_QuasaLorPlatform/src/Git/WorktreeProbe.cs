@@ -283,9 +283,11 @@ public static class WorktreeProbe
             return new WorktreeVerdict(null, IgnoredFiles.EnvFile);
         }
 
+        var records = everything.Value.Records;
         return new WorktreeVerdict(
             null,
-            everything.Value.Records.All(ComesBackWithABuild) ? IgnoredFiles.Rebuildable : IgnoredFiles.Irreplaceable);
+            records.Length == 0 ? IgnoredFiles.None
+            : records.All(ComesBackWithABuild) ? IgnoredFiles.Rebuildable : IgnoredFiles.Irreplaceable);
     }
 
     /// <summary>Whether the repository adds anything to how a working tree is read on this machine.</summary>

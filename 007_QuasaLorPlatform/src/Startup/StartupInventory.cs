@@ -147,9 +147,13 @@ public sealed partial class StartupInventory(StartupHives hives, ScheduledTasks 
         }
     }
 
-    /// <summary>The files of a startup folder; a shortcut is read for the program it starts.</summary>
+    /// <summary>
+    /// The files of a startup folder; a shortcut is read for the program it starts. A missing
+    /// folder ("" when Windows has none) lists nothing.
+    /// </summary>
     private IEnumerable<StartupItem> Folder(StartupSource source, string folder)
     {
+        if (!Directory.Exists(folder)) return [];
         try
         {
             using var approved = Approved(source);

@@ -138,4 +138,13 @@ public class DiskTests
         Assert.False(VolumeJunk.Enters("System Volume Information"));
         Assert.True(VolumeJunk.Enters("Photos"));
     }
+
+    [Theory]
+    [InlineData(VolumeKind.External, false, false)]
+    [InlineData(VolumeKind.Removable, true, true)]
+    [InlineData(VolumeKind.Fixed, false, true)]
+    [InlineData(VolumeKind.Network, false, true)]
+    [InlineData(VolumeKind.DiskImage, false, true)]
+    public void OnlyWritableRemovableAndExternalDisksAreCleaned(VolumeKind kind, bool readOnly, bool isProtected) =>
+        Assert.Equal(isProtected, new VolumeInfo(@"E:\", "", kind, 100, 50, readOnly).IsProtected);
 }

@@ -26,6 +26,8 @@ public class SafetyGuardTests
     [InlineData(@"C:\ProgramData\Vendor\Cache\blob.bin", @"C:\ProgramData\Vendor\Cache\blob.bin")]
     [InlineData(@"C:\$Recycle.Bin\S-1-5-21-1\$RAB12.zip", @"C:\$Recycle.Bin\S-1-5-21-1\$RAB12.zip")]
     [InlineData(@"C:\Users\ana\AppData\Local\Packages\Some.App_x\TempState", @"C:\Users\ana\AppData\Local\Packages\Some.App_x\TempState")]
+    [InlineData(@"C:\Users\ana\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\Old\Old.lnk", @"C:\Users\ana\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\Old\Old.lnk")]
+    [InlineData(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs\StartUp\tray.bat", @"C:\ProgramData\Microsoft\Windows\Start Menu\Programs\StartUp\tray.bat")]
     public void OrdinaryPathsPassInCanonicalForm(string path, string canonical) =>
         Assert.Equal(canonical, Check(path));
 
@@ -40,6 +42,8 @@ public class SafetyGuardTests
     [InlineData(@"C:\Program Files (x86)\Vendor\app.exe")]
     [InlineData(@"C:\ProgramData\Vendor")]
     [InlineData(@"C:\ProgramData\Microsoft\Windows\WER\a.wer")]
+    [InlineData(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs\Old\Old.exe")]
+    [InlineData(@"C:\Users\ana\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\Startup\Sub\tray.bat")]
     [InlineData(@"C:\$Recycle.Bin\S-1-5-21-1")]
     [InlineData(@"C:\System Volume Information\x")]
     [InlineData(@"C:\Users\ana\.ssh\known_hosts")]

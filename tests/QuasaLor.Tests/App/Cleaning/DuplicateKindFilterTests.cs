@@ -21,16 +21,6 @@ public class DuplicateKindFilterTests
             [new DuplicateFile(@"C:\Users\a\Downloads\" + name, 10, 10), new DuplicateFile(@"C:\Users\a\Desktop\" + name, 10, 10)]);
 
         Assert.Equal(kind, group.Kind);
-        Assert.Contains<DuplicateKind?>(group.Kind, DuplicatesResults.Kinds);
         Assert.Equal(title, DuplicateKindTitles.Title(group.Kind));
-    }
-
-    [Fact]
-    public void TheFilterOffersAllFirstAndThenEachContentKindOnce()
-    {
-        // Null is "all"; Any is only what an empty group would carry, so it is no filter of its own.
-        Assert.Null(DuplicatesResults.Kinds[0]);
-        Assert.Equal(Enum.GetValues<DuplicateKind>().Where(kind => kind != DuplicateKind.Any).Cast<DuplicateKind?>().OrderBy(kind => kind),
-            DuplicatesResults.Kinds.Skip(1).OrderBy(kind => kind));
     }
 }

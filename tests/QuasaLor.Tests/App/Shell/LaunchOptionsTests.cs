@@ -28,6 +28,8 @@ public class LaunchOptionsTests
     [Theory]
     // A bare --catalog shows every section; an --onboarding step that is not a number is passed over.
     [InlineData(new[] { "--catalog" }, true, null, null)]
+    // An empty value counts as not given.
+    [InlineData(new[] { "--catalog=", "--language=", "--settings-log=" }, true, null, null)]
     [InlineData(new[] { "--onboarding=two", "--theme" }, false, null, null)]
     // Words the app does not know, and a link to another host, change nothing.
     [InlineData(new[] { "QuasaLor.exe", "-wake", "quasalor://buy?key=CY-ABCDE-FGHJK-LMNPQ-RSTUV" }, false, null, null)]
