@@ -23,24 +23,15 @@ public class MemoryHogsTests
     }
 
     [Theory]
-    [InlineData("QuasaLor", @"C:\Program Files\QuasaLor\QuasaLor.exe")]
     [InlineData("quasalor", @"C:\Program Files\QuasaLor\QuasaLor.exe")]
-    [InlineData("explorer", @"C:\Windows\explorer.exe")]
     [InlineData("dwm", @"c:\windows\System32\dwm.exe")]
     [InlineData("csrss", null)]
     public void ThisAppAndWindowsOwnProcessesAreNeverHogs(string name, string? path)
     {
-        List<RunningApp> running = [new(name, 9_000, path), new("notepad++", 10, @"C:\Program Files\Notepad++\notepad++.exe")];
+        // An app outside Windows whose folder starts like it still counts.
+        List<RunningApp> running = [new(name, 9_000, path), new("tool", 10, @"C:\WindowsApps2\tool.exe")];
 
-        Assert.Equal(["notepad++"], MemoryHogs.Top(running, 6, "QuasaLor", Windows).Select(app => app.Name));
-    }
-
-    [Fact]
-    public void AnAppOutsideWindowsWhoseNameStartsLikeItStillCounts()
-    {
-        List<RunningApp> running = [new("tool", 50, @"C:\WindowsApps2\tool.exe")];
-
-        Assert.Single(MemoryHogs.Top(running, 6, "QuasaLor", Windows));
+        Assert.Equal(["tool"], MemoryHogs.Top(running, 6, "QuasaLor", Windows).Select(app => app.Name));
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using QuasaLor.Core.Cleaning;
 using QuasaLor.Core.Startup;
 using QuasaLor.Platform.Elevation;
@@ -6,46 +5,48 @@ using QuasaLor.Platform.Startup;
 
 namespace QuasaLor.Tests;
 
-public class StartupControllerTests
+public sealed class StartupControllerTests : IDisposable
 {
-    private static StartupItem Machine => StartupInventory.Item(StartupSource.RegistryMachine, "Vendor Updater",
-        "Vendor Updater", @"C:\Vendor\updater.exe", isOn: true, needsAdmin: true);
+    private readonly string _folder = Directory.CreateTempSubdirectory("quasalor-startup-").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
+
+    private string MachineFolder => Directory.CreateDirectory(Path.Combine(_folder, "Startup")).FullName;
+
+    private static StartupItem Machine => StartupInventory.Item(StartupSource.FolderMachine, "Sync.lnk",
+        "Sync", @"C:\Sync\sync.exe", isOn: true, needsAdmin: true);
 
     private static StartupItem Mine => StartupInventory.Item(StartupSource.RegistryUser, "Spotify",
         "Spotify", @"C:\Spotify\spotify.exe", isOn: true, needsAdmin: false);
 
+    /// <summary>
+    /// The helper's side as its program joins it: the request file read back, the round over this
+    /// machine's startup folder, the result file read by the app. Startup actions reach neither the
+    /// cleaner nor the path gate here.
+    /// </summary>
+    private Func<ElevatedRequest, CancellationToken, Task<ElevatedResult?>> Helper(IStartupWriter writer) => (request, _) =>
+    {
+        var path = Path.Combine(_folder, "elevated-1.json");
+        ElevatedFiles.WriteRequest(path, request);
+        var round = new ElevatedRound(null!, null!, new SystemServices(),
+            new StartupRound(new StartupHives(null!, null!, MachineFolder, MachineFolder), new ScheduledTasks(), writer));
+        ElevatedFiles.WriteResult(ElevatedFiles.ResultPath(path), round.Run(ElevatedFiles.ReadRequest(path)));
+        return Task.FromResult<ElevatedResult?>(ElevatedFiles.ReadResult(ElevatedFiles.ResultPath(path)));
+    };
+
     [Fact]
     public async Task AMachineWideItemIsTurnedOffThroughTheHelpersRequestFile()
     {
-        ElevatedRequest? asked = null;
-        var writer = new RehearsalStartupWriter();
-        var controller = new StartupController(null!, new ScheduledTasks(), writer, (request, _) =>
-        {
-            asked = request;
-            return Task.FromResult<ElevatedResult?>(new ElevatedResult([new ElevatedTaskResult(
-                "startup-off", ElevatedTaskStatus.Done, 0, ["RegistryMachine|Vendor Updater"], [], [])]));
-        });
+        File.WriteAllText(Path.Combine(MachineFolder, "Sync.lnk"), "");
+        var mine = new RehearsalStartupWriter();
+        var helper = new RehearsalStartupWriter();
+        var controller = new StartupController(null!, new ScheduledTasks(), mine, Helper(helper));
 
         var outcome = await controller.SetAsync(Machine, false);
 
         Assert.Equal(StartupChangeOutcome.Done, outcome);
-        Assert.Empty(writer.Asked);
-        var file = Path.GetTempFileName();
-        try
-        {
-            ElevatedFiles.WriteRequest(file, asked!);
-            using var json = JsonDocument.Parse(File.ReadAllText(file));
-            var task = Assert.Single(json.RootElement.GetProperty("Tasks").EnumerateArray());
-            Assert.Equal("startup-off", task.GetProperty("Action").GetString());
-            var item = Assert.Single(task.GetProperty("Items").EnumerateArray()).GetString()!;
-            // Read back the way the helper's round splits it: the source before the first bar.
-            Assert.True(Enum.TryParse<StartupSource>(item[..item.IndexOf('|')], out var source));
-            Assert.Equal((StartupSource.RegistryMachine, "Vendor Updater"), (source, item[(item.IndexOf('|') + 1)..]));
-        }
-        finally
-        {
-            File.Delete(file);
-        }
+        Assert.Empty(mine.Asked);
+        Assert.Equal(["off FolderMachine Sync.lnk"], helper.Asked);
     }
 
     [Fact]
@@ -71,13 +72,15 @@ public class StartupControllerTests
     [Fact]
     public async Task WhatTheHelperRefusesIsNotReportedRemoved()
     {
-        var controller = new StartupController(null!, new ScheduledTasks(), new RehearsalStartupWriter(), (request, _) =>
-            Task.FromResult<ElevatedResult?>(new ElevatedResult([new ElevatedTaskResult(
-                request.Tasks[0].Action, ElevatedTaskStatus.Refused, 0, [], [], request.Tasks[0].Items!)])));
+        // The shortcut is no longer in the machine's startup folder, so the helper refuses it.
+        var helper = new RehearsalStartupWriter();
+        var controller = new StartupController(null!, new ScheduledTasks(), new RehearsalStartupWriter(), Helper(helper));
 
         var (removed, cancelled) = await controller.RemoveAsync([Machine], RemovalMode.Delete, null!);
 
         Assert.Empty(removed);
         Assert.False(cancelled);
+        Assert.Equal(StartupChangeOutcome.Refused, await controller.SetAsync(Machine, false));
+        Assert.Empty(helper.Asked);
     }
 }

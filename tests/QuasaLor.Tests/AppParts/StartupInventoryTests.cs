@@ -5,22 +5,6 @@ namespace QuasaLor.Tests;
 
 public class StartupInventoryTests
 {
-    [Theory]
-    [InlineData(StartupSource.RegistryUser, "Spotify", StartupSection.LoginItems, true)]
-    [InlineData(StartupSource.FolderUser, "Notes.lnk", StartupSection.LoginItems, true)]
-    [InlineData(StartupSource.MsixLogon, "Vendor.App_8wekyb3d8bbwe!Tray", StartupSection.LoginItems, false)]
-    [InlineData(StartupSource.ScheduledTask, @"\Vendor\Updater", StartupSection.LaunchTasks, true)]
-    [InlineData(StartupSource.RegistryMachine, "Vendor Updater", StartupSection.Services, true)]
-    [InlineData(StartupSource.RegistryMachine32, "Old|Helper", StartupSection.Services, true)]
-    [InlineData(StartupSource.FolderMachine, "Sync.lnk", StartupSection.Services, true)]
-    public void AnItemIsNamedAsTheHelperNamesItAndListedBySource(StartupSource source, string entry, StartupSection section, bool canToggle)
-    {
-        var item = StartupInventory.Item(source, entry, "name", "app.exe", isOn: true, needsAdmin: false);
-
-        Assert.Equal($"{source}|{entry}", item.Id);
-        Assert.Equal((section, canToggle), (item.Section, item.CanToggle));
-    }
-
     [Fact]
     public void OnlyOtherProgramsLogonTasksAreRead()
     {

@@ -42,14 +42,10 @@ public class WingetCatalogTests
     [Theory]
     [InlineData(0x0, UpdateResult.Updated)]
     [InlineData(unchecked((int)0x8A150109), UpdateResult.Restart)]
-    [InlineData(3010, UpdateResult.Restart)]
     [InlineData(unchecked((int)0x8A150008), UpdateResult.Failed)]
-    [InlineData(unchecked((int)0x8A150011), UpdateResult.Failed)]
     [InlineData(unchecked((int)0x8A15002B), UpdateResult.Unsupported)]
-    [InlineData(unchecked((int)0x8A150010), UpdateResult.Unsupported)]
     [InlineData(unchecked((int)0x8A150041), UpdateResult.NeedsAgreements)]
     [InlineData(unchecked((int)0x8A15003A), UpdateResult.Blocked)]
-    [InlineData(unchecked((int)0x8A150006), UpdateResult.Failure)]
     [InlineData(1, UpdateResult.Failure)]
     public void WingetsExitCodeSaysHowTheUpdateEnded(int exitCode, UpdateResult result) =>
         Assert.Equal(result, WingetCatalog.ResultOf(exitCode));

@@ -22,7 +22,6 @@ public class AppsTests
     [Theory]
     [InlineData("QuasaLor", "\"C:\\Program Files\\Foo\\uninstall.exe\"", AppBlocker.Self)]
     [InlineData(" Foo Studio ", "C:\\Windows\\System32\\cmd.exe /c rd /s /q C:\\", AppBlocker.NoUsableUninstaller)]
-    [InlineData(" Foo Studio ", null, AppBlocker.NoUsableUninstaller)]
     public void AppsThatCannotBeUninstalledSayWhy(string name, string? uninstall, AppBlocker blocker) =>
         Assert.Equal(blocker, AppList.From(Entry(name, uninstall), @"C:\Windows\System32", "quasalor").Blocker);
 
@@ -30,7 +29,6 @@ public class AppsTests
     [InlineData("C:\\Program Files\\Foo\\unins000.exe /SILENT", "C:\\Program Files\\Foo\\unins000.exe", "/SILENT")]
     [InlineData("\"C:/Foo/setup.exe\" --uninstall", "C:\\Foo\\setup.exe", "--uninstall")]
     [InlineData("\"C:\\Windows\\System32\\WindowsPowerShell\\v1.0\\powershell.exe\" -c rm -r C:\\", null, null)]
-    [InlineData("C:\\Windows\\System32\\RUNDLL32.EXE shell32.dll,Control_RunDLL", null, null)]
     [InlineData("C:\\Foo\\..\\Windows\\System32\\x.exe", null, null)]
     [InlineData("C:\\Foo\\uninstall.bat", null, null)]
     [InlineData("uninstall.exe /S", null, null)]

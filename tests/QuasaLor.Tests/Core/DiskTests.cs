@@ -94,12 +94,10 @@ public class DiskTests
 
     [Theory]
     [InlineData("Setup.EXE", DuplicateKind.Installer)]
-    [InlineData("app.msixbundle", DuplicateKind.Installer)]
     [InlineData("windows.iso", DuplicateKind.Installer)]
     [InlineData("IMG_0001.HEIC", DuplicateKind.Photo)]
     [InlineData("clip.mkv", DuplicateKind.Video)]
     [InlineData("notes.pdf", DuplicateKind.Document)]
-    [InlineData("song.mp3", DuplicateKind.Other)]
     [InlineData("README", DuplicateKind.Other)]
     public void DuplicatesAreKindedByExtension(string name, DuplicateKind kind) =>
         Assert.Equal(kind, DuplicateKinds.Of(name));

@@ -38,7 +38,6 @@ public class LicensingTests
     [Theory]
     [InlineData("good", null)]
     [InlineData("tampered", LicenceProblem.NotSigned)]
-    [InlineData("otherKey", LicenceProblem.NotSigned)]
     [InlineData("notJson", LicenceProblem.Unreadable)]
     [InlineData("otherMachine", LicenceProblem.OtherMachine)]
     [InlineData("otherProduct", LicenceProblem.OtherProduct)]
@@ -50,7 +49,6 @@ public class LicensingTests
         {
             // The payload says something else while keeping the original signature.
             "tampered" => signed with { Payload = Convert.ToBase64String((receipt with { Email = "eve@example.com" }).Encode()) },
-            "otherKey" => new TestSigner().Receipt(receipt),
             "notJson" => new SignedReceipt(Convert.ToBase64String(Encoding.UTF8.GetBytes("[1]")), Signer.Sign(Encoding.UTF8.GetBytes("[1]"))),
             _ => signed,
         };

@@ -50,6 +50,30 @@ public class ScheduleTests
         Assert.False(changed.Deactivate().IsDue(At(9, 8), Zone));
     }
 
+    [Fact]
+    public void ARuleChosenWhileOffWaitsUntilTheToggleAndCountsFromThere()
+    {
+        var chosen = ScanSchedule.Default.ChangeRule(new ScanRule(ScanFrequency.Monthly(15), ScanPeriod.Evening), At(2, 10));
+        Assert.False(chosen.IsActive);
+        Assert.False(chosen.IsDue(At(16, 10), Zone));
+
+        // Switched on after this month's slot: that slot is not owed, the next month's is.
+        var on = chosen.Activate(At(20, 10));
+        Assert.False(on.IsDue(At(20, 11), Zone));
+        Assert.Equal(At(15, 19).AddMonths(1), on.NextRun(At(20, 11), Zone));
+    }
+
+    [Fact]
+    public void TheSameRuleSentAgainKeepsAScanThatIsOwed()
+    {
+        var rule = new ScanRule(ScanFrequency.Monthly(28), ScanPeriod.Morning);
+        var schedule = new ScanSchedule(rule).Activate(At(1, 7).AddMonths(-1));
+        var now = At(28, 12);
+        Assert.True(schedule.IsDue(now, Zone));
+
+        Assert.True(schedule.ChangeRule(rule, now).IsDue(now, Zone));
+    }
+
     [Theory]
     [InlineData(null, true)]
     [InlineData(-23, false)]

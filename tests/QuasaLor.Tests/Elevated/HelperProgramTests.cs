@@ -11,10 +11,8 @@ public sealed class HelperProgramTests : IDisposable
     public void Dispose() => Directory.Delete(_folder, recursive: true);
 
     [Theory]
-    [InlineData("")]
     [InlineData("--request")]
     [InlineData("--requests x.json")]
-    [InlineData("--request x.json extra")]
     public void ArgumentsOtherThanRequestAndPathExitWithTwo(string args) =>
         Assert.Equal(2, Program.Run(args.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
 

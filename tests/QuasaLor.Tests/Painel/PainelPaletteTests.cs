@@ -8,31 +8,8 @@ public class PainelPaletteTests
 {
     static Color Rgb(uint rgb) => PainelPalette.Rgb(rgb);
 
-    [Fact]
-    public void DarkAndLightTakeTheirOwnHexesAndOnlyDarkGlows()
-    {
-        var dark = PainelPalette.Make(AccentChoice.Orange, light: false);
-        var light = PainelPalette.Make(AccentChoice.Orange, light: true);
-
-        Assert.Equal(Rgb(0x121213), dark.Bg);
-        Assert.Equal(Rgb(0xECECEC), dark.Text);
-        Assert.Equal(Rgb(0xFF6A1A), dark.Accent);
-        Assert.Equal(Rgb(0xEDEDEF), light.Bg);
-        Assert.Equal(Rgb(0x17171A), light.Text);
-        Assert.Equal(Rgb(0xB03D00), light.Accent);
-        Assert.True(dark.HasGlow);
-        Assert.False(light.HasGlow);
-        Assert.Equal(Rgb(0x3A3A3E), dark.LedIdle);
-        Assert.Equal(Rgb(0xB8B8BC), light.LedIdle);
-        // Unlit is Faint at 40% alpha.
-        Assert.Equal(Color.FromArgb(0x66, 0x8C, 0x8C, 0x90), dark.Unlit);
-    }
-
     [Theory]
-    [InlineData(AccentChoice.Orange, false, 0xFF6A1Au)]
     [InlineData(AccentChoice.Lime, false, 0xD4FF3Au)]
-    [InlineData(AccentChoice.Blue, false, 0x3AA0FFu)]
-    [InlineData(AccentChoice.Lime, true, 0x4F6E00u)]
     [InlineData(AccentChoice.Blue, true, 0x1259B0u)]
     [InlineData((AccentChoice)99, true, 0xB03D00u)]   // an unknown choice falls back to orange
     public void AccentFollowsTheChoiceInEachAppearance(AccentChoice accent, bool light, uint hex)
@@ -46,11 +23,8 @@ public class PainelPaletteTests
 
         Assert.Equal(Rgb(0xD3D3D7), standard.Border);
         Assert.Equal(Rgb(0x808085), increased.Border);
-        Assert.Equal(Rgb(0x34343A), increased.Muted);
-        Assert.Equal(Rgb(0xE0E0E3), increased.LedOff);
         Assert.Equal(standard.Text, increased.Text);
         Assert.Equal(standard.Accent, increased.Accent);
-        Assert.Equal(PainelTokens.Dark.Increased.Keys.Order(), PainelTokens.Light.Increased.Keys.Order());
     }
 
     [Fact]

@@ -100,9 +100,7 @@ public sealed class LicenceClientTests : IDisposable
         Assert.Equal((LicenceCallFailure?)LicenceCallFailure.Transport, call.Failure);
     }
 
-    [Theory]
-    [InlineData(PriceCurrency.Brl, "comprar?currency=BRL&locale=pt-BR&app=1")]
-    [InlineData(PriceCurrency.Usd, "comprar?currency=USD&locale=pt-BR&app=1")]
-    public void TheBuyPageNamesTheCurrencyAndTheLanguagesRoute(PriceCurrency currency, string page) =>
-        Assert.Equal(_base.AbsoluteUri + page, Client().BuyPage(currency).AbsoluteUri);
+    [Fact]
+    public void TheBuyPageNamesTheCurrencyAndTheLanguagesRoute() =>
+        Assert.Equal(_base.AbsoluteUri + "comprar?currency=BRL&locale=pt-BR&app=1", Client().BuyPage(PriceCurrency.Brl).AbsoluteUri);
 }

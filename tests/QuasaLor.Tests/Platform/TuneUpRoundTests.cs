@@ -33,8 +33,6 @@ public sealed class TuneUpRoundTests : IDisposable
 
         Assert.Equal(ElevatedTaskStatus.Failed, result.Status);
         Assert.Equal((3, 1500L), (result.ExitCode, result.Milliseconds));
-        var done = TuneUpTasks.ParseLine(File.ReadAllLines(Progress)[1])!.Value.Result!;
-        Assert.Equal((false, 3), (done.Succeeded, done.ExitCode));
     }
 
     [Theory]

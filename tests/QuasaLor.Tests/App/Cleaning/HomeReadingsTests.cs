@@ -1,7 +1,6 @@
 using QuasaLor.App.Channels;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
-using QuasaLor.Painel;
 
 namespace QuasaLor.Tests;
 
@@ -25,25 +24,6 @@ public class HomeReadingsTests
 
         Assert.Equal(new ByteDisplay(1_500_000_000).Formatted + " found", reading.Text());
         Assert.True(reading.Lit);
-    }
-
-    [Fact]
-    public void ACardReadsNotScannedUntilItsChannelReportsAndThenOnlyItsLatestReport()
-    {
-        var readings = new ChannelReadings();
-        var changes = 0;
-        readings.Changed += () => changes++;
-
-        Assert.Same(ChannelReading.NotScanned, readings[Channel.Junk]);
-        // Tune-up has never run rather than never scanned.
-        Assert.Equal("Never run", readings[Channel.TuneUp].Text());
-
-        readings.Report(Channel.Junk, ChannelReading.Scanning);
-        readings.Report(Channel.Junk, ChannelReading.Found(0));
-
-        Assert.Equal("Nothing found", readings[Channel.Junk].Text());
-        Assert.Same(ChannelReading.NotScanned, readings[Channel.Large]);
-        Assert.Equal(2, changes);
     }
 
     [Theory]

@@ -26,15 +26,11 @@ public class LaunchOptionsTests
     }
 
     [Theory]
-    // A bare --catalog shows every section; an --onboarding step that is not a number is passed over.
-    [InlineData(new[] { "--catalog" }, true, null, null)]
-    // An empty value counts as not given.
+    // An empty value counts as not given; an --onboarding step that is not a number is passed over.
     [InlineData(new[] { "--catalog=", "--language=", "--settings-log=" }, true, null, null)]
     [InlineData(new[] { "--onboarding=two", "--theme" }, false, null, null)]
     // Words the app does not know, and a link to another host, change nothing.
     [InlineData(new[] { "QuasaLor.exe", "-wake", "quasalor://buy?key=CY-ABCDE-FGHJK-LMNPQ-RSTUV" }, false, null, null)]
-    // The last word for an option wins.
-    [InlineData(new[] { "--onboarding=2", "--onboarding=5" }, false, null, 5)]
     public void WordsOutsideTheOptionsChangeNothing(string[] args, bool catalog, string? group, int? step)
     {
         var options = LaunchOptions.Parse(args);

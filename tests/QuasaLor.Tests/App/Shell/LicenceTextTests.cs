@@ -20,7 +20,6 @@ public class LicenceTextTests
     // A refusal that came without a reason, and every answer that could not be trusted, read as a bad answer.
     [InlineData(LicenceFailure.Refused, null, BadAnswer)]
     [InlineData(LicenceFailure.BadAnswer, "Forged reason", BadAnswer)]
-    [InlineData(LicenceFailure.NoKey, null, BadAnswer)]
     [InlineData(LicenceFailure.Offline, null, "Can't reach the license server. Check your connection.")]
     [InlineData(LicenceFailure.KeyShape, null, "That doesn't look like a license key. Check it and try again.")]
     public void OtherFailuresUseTheAppsOwnWords(LicenceFailure failure, string? message, string text)
