@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 using QuasaLor.Core.Formatting;
 using QuasaLor.Core.Localization;
 
@@ -6,7 +7,7 @@ namespace QuasaLor.Tests;
 
 public class LocalizationTests
 {
-    // Keys and English texts from the shipped catalogs, strings/*.xcstrings, embedded in Core.
+    // Keys and texts from the shipped catalogs, strings/*.xcstrings, embedded in Core.
     [Theory]
     [InlineData("apps.list.count %lld", new object[] { 1 }, "1 app")]
     [InlineData("apps.list.count %lld", new object[] { 1234 }, "1,234 apps")]
@@ -14,13 +15,43 @@ public class LocalizationTests
     [InlineData("junk.selected.detail %lld %lld", new object[] { 1, 3 }, "1 item in 3 categories")]
     [InlineData("junk.selected.detail %lld %lld", new object[] { 5, 1 }, "5 items in 1 category")]
     [InlineData("tuneUp.done.count %lld %lld", new object[] { 2, 3 }, "2 of 3 tasks done")]
-    public void ShippedTextsTakeTheirPluralAndSubstitutions(string key, object[] args, string text)
+    [InlineData("apps.list.count %lld", new object[] { 0 }, "0 app", "pt-BR")]
+    public void ShippedTextsTakeTheirPluralAndSubstitutions(string key, object[] args, string text, string language = "en")
     {
-        var found = StringCatalog.Embedded.Find(StringCatalog.Localizable, key, "en");
+        var found = StringCatalog.Embedded.Find(StringCatalog.Localizable, key, language);
 
         Assert.NotNull(found);
-        Assert.Equal(text, L10n.Format(found, "en", CultureInfo.GetCultureInfo("en-US"), args));
+        Assert.Equal(text, L10n.Format(found, language, CultureInfo.GetCultureInfo("en-US"), args));
     }
+
+    [Fact]
+    public void EveryKeyReadsInPortugueseWithTheSpecifiersOfItsEnglishText()
+    {
+        foreach (var table in new[] { StringCatalog.Localizable, StringCatalog.Painel, StringCatalog.Core })
+        {
+            foreach (var key in StringCatalog.Embedded.KeysOf(table))
+            {
+                var portuguese = StringCatalog.Embedded.Find(table, key, "pt-BR");
+
+                Assert.True(portuguese is not null, $"{table}: {key} has no pt-BR text");
+                Assert.Equal(key + ": " + Specifiers(StringCatalog.Embedded.Find(table, key, "en")!), key + ": " + Specifiers(portuguese));
+            }
+        }
+    }
+
+    // Each specifier over all the forms, by the argument it reads, as L10n.Format numbers them: "%@ %@"
+    // and "%2$@ %1$@" read the same two arguments.
+    static string Specifiers(LocalizedText text) => string.Join(" ", text.AllForms
+        .SelectMany(form =>
+        {
+            var next = 0;
+            return SpecifierPattern.Matches(form).Select(match => match.Groups[2].Success
+                ? (match.Groups[1].Success ? int.Parse(match.Groups[1].Value) : ++next) + "$" + match.Groups[2].Value
+                : match.Value);
+        })
+        .Distinct().Order());
+
+    static readonly Regex SpecifierPattern = new(@"%%|%arg|%#@\w+@|%(?:(\d+)\$)?(lld|ld|d|@)");
 
     [Theory]
     [InlineData(-5, "en-US", "0 bytes", null, "0 bytes")]
