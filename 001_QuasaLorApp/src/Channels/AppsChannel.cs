@@ -254,8 +254,12 @@ internal sealed class AppsChannel : UserControl
             // contain it, and only the remaining apps are passed in next to it.
             _apps = _apps.Where(other => other != app).ToList();
             var others = _apps;
-            Left = await Task.Run(() => new LeftoverScanner(
+            var left = await Task.Run(() => new LeftoverScanner(
                 PathGate.ForThisUser(), LeftoverRoots.ForThisUser()).After(app, others, default));
+            // The user may have chosen another app while this ran; the leftovers and the outcome
+            // belong to this one, so they are neither shown nor announced under the new choice.
+            if (Chosen != app) { ListChanged(); return; }
+            Left = left;
             // Rebuilds the visible list after the app has left _apps and Left is set.
             ListChanged();
         }
