@@ -317,7 +317,10 @@ namespace QuasaLor.App.Shell
             // Runs on both paths: after a rebuild it is redundant, but when names match it carries
             // the new byte counts into the kept rows.
             for (var index = 0; index < shown.Count; index++)
+            {
                 _rows[index].App = shown[index];
+                _rows[index].Refresh();
+            }
         }
 
         /// <summary>
