@@ -99,7 +99,8 @@ public sealed class StringCatalog
     {
         // A key with no registered base is used as given, so full keys and unknown keys pass
         // straight through.
-        key = _baseKeys.GetValueOrDefault(key, key);
+        if (_tables.GetValueOrDefault(table)?.ContainsKey(key) != true && !_overrides.ContainsKey(key))
+            key = _baseKeys.GetValueOrDefault(key, key);
         // The override applies only when it carries the requested language; otherwise the named
         // table is consulted.
         if (_overrides.TryGetValue(key, out var over) && over.TryGetValue(language, out var text))
