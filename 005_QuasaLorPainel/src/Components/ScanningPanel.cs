@@ -185,9 +185,14 @@ public sealed class ScanningPanel : PhasePanel
             _tileViews.Add(tile);
         }
 
-        // New tiles change the body's height, so the cached fit is cleared and the next size
-        // change measures again even if the room is unchanged.
+        // New tiles change the body's height, so the cached fit is cleared and the body is
+        // measured again in its current room, which may not change size.
         _fitted = null;
+
+        if (_body.ActualWidth > 0)
+        {
+            Fit(new Windows.Foundation.Size(_body.ActualWidth, _body.ActualHeight));
+        }
     }
 
     void Fit(Windows.Foundation.Size room)
