@@ -72,12 +72,13 @@ public sealed class SystemTuneUp : ITuneUpRunner
     private static int Reindex()
     {
         var service = new LocalService();
+        var stopped = false;
 
         try
         {
             // The flag is cleared while the service is down, and the start that follows picks it
             // up.
-            service.Stop(SearchService);
+            stopped = service.Stop(SearchService);
 
             using var key = Registry.LocalMachine.OpenSubKey(SearchKey, true);
             // Without the key there is nothing to reset, so this is reported as could-not-run.
@@ -85,6 +86,7 @@ public sealed class SystemTuneUp : ITuneUpRunner
                 return CouldNotRun;
             key.SetValue("SetupCompletedSuccessfully", 0, RegistryValueKind.DWord);
 
+            stopped = false;
             service.Start(SearchService);
             return 0;
         }
@@ -94,6 +96,12 @@ public sealed class SystemTuneUp : ITuneUpRunner
             // Denied or failed access to the service or the key is reported as 5, kept apart from
             // CouldNotRun.
             return 5;
+        }
+        finally
+        {
+            // A service that was running is started again when the reset could not be made.
+            if (stopped)
+                service.Start(SearchService);
         }
     }
 
