@@ -2,16 +2,16 @@ using System.IO;
 
 namespace QuasaLor.Core.Cleaning;
 
-/// <summary>One item a module found. The plan names each of these in the review (spec 0.3).</summary>
+/// <summary>One item a module found. The plan names each of these in the review.</summary>
 public sealed record CleanupItem(
     string Path,
     long Size,
     string? Note = null,
     bool SelectedByDefault = true,
-    /// <summary>The repository this Conductor worktree belongs to, linked again after removal (spec 1).</summary>
+    /// <summary>The repository this Conductor worktree belongs to, linked again after removal.</summary>
     string? WorktreeOf = null,
     /// <summary>For items this process cannot remove: the backup action it performs. Set and not elevated
-    /// means the plan offers "Clean all, including protected" and Review lists the item (spec 0.3).</summary>
+    /// means the plan offers "Clean all, including protected" and Review lists the item.</summary>
     string? ElevatedAction = null)
 {
     /// <summary>

@@ -12,11 +12,11 @@ public enum LedgerDestination
     DeletedForGood
 }
 
-/// <summary>The local ledger of space QuasaLor has freed (spec 6). Every "you've freed" figure in the
+/// <summary>The local ledger of space QuasaLor has freed. Every "you've freed" figure in the
 /// app is this store, nothing else: nothing goes online and nothing crosses the machine.</summary>
 public sealed class CleanupLedger
 {
-    /// <summary>The counted 10 GB, 50 GB, 100 GB, 500 GB and 1 TB (spec 6.1).</summary>
+    /// <summary>The counted 10 GB, 50 GB, 100 GB, 500 GB and 1 TB.</summary>
     public static readonly IReadOnlyList<long> Milestones =
         [10_000_000_000, 50_000_000_000, 100_000_000_000, 500_000_000_000, 1_000_000_000_000];
 
@@ -125,7 +125,7 @@ public sealed class CleanupLedger
     }
 
     /// <summary>Persisted after every cleanup, and immediately when trash is emptied from inside the app,
-    /// because there the count is known exactly and there is no reconciliation (spec 6.3, step 4).</summary>
+    /// because there the count is known exactly and there is no reconciliation.</summary>
     public void Save()
     {
         // Save does nothing when no path is set.
@@ -146,7 +146,7 @@ public sealed class CleanupLedger
         File.Move(temp, _path, overwrite: true);
     }
 
-    /// <summary>The next milestone above the total, or null once all are crossed (spec 6.1).</summary>
+    /// <summary>The next milestone above the total, or null once all are crossed.</summary>
     public long? NextMilestone => Milestones.Cast<long?>().FirstOrDefault(milestone => milestone > Total);
 
     /// <summary>
@@ -156,7 +156,7 @@ public sealed class CleanupLedger
     public long? RemainingToNext => NextMilestone is { } next ? next - Total : null;
 
     /// <summary>The date a milestone was reached at, for the NGB ladder's secondary line. First
-    /// crossing wins: a lower cleanup recorded at a later date must not move the date (spec 6.1).</summary>
+    /// crossing wins: a lower cleanup recorded at a later date must not move the date.</summary>
     public DateTime? DateReached(long milestone) => _reached.FirstOrDefault(reached => reached.Bytes == milestone)?.Date;
 
     /// <summary>Channels by largest total first, name breaking ties, so the ledger never reorders on
@@ -169,8 +169,8 @@ public sealed class CleanupLedger
 
     /// <summary>
     /// One cleanup counted. The recycling channels count bytes and items whether a recycle confirmed or
-    /// an emptied recycle bin reported (spec 6.3); emptying the trash is a record of its own, since
-    /// Recycled means the space is still in the trash (spec 6.1). Nothing identifies the machine or kit.
+    /// an emptied recycle bin reported; emptying the trash is a record of its own, since
+    /// Recycled means the space is still in the trash. Nothing identifies the machine or kit.
     /// </summary>
     public LedgerRecord RecordCleanup(string channel, long bytes, int items, LedgerDestination destination,
         IEnumerable<string>? trashed = null, DateTime? date = null)
@@ -194,7 +194,7 @@ public sealed class CleanupLedger
     }
 
     /// <summary>
-    /// An emptied bin counted (spec 6.3, step 4). Items already counted when they were recycled are
+    /// An emptied bin counted. Items already counted when they were recycled are
     /// taken off the counted set and not counted a second time; only the unmatched remainder is added.
     /// </summary>
     public LedgerRecord RecordTrashEmptied(IEnumerable<TrashEntry> removed, string channel = "trash",
@@ -224,7 +224,7 @@ public sealed class CleanupLedger
     }
 
     /// <summary>
-    /// Forgets counted recycled items that are no longer in the bin (spec 6.3, reconciled on the next
+    /// Forgets counted recycled items that are no longer in the bin (reconciled on the next
     /// launch). Only items on a drive whose bin was listed and recycled before the listing are
     /// considered; the rest are left alone. Returns whether any counted item was forgotten.
     /// </summary>
@@ -261,7 +261,7 @@ public sealed class CleanupLedger
     }
 
     /// <summary>Resets the totals, the entries and the reached milestones; counting starts again from
-    /// the given date (spec 6.4).</summary>
+    /// the given date.</summary>
     public void Reset(DateTime? date = null)
     {
         // The counted-trash rows survive a reset, so items recycled before it still are not
@@ -278,7 +278,7 @@ public sealed class CleanupLedger
 
     /// <summary>
     /// A failed recycle or empty adds zero: a failed cleanup changes neither the total nor the cleanup
-    /// count (spec 6.1).
+    /// count.
     /// </summary>
     private LedgerRecord Add(LedgerEntry entry)
     {
