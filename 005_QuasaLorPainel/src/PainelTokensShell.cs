@@ -66,12 +66,12 @@ public sealed record PainelPalette(
     /// <summary>The wordmark's unlit fill; the background in a contrast theme.</summary>
     public Windows.UI.Color LogoOff => IsContrastTheme
         ? Bg
-        : Rgb(IsLight ? 0xDFDFE2u : 0x1E1E20u);
+        : Rgb(IsLight ? PainelFixedTokens.LogoOffLight : PainelFixedTokens.LogoOffDark);
 
     /// <summary>The idle LED fill; the background in a contrast theme.</summary>
     public Windows.UI.Color LedIdle => IsContrastTheme
         ? Bg
-        : Rgb(IsLight ? 0xB8B8BCu : 0x3A3A3Eu);
+        : Rgb(IsLight ? PainelFixedTokens.LedIdleLight : PainelFixedTokens.LedIdleDark);
 
     /// <summary>Whether LED and unlit edges are outlined: only in a contrast theme.</summary>
     public bool OutlinesUnlit => IsContrastTheme;
@@ -92,7 +92,7 @@ public sealed record PainelPalette(
     {
         // The light appearance dims with a fixed dark grey rather than its own Deep, which would
         // be too pale to dim anything.
-        var scrim = IsLight && !IsContrastTheme ? Rgb(0x2E2E33u) : Deep;
+        var scrim = IsLight && !IsContrastTheme ? Rgb(PainelFixedTokens.ScrimLight) : Deep;
         // Alpha is truncated, not rounded: dark gives 255 * 0.72 = 183.6, so 183; light gives 255
         // * 0.396 = 100.98, so 100.
         return IsContrastTheme || !transparencyAllowed

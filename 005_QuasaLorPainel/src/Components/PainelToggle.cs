@@ -92,14 +92,14 @@ public sealed partial class PainelToggle : Pressable
         _track.Background = PainelBrushes.Brush(IsOn ? P.LedOff : P.Bg);
         _track.BorderBrush = PainelBrushes.Brush(P.Border);
         _track.Padding = new Thickness(M(3), 0, M(3), 0);
-        _glow.Width = _glow.Height = _knob.Width = _knob.Height = M(16);
+        _glow.Width = _glow.Height = _knob.Width = _knob.Height = M(P.CheckLedDiameter);
         _knob.VerticalAlignment = _glow.VerticalAlignment = VerticalAlignment.Center;
-        _knob.RadiusX = _knob.RadiusY = 4;
+        _knob.RadiusX = _knob.RadiusY = P.CheckLedRadius;
         _knob.Fill = PainelBrushes.Brush(IsOn ? P.Accent : P.Unlit);
-        _glow.Set(P.Accent, 5, IsOn && IsEnabled ? 0.5 : 0);
+        _glow.Set(P.Accent, P.CheckLedGlowBlur, IsOn && IsEnabled ? P.CheckLedGlowAlpha : 0);
         // Knob travel is the track width minus its two 1px borders, both side paddings and the
         // knob, e.g. 44 - 2 - 6 - 16 = 20 at a metric scale of 1.
-        var travel = IsOn ? M(44) - 2 - 2 * M(3) - M(16) : 0;
+        var travel = IsOn ? M(44) - 2 - 2 * M(3) - M(P.CheckLedDiameter) : 0;
         // Animates only after the first Refresh and only when the state really changed; a language
         // or theme refresh keeps the knob where it is.
         if (_landed && _wasOn != IsOn)
