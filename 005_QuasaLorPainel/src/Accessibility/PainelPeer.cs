@@ -152,7 +152,7 @@ public sealed class PainelPeer : FrameworkElementAutomationPeer,
     protected override IList<AutomationPeer> GetChildrenCore()
         => HasChildren ? base.GetChildrenCore() : [];
 
-    public void Changed(string oldValue, string newValue)
+    public void ValueChanged(string oldValue, string newValue)
         => RaisePropertyChangedEvent(ValuePatternIdentifiers.ValueProperty, oldValue, newValue);
 
     public void ToggleChanged(bool oldValue, bool newValue)

@@ -120,8 +120,8 @@ public sealed class ChannelColumn : PainelView
         foreach (var key in _channelKeys) key.Refresh();
         // The key's peer is looked up by channel index, which assumes ChannelInfo.All lists
         // channels in enum order starting at zero.
-        if (FrameworkElementAutomationPeer.FromElement(_channelKeys[(int)channel]) is PainelPeer sibling)
-            sibling.SelectionChanged();
+        if (FrameworkElementAutomationPeer.FromElement(_channelKeys[(int)channel]) is PainelPeer peer)
+            peer.SelectionChanged();
         // Listeners hear only after the keys and the screen-reader peer already show the new
         // selection.
         SelectionChanged?.Invoke(channel);

@@ -186,16 +186,16 @@ public sealed class CleanupSuccessPanel : PhasePanel
         public LedgerTotalLine(LedgerReading ledger)
         {
             _ledger = ledger;
-            Grid total = new() { ColumnSpacing = 12 };
-            total.ColumnDefinitions.Add(new());
-            total.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
-            total.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
+            Grid line = new() { ColumnSpacing = 12 };
+            line.ColumnDefinitions.Add(new());
+            line.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
+            line.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
             Grid.SetColumn(_total, 1);
             Grid.SetColumn(_added, 2);
-            total.Children.Add(_since);
-            total.Children.Add(_total);
-            total.Children.Add(_added);
-            Content = total;
+            line.Children.Add(_since);
+            line.Children.Add(_total);
+            line.Children.Add(_added);
+            Content = line;
             Refresh();
         }
 
@@ -433,7 +433,7 @@ public sealed class CleanupSuccessPanel : PhasePanel
                 IsOpen = !IsOpen;
                 Refresh();
                 _changed();
-                (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.Changed("", State());
+                (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.ValueChanged("", State());
             }
 
             private string State() => L10n.Painel(IsOpen ? "success.failures.expanded" : "success.failures.collapsed");
@@ -441,10 +441,10 @@ public sealed class CleanupSuccessPanel : PhasePanel
 
             public override void Refresh()
             {
-                foreach (var mark in new TextBlock[] { _mark, _text })
+                foreach (var block in new TextBlock[] { _mark, _text })
                 {
-                    PainelFonts.Set(mark, PainelFonts.Mono, 13);
-                    mark.Foreground = PainelBrushes.Brush(P.Accent);
+                    PainelFonts.Set(block, PainelFonts.Mono, 13);
+                    block.Foreground = PainelBrushes.Brush(P.Accent);
                 }
                 _text.Text = Title().ToUpper(CultureInfo.CurrentCulture);
                 _chevron.Stroke = PainelBrushes.Brush(P.Accent);

@@ -46,13 +46,13 @@ public sealed class ConfirmCleanupSheet : PainelView
         arrow.Children.Add(new ArrowInk(arrowIcon));
         arrow.Children.Add(arrowText);
 
-        var local = new Grid { ColumnSpacing = 12 };
-        local.ColumnDefinitions.Add(new ColumnDefinition());
-        local.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        local.Children.Add(number);
-        var localRow = SpokenRow.Make(arrow, () => L10n.Painel("confirm.destination"), AutomationControlType.Text, () => CleanupText.Title(destination));
-        Grid.SetColumn(localRow, 1);
-        local.Children.Add(localRow);
+        var totalRow = new Grid { ColumnSpacing = 12 };
+        totalRow.ColumnDefinitions.Add(new ColumnDefinition());
+        totalRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        totalRow.Children.Add(number);
+        var destinationRow = SpokenRow.Make(arrow, () => L10n.Painel("confirm.destination"), AutomationControlType.Text, () => CleanupText.Title(destination));
+        Grid.SetColumn(destinationRow, 1);
+        totalRow.Children.Add(destinationRow);
 
         var details = new StackPanel { Spacing = 14 };
         var scrolls = new ScrollViewer
@@ -68,7 +68,7 @@ public sealed class ConfirmCleanupSheet : PainelView
         var grid = new Grid { RowSpacing = 20 };
 
         Row(new MonoLabel(() => L10n.Painel("confirm.title"), MonoTone.Muted, size: 12, trackingEm: 0.16));
-        Row(local);
+        Row(totalRow);
         Row(_linesBox, new GridLength(1, GridUnitType.Star));
 
         Func<string>? warning = null;
@@ -104,7 +104,7 @@ public sealed class ConfirmCleanupSheet : PainelView
         // With too-big files and a deselect handler, the left button drops those files instead of
         // cancelling; Escape still cancels through onCancel.
         var keep = tooBig != null && onDeselectTooBig != null
-            ? (Control)new PainelButton(() => L10n.String("windows.confirm.deselect %lld", tooBig.Count), onDeselectTooBig)
+            ? new PainelButton(() => L10n.String("windows.confirm.deselect %lld", tooBig.Count), onDeselectTooBig)
             : new PainelButton(() => L10n.Painel("action.cancel"), onCancel);
         // The hold button's spoken message is the active warning, falling back to the generic hold
         // text when there is none.

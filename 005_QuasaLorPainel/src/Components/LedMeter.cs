@@ -92,7 +92,7 @@ public sealed partial class LedMeter : PainelView
             var old = SpokenValue();
             _fraction = Clamp(value);
             Refresh();
-            (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.Changed(old, SpokenValue());
+            (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.ValueChanged(old, SpokenValue());
         }
     }
 
@@ -168,7 +168,7 @@ public sealed partial class LedMeter : PainelView
             // cell 3 lit 85%, the rest off.
             var exact = fraction * _cells.Count;
             var lit = PainelBrushes.Brush(litColor);
-            var burnt = PainelBrushes.Brush(accent);
+            var accentFill = PainelBrushes.Brush(accent);
             var off = PainelBrushes.Brush(offColor);
             var line = outline is { } o ? PainelBrushes.Brush(o) : null;
             for (var i = 0; i < _cells.Count; i++)
@@ -180,7 +180,7 @@ public sealed partial class LedMeter : PainelView
                 track.BorderThickness = new Thickness(outline is null ? 0 : 1);
                 // The last accentTail cells take the accent colour whenever they are lit,
                 // regardless of tint.
-                top.Background = accentTail > 0 && i >= _cells.Count - accentTail ? burnt : lit;
+                top.Background = accentTail > 0 && i >= _cells.Count - accentTail ? accentFill : lit;
                 top.Visibility = amount > 0 ? Visibility.Visible : Visibility.Collapsed;
                 // Kept per lit layer so ClipLit can recompute the clip when the cell size changes
                 // later.

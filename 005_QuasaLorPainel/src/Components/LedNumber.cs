@@ -112,7 +112,7 @@ public sealed partial class LedNumber : PainelView
         => new PainelPeer(this, "LedNumber", AutomationControlType.Text,
                           () =>
                           {
-                              var spoken = _parts().Item4;
+                              var spoken = _parts().Spoken;
                               // The optional label is spoken before the reading, joined with a
                               // comma.
                               return _label is null ? spoken : _label() + ", " + spoken;
@@ -138,8 +138,8 @@ public sealed class BaselineRow : Panel
     /// by its lift.
     /// </summary>
     private double Above(UIElement child)
-        => child is TextBlock { } text
-            ? text.BaselineOffset + (text is FrameworkElement fe ? fe.Margin.Top : 0)
+        => child is TextBlock text
+            ? text.BaselineOffset + text.Margin.Top
             : child.DesiredSize.Height + (double)child.GetValue(BaselineLiftProperty);
 
     /// <inheritdoc />

@@ -13,16 +13,15 @@ public sealed class KeyRow : Panel
     protected override Windows.Foundation.Size MeasureOverride(Windows.Foundation.Size available)
     {
         var unbounded = new Windows.Foundation.Size(double.PositiveInfinity, double.PositiveInfinity);
-        double sideBySide = 0, widest = 0, stackedHeight = 0;
+        double sideBySide = 0, tallest = 0, stackedHeight = 0;
         foreach (UIElement child in Children)
         {
             // Children are measured unbounded so their natural widths decide whether the row must
             // stack; three keys of 100 with two gaps of 12 need 324.
             child.Measure(unbounded);
             sideBySide += child.DesiredSize.Width;
-            // Despite its name this tracks the tallest child, which is the row height when keys
-            // sit side by side.
-            widest = Math.Max(widest, child.DesiredSize.Height);
+            // The tallest child is the row height when keys sit side by side.
+            tallest = Math.Max(tallest, child.DesiredSize.Height);
             stackedHeight += child.DesiredSize.Height;
         }
         sideBySide += Spacing * Math.Max(Children.Count - 1, 0);
@@ -30,7 +29,7 @@ public sealed class KeyRow : Panel
         _stacked = sideBySide > available.Width;
         return _stacked
             ? new Windows.Foundation.Size(available.Width, stackedHeight + Spacing * Math.Max(Children.Count - 1, 0))
-            : new Windows.Foundation.Size(double.IsInfinity(available.Width) ? sideBySide : available.Width, widest);
+            : new Windows.Foundation.Size(double.IsInfinity(available.Width) ? sideBySide : available.Width, tallest);
     }
 
     protected override Windows.Foundation.Size ArrangeOverride(Windows.Foundation.Size final)

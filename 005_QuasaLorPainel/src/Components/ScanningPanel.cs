@@ -32,7 +32,7 @@ public sealed class ScanningPanel : PhasePanel
     readonly Grid _tiles = new() { RowSpacing = 10, ColumnSpacing = 10 };
     readonly SweepReading _sweep = new();
     readonly PathLine _path = new(13);
-    readonly TextBlockClock _clock = new();
+    readonly ElapsedClock _clock = new();
     readonly List<StepTile> _tileViews = [];
 
     ScanProgress _progress = ScanProgress.Empty;
@@ -71,15 +71,15 @@ public sealed class ScanningPanel : PhasePanel
         top.Children.Add(_sweep);
         top.Children.Add(_path);
 
-        H(new PhaseHeader(() => CleanupText.Header(channel, L10n.Painel("phase.status.scanning")),
+        AddRow(new PhaseHeader(() => CleanupText.Header(channel, L10n.Painel("phase.status.scanning")),
             PhaseTone.Accent, _clock), GridLength.Auto);
         Gap();
-        H(count, GridLength.Auto);
+        AddRow(count, GridLength.Auto);
         Gap();
-        H(top, GridLength.Auto);
+        AddRow(top, GridLength.Auto);
         Gap();
-        H(null, new GridLength(1, GridUnitType.Star));
-        H(_tiles, GridLength.Auto);
+        AddRow(null, new GridLength(1, GridUnitType.Star));
+        AddRow(_tiles, GridLength.Auto);
 
         for (int c = 0; c < 3; c++)
         {
@@ -106,7 +106,7 @@ public sealed class ScanningPanel : PhasePanel
 
         _body.SizeChanged += (_, e) => Fit(e.NewSize);
 
-        void H(FrameworkElement? element, GridLength height)
+        void AddRow(FrameworkElement? element, GridLength height)
         {
             _body.RowDefinitions.Add(new RowDefinition { Height = height });
 
@@ -259,7 +259,7 @@ public sealed class ScanningPanel : PhasePanel
                 return;
             }
 
-            (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.Changed(_value, value);
+            (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.ValueChanged(_value, value);
             _value = value;
         }
 
@@ -360,7 +360,7 @@ public sealed class ScanningPanel : PhasePanel
 
     /// <summary>Elapsed time since the clock was created, ticking once a second while it is
     /// loaded.</summary>
-    sealed class TextBlockClock : PainelView
+    sealed class ElapsedClock : PainelView
     {
         readonly TextBlock _text = PainelA11y.Decoration(new TextBlock());
         /// <summary>
@@ -371,7 +371,7 @@ public sealed class ScanningPanel : PhasePanel
         readonly Microsoft.UI.Xaml.DispatcherTimer _timer =
             new() { Interval = TimeSpan.FromSeconds(1) };
 
-        public TextBlockClock()
+        public ElapsedClock()
         {
             Content = _text;
 

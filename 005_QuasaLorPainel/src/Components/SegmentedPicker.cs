@@ -15,8 +15,8 @@ namespace QuasaLor.Painel.Components;
 // for this segment; Title is the short label drawn.
 public sealed record SegmentOption(Func<string> Title, Func<string>? Spoken = null);
 
-// Labels shown together, one chosen -- the cleanup gesture's mode control
-// (Direction.md's role mockup), in the brand dress: mono uppercase labels,
+// Labels shown together, one chosen -- the cleanup gesture's mode control,
+// in the brand dress: mono uppercase labels,
 // ink stepping Muted->OnText, a sliding Text pill, and a sunken well
 // holding the row. One widget drawn once replaces the three outlined
 // buttons that each carried half the job.
@@ -68,10 +68,10 @@ public sealed class SegmentedPicker : PainelView
 
         // The pill is decoration; the segments beside it stay automation
         // content.
-        var well = new Canvas { IsHitTestVisible = false };
-        PainelA11y.Decoration(well);
-        well.Children.Add(_pill);
-        content.Children.Add(well);
+        var pillLayer = new Canvas { IsHitTestVisible = false };
+        PainelA11y.Decoration(pillLayer);
+        pillLayer.Children.Add(_pill);
+        content.Children.Add(pillLayer);
         content.Children.Add(_row);
         _well.Child = content;
         Content = _well;
