@@ -6,11 +6,9 @@ using Microsoft.UI.Xaml.Media;
 
 namespace QuasaLor.Painel.Components;
 
-// The filter a library column calls per-keystroke search (Direction.md's
-// System catalogue mockup fields over its table): a TextBox in the brand
+// The filter a library column calls per-keystroke search: a TextBox in the brand
 // dress -- Deep well, border, Inter, the accent focus ring, dim hint
-// -- with its accessible name tracking the active context the way
-// LabeledCheckbox's does. Changed is the per-keystroke filter; the box
+// -- with its accessible name tracking the active context. Changed is the per-keystroke filter; the box
 // does not filter itself. Escape clears a non-empty box.
 public sealed class SearchField : PainelView
 {
@@ -93,7 +91,7 @@ public sealed class SearchField : PainelView
 
     public override void Refresh()
     {
-        // The mockup's filter well: Deep fill, Border ring, Text typing, a
+        // The filter well: Deep fill, Border ring, Text typing, a
         // dim Muted hint, and an accent border on focus. The theme's own
         // textbox resources are replaced by these brushes.
         _background.Color = P.Deep;
