@@ -16,9 +16,9 @@ public static class SafetyGuard
         // sits in a protected tree is refused even when its target is allowed.
         if (!PathForms.IsVolumePath(literal))
         {
-            if (!PathForms.TryCanonical(literal, out var ancestor))
+            if (!PathForms.TryCanonical(literal, out var writtenPath))
                 throw new SafetyRefusal(literal);
-            if (IsProtected(ancestor, context))
+            if (IsProtected(writtenPath, context))
                 throw new SafetyRefusal(literal);
         }
         return path;

@@ -36,7 +36,7 @@ public sealed class ByteDisplay
     // The ladder's rungs, smallest to largest: the symbol, the spoken key
     // body (windows.bytes.<body>.<one|other>) and the most decimals the
     // rung shows. SI ×1,000 steps.
-    private static readonly (string Numeral, string Body, int Decimals)[] Units =
+    private static readonly (string Symbol, string Body, int Decimals)[] Units =
     {
         ("bytes", "byte", 0),
         ("KB", "kilobyte", 0),
@@ -74,8 +74,8 @@ public sealed class ByteDisplay
             rounded = Math.Round(value, Units[idx].Decimals, MidpointRounding.AwayFromZero);
         }
 
-        (var numeral, var body, var decimals) = Units[idx];
-        Unit = numeral;
+        (var symbol, var body, var decimals) = Units[idx];
+        Unit = symbol;
 
         // A custom pattern rather than "N", so that trailing zeros of the
         // decimals are dropped; separators come from the culture.
@@ -91,7 +91,7 @@ public sealed class ByteDisplay
             ? (number, null)
             : (number[..separatorIndex], number[(separatorIndex + decimalSeparator.Length)..]);
 
-        Formatted = $"{number} {numeral}";
+        Formatted = $"{number} {symbol}";
 
         // The count picks the one/other form of the spoken unit.
         Spoken = L10n.String(

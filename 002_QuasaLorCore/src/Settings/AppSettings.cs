@@ -27,7 +27,7 @@ public sealed class AppSettings
     public bool OnboardingDone { get; set; }
 
     /// <summary>The step the first run is on, so closing it does not lose the place.</summary>
-    public int OnboardingStep { get; set; } = 1;
+    public int OnboardingStep { get; set; } = (int)Onboarding.OnboardingStep.Power;
 
     /// <summary>Whether the app has already said its trial is over, so it says it once.</summary>
     public bool EndOfTrialShown { get; set; }
@@ -45,7 +45,7 @@ public sealed class AppSettings
     public ScanSchedule ScanSchedule { get; set; } = ScanSchedule.Default;
 
     /// <summary>How much a scan must find for the tray to say so.</summary>
-    public long ScanMinimumBytes { get; set; } = 1_000_000_000L;
+    public long ScanMinimumBytes { get; set; } = ScanSchedule.DefaultMinimumBytes;
 
     /// <summary>The last release each product owner asked to be left out of.</summary>
     public Dictionary<string, string> IgnoredUpdates { get; } = [];
@@ -201,8 +201,8 @@ public sealed class AppSettings
                 settings.NotifyOutdated = ask;
             }
 
-            if (json["outdatedLastRun"] is JsonValue ran2
-                && ran2.TryGetValue<DateTimeOffset>(out var ranOn))
+            if (json["outdatedLastRun"] is JsonValue outdatedRun
+                && outdatedRun.TryGetValue<DateTimeOffset>(out var ranOn))
             {
                 settings.OutdatedLastRun = ranOn;
             }
