@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 
 namespace QuasaLor.App.Shell;
 
-/// Proposes itself (SPEC 3.17). It knows every state the process
+/// Proposes itself. It knows every state the process
 /// can be in - only it knows which one just happened.
 internal sealed class AppUpdater
 {
@@ -154,7 +154,7 @@ internal sealed class AppUpdater
 
     /// Asked for by clicking, nothing more automatic than that:
     /// the installer runs as the process ends and then the app
-    /// opens again (SPEC 3.17).
+    /// opens again.
     public void RestartToUpdate()
     {
         // Nothing happens until a download has completed in this process.

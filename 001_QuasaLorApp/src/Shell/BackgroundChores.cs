@@ -68,8 +68,8 @@ internal sealed class BackgroundChores(
         // The moment is recorded before the search and not after
         // it: a search that takes minutes would otherwise be due
         // again on the next lap, and a failed or cancelled one
-        // would be tried again for no reason (SPEC 3.16:
-        // "independent of whether it finds anything").
+        // would be tried again for no reason: a run counts whether
+        // or not it finds anything.
         settings.ScanSchedule = settings.ScanSchedule.MarkRun(now);
         save();
 

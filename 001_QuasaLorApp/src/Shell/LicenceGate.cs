@@ -8,7 +8,7 @@ namespace QuasaLor.App.Shell;
 internal sealed class LicenceGate(LicenceController licence)
 {
     /// Show the paywall and, when it was not showing, run `resume`
-    /// once the paywall is over (GA-005, GA-011).
+    /// once the paywall is over.
     public Action<PaywallReason, Action>? Present { get; set; }
 
     public bool Allows(LicenceAction action, Action resume)

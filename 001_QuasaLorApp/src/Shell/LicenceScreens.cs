@@ -7,8 +7,8 @@ using Microsoft.UI.Xaml.Controls;
 namespace QuasaLor.App.Shell;
 
 /// Wires the two paywall screens into the window's one coverage
-/// layer. The layer is for a reason while anything is in it
-/// (SPEC-PAINEL 5.7): the short window states one and leaves, the
+/// layer. The layer is for a reason while anything is in it:
+/// the short window states one and leaves, the
 /// terms paywall states one that only the answers on the page take
 /// away.
 internal sealed class LicenceScreens(PainelRoot root, AppServices services)
@@ -56,7 +56,7 @@ internal sealed class LicenceScreens(PainelRoot root, AppServices services)
         // Given up for a longer window: switching from the
         // short-window screen must not raise that
         // window under the activation screen - it is no longer
-        // what the person is doing (SPEC-PAINEL 5.7).
+        // what the person is doing.
         root.Layer.Close();
 
         // The reference is kept so a link that arrives later can fill this page instead of
@@ -67,7 +67,7 @@ internal sealed class LicenceScreens(PainelRoot root, AppServices services)
 
     /// A purchase-completion link arrived. Opens the activation
     /// page when it is not open, then fills its codes without
-    /// submitting them (GA-023): someone may have opened the link
+    /// submitting them: someone may have opened the link
     /// and kept using this device, and what they paid for is not
     /// wanted typed twice over a page they had already reached on
     /// their own.
@@ -78,7 +78,7 @@ internal sealed class LicenceScreens(PainelRoot root, AppServices services)
         _activation.TakeLink(key);
     }
 
-    /// The terms' end screen (GA-010-2), shown once: only when the
+    /// The terms' end screen, shown once: only when the
     /// terms are over, the first launch is behind the person, and
     /// no other screen is covering the window.
     public void OpenEndOfTrialOnce()

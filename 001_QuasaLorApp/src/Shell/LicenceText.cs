@@ -6,7 +6,7 @@ using Windows.System;
 namespace QuasaLor.App.Shell;
 
 /// Wording for the licence screens, from the sentence that
-/// already exists everywhere else (GA-022) rather than from the
+/// already exists everywhere else rather than from the
 /// server's own paragraph: a sentence named nowhere in `L10n` is
 /// a sentence nobody signed. The server's message still wins for
 /// a refusal, where it is the more specific one.
@@ -40,7 +40,7 @@ internal static class LicenceText
     public static string Price(PriceCurrency currency) => Pricing.Formatted(currency, Symbol(currency));
 
     /// The full sentence a screen reader announces for the same
-    /// amount, in this machine's own culture (GA-021).
+    /// amount, in this machine's own culture.
     public static string SpokenPrice(PriceCurrency currency) =>
         Pricing.Spoken(currency, Symbol(currency), CultureInfo.CurrentCulture);
 
