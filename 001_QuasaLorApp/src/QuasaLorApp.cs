@@ -37,10 +37,10 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
     private TrayPopover? _popover;
     private SettingsWindow? _settingsWindow;
     private QuasaLor.App.Channels.AppServices? _services;
-    private LaunchOptions po;
+    private LaunchOptions _options;
 
     public QuasaLorApp(LaunchOptions options) {
-        po = options;
+        _options = options;
         _types = new XamlControlsXamlMetaDataProvider();
     }
 
@@ -69,12 +69,12 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
         // Options given on the command line this run, for showing the app at its
         // different sizes and themes. They replace the saved choice only for this
         // run: nothing is written back to the settings file.
-        var appearance = Enum.TryParse(po.Theme, true, out AppearanceChoice theme) ? theme : settings.Appearance;
-        var accentChoice = Enum.TryParse(po.Accent, true, out AccentChoice accent) ? accent : settings.Accent;
+        var appearance = Enum.TryParse(_options.Theme, true, out AppearanceChoice theme) ? theme : settings.Appearance;
+        var accentChoice = Enum.TryParse(_options.Accent, true, out AccentChoice accent) ? accent : settings.Accent;
         // A language given for this run wins; otherwise the saved choice is resolved against the
         // system interface culture.
-        L10n.Language = po.Language ?? AppLanguage.Resolve(settings.Language, CultureInfo.CurrentUICulture.Name);
-        L10n.Pseudo = po.Pseudo;
+        L10n.Language = _options.Language ?? AppLanguage.Resolve(settings.Language, CultureInfo.CurrentUICulture.Name);
+        L10n.Pseudo = _options.Pseudo;
 
         PainelSound.Enabled = settings.PanelSounds;
 
@@ -85,11 +85,11 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
 
         // Used only for tests: record each shift of the system settings while the
         // app runs. Set only when asked, so a normal run writes nothing.
-        if (po.SettingsLog is { } log) { LogSettings(_system, log); }
+        if (_options.SettingsLog is { } log) { LogSettings(_system, log); }
 
-        if (po.Catalog || po.Foundation) {
-            UIElement page = po.Catalog
-                ? new CatalogPage(po.CatalogGroup)
+        if (_options.Catalog || _options.Foundation) {
+            UIElement page = _options.Catalog
+                ? new CatalogPage(_options.CatalogGroup)
                 : new FoundationPage(settings, _theme, _system, () => settings.Save(SettingsPath));
 
             // A developer view, only opened when asked for, in a plain window.
@@ -100,7 +100,7 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
             _window.AppWindow.Resize(new SizeInt32(1100, 760));
         } else {
             // A licence state forced from the launch options, for showing the licence screens.
-            AppServices.ForcedLicence = ForcedLicence(po.Licence);
+            AppServices.ForcedLicence = ForcedLicence(_options.Licence);
             _services = new AppServices(settings,
                 save: () => settings.Save(SettingsPath));
 
@@ -153,7 +153,7 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
             ListenForAgentQuit(queue);
 
             // Updates are not checked on a wake-up run.
-            if (!po.Wake) { _services.Updater.Start(); }
+            if (!_options.Wake) { _services.Updater.Start(); }
 
             // A notice that launched the app is handled once the window exists.
             if (AppNotices.OpenedBy() is { } opened) { _services.Open?.Invoke(opened); }
@@ -161,16 +161,16 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
 
             // The welcome opens at the step asked for on the command line, or, on an
             // install that has not finished it, at the step last reached.
-            if ((po.OnboardingFrom
-                ?? (!settings.OnboardingDone && !po.NoOnboarding ? settings.OnboardingStep : (int?)null)) is { } first) {
+            if ((_options.OnboardingFrom
+                ?? (!settings.OnboardingDone && !_options.NoOnboarding ? settings.OnboardingStep : (int?)null)) is { } first) {
                 main.ShowOnboarding(MakeOnboarding(settings, main, first));
-            } else if (po.Background || po.Popover || po.Wake) {
+            } else if (_options.Background || _options.Popover || _options.Wake) {
                 // Nothing to put in front of the user: only the icon and its panel,
                 // or the upkeep on its own. The icon has to be there for either.
                 if (settings.ShowInTray) {
                     _system.Attach(_window);
-                    if (po.Popover) { Popover(main).Toggle(); }
-                    if (po.Wake) { WakeAndLeave(main, chores); }
+                    if (_options.Popover) { Popover(main).Toggle(); }
+                    if (_options.Wake) { WakeAndLeave(main, chores); }
                     // Returning here skips the activation below, so the window stays unshown and
                     // only the tray icon stands for the app.
                     return;
@@ -185,7 +185,7 @@ sealed class QuasaLorApp : Application, IXamlMetadataProvider {
         _window.Activate();
 
         // Opened from an activation link, the licence screens take its key.
-        if (po.ActivationKey is { } activationKey) { _services?.LicenceScreens?.ActivationByLink(activationKey); }
+        if (_options.ActivationKey is { } activationKey) { _services?.LicenceScreens?.ActivationByLink(activationKey); }
     }
 
     // Opening the app from an activation link: the window is brought forward and

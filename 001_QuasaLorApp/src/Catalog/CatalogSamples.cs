@@ -2,7 +2,7 @@ using QuasaLor.Painel;
 using QuasaLor.Painel.Components;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using UU = QuasaLor.Core.Localization.L10n;
+using QuasaLor.Core.Localization;
 
 namespace QuasaLor.App.Catalog;
 
@@ -12,8 +12,8 @@ internal static class CatalogSamples
     /// Samples take this as a delegate, not a string, so the text is read again each time a
     /// component calls it.
     /// </summary>
-    private static string Lens() => UU.String("windows.catalog.sample.lens");
-    private static string Disk() => UU.String("windows.catalog.sample.disk");
+    private static string Lens() => L10n.String("windows.catalog.sample.lens");
+    private static string Disk() => L10n.String("windows.catalog.sample.disk");
     /// <summary>
     /// Default gap of 18 between stacked samples; callers pass a smaller value where the items are
     /// tighter.
@@ -63,7 +63,7 @@ internal static class CatalogSamples
     {
         // Local function so each MonoLabel gets a delegate and reads the key again when it
         // redraws.
-        string Trial() => UU.Painel("meter.trial.label");
+        string Trial() => L10n.Painel("meter.trial.label");
         var stack = Stack(14);
         stack.Children.Add(new MonoLabel(Trial, MonoTone.Muted));
         stack.Children.Add(new MonoLabel(Trial, MonoTone.Muted, size: 11, trackingEm: 0.14));
@@ -77,9 +77,9 @@ internal static class CatalogSamples
         leds.Children.Add(new CheckLed { IsOn = true });
         leds.Children.Add(new CheckLed { IsMixed = true });
         stack.Children.Add(leds);
-        stack.Children.Add(new CheckLedToggle(() => UU.Painel("destination.trash"), true));
-        stack.Children.Add(new CheckLedToggle(() => UU.Painel("destination.delete"), false));
-        stack.Children.Add(new CheckLedToggle(() => UU.Painel("destination.delete"), false) { IsEnabled = false });
+        stack.Children.Add(new CheckLedToggle(() => L10n.Painel("destination.trash"), true));
+        stack.Children.Add(new CheckLedToggle(() => L10n.Painel("destination.delete"), false));
+        stack.Children.Add(new CheckLedToggle(() => L10n.Painel("destination.delete"), false) { IsEnabled = false });
         return stack;
     }
 
@@ -89,9 +89,9 @@ internal static class CatalogSamples
         // Shared no-op handler: these buttons only show their looks and do nothing when pressed.
         void Nop() { }
         StackPanel Row() => new() { Orientation = Orientation.Horizontal, Spacing = 8 };
-        string Activate() => UU.Painel("preview.button.activate");
-        string Buy() => UU.Painel("preview.button.buy");
-        string Welcome() => UU.Painel("preview.button.welcome");
+        string Activate() => L10n.Painel("preview.button.activate");
+        string Buy() => L10n.Painel("preview.button.buy");
+        string Welcome() => L10n.Painel("preview.button.welcome");
 
         var stack = Stack(12);
 
@@ -115,31 +115,31 @@ internal static class CatalogSamples
         // button the rest of the 500 width.
         cta.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         cta.ColumnDefinitions.Add(new ColumnDefinition());
-        cta.Children.Add(new PainelButton(() => UU.Painel("action.cancel"), Nop, KeyKind.Raised, KeySize.Regular));
-        var frasco = new PainelButton(() => UU.Painel("preview.button.clean"), Nop, KeyKind.Raised, KeySize.Regular);
+        cta.Children.Add(new PainelButton(() => L10n.Painel("action.cancel"), Nop, KeyKind.Raised, KeySize.Regular));
+        var clean = new PainelButton(() => L10n.Painel("preview.button.clean"), Nop, KeyKind.Raised, KeySize.Regular);
         // Without this the action button would land in column 0, on top of Cancel.
-        Grid.SetColumn(frasco, 1);
-        cta.Children.Add(frasco);
+        Grid.SetColumn(clean, 1);
+        cta.Children.Add(clean);
         stack.Children.Add(cta);
 
         // As chaves dentro de um card
         var toggles = new StackPanel();
-        toggles.Children.Add(new PainelToggle(() => UU.Painel("preview.toggle.menubar"), true));
-        toggles.Children.Add(new PainelToggle(() => UU.Painel("preview.toggle.updates"), false));
-        toggles.Children.Add(new PainelToggle(() => UU.Painel("preview.toggle.updates"), false) { IsEnabled = false });
+        toggles.Children.Add(new PainelToggle(() => L10n.Painel("preview.toggle.menubar"), true));
+        toggles.Children.Add(new PainelToggle(() => L10n.Painel("preview.toggle.updates"), false));
+        toggles.Children.Add(new PainelToggle(() => L10n.Painel("preview.toggle.updates"), false) { IsEnabled = false });
         stack.Children.Add(new Border { Width = 520, HorizontalAlignment = HorizontalAlignment.Left,
             Child = new PanelCard(toggles, padding: new Thickness(18, 6, 18, 6)) });
 
         // O card tracejado com um rótulo mono
-        stack.Children.Add(new PanelCard(new MonoLabel(() => UU.Painel("preview.card.license"))));
+        stack.Children.Add(new PanelCard(new MonoLabel(() => L10n.Painel("preview.card.license"))));
         // O seletor de segmentos: um texto por segmento
-        stack.Children.Add(new SegmentedPicker(() => UU.Painel("preview.segment.destination"),
-            new[] { new SegmentOption(() => UU.Painel("destination.trash")), new SegmentOption(() => UU.Painel("destination.delete")) },
+        stack.Children.Add(new SegmentedPicker(() => L10n.Painel("preview.segment.destination"),
+            new[] { new SegmentOption(() => L10n.Painel("destination.trash")), new SegmentOption(() => L10n.Painel("destination.delete")) },
             selected: 0));
         // O mesmo seletor com o nome logo abaixo do texto de cada segmento
-        stack.Children.Add(new SegmentedPicker(() => UU.Painel("preview.segment.currency"),
-            new[] { new SegmentOption(() => UU.Painel("currency.brl"), () => UU.Painel("currency.brl.name")),
-                    new SegmentOption(() => UU.Painel("currency.usd"), () => UU.Painel("currency.usd.name")) },
+        stack.Children.Add(new SegmentedPicker(() => L10n.Painel("preview.segment.currency"),
+            new[] { new SegmentOption(() => L10n.Painel("currency.brl"), () => L10n.Painel("currency.brl.name")),
+                    new SegmentOption(() => L10n.Painel("currency.usd"), () => L10n.Painel("currency.usd.name")) },
             selected: 1));
         return stack;
     }
@@ -159,9 +159,9 @@ internal static class CatalogSamples
         // Desabilitado
         stack.Children.Add(new HoldToConfirmButton(ConfirmDelete, count.Add) { IsEnabled = false });
         // Um botão que abre o diálogo modal com o HoldButton dentro
-        stack.Children.Add(new PainelButton(() => UU.Painel("preview.button.clean"), () =>
+        stack.Children.Add(new PainelButton(() => L10n.Painel("preview.button.clean"), () =>
             PainelDialog.Present(
-                () => UU.Painel("hold.confirm.title"), () => UU.Painel("hold.confirm.message"),
+                () => L10n.Painel("hold.confirm.title"), () => L10n.Painel("hold.confirm.message"),
                 ConfirmDelete, count.Add), KeyKind.Raised));
         // Added last, so the total sits under the buttons whose confirmations it counts.
         stack.Children.Add(count);
@@ -171,7 +171,7 @@ internal static class CatalogSamples
     /// <summary>
     /// Every hold sample and the dialog take their label from here, so they all show the same text.
     /// </summary>
-    internal static string ConfirmDelete() => UU.Painel("destination.delete");
+    internal static string ConfirmDelete() => L10n.Painel("destination.delete");
 
     /// <summary>O número LED que conta as confirmações do HoldButton.</summary>
     private sealed class LedNumberCount : PainelView
@@ -212,7 +212,7 @@ internal static class CatalogSamples
         stack.Children.Add(logo);
         stack.Children.Add(new DotMatrixLogo(isOn: true, dot: 10, spacing: 4));
         // A chave da potência do acento — acende/apaga as células da cor secundária
-        var intensity = new PainelToggle(() => UU.Painel("logo.label")) { Width = 320, HorizontalAlignment = HorizontalAlignment.Left };
+        var intensity = new PainelToggle(() => L10n.Painel("logo.label")) { Width = 320, HorizontalAlignment = HorizontalAlignment.Left };
         // Only the default logo answers the toggle. The larger bright-spot logo keeps its look.
         intensity.Changed += logo.Power;
         stack.Children.Add(intensity);
@@ -229,7 +229,7 @@ internal static class CatalogSamples
         // All three callbacks are no-ops; the column is only for display.
         var column = new ChannelColumn(Channel.Disks, Nop, Nop, Nop);
         // The trial of 5 of 7 matches the 5/7 meter fraction in Meters.
-        column.SetTrial((5, 7), () => UU.String("windows.catalog.sample.price"));
+        column.SetTrial((5, 7), () => L10n.String("windows.catalog.sample.price"));
         // 104_700_000_000 to free out of 494_400_000_000 total is about 21% of the volume.
         column.Disk = new ChannelDiskReading(
             Free: 104_700_000_000L,
@@ -270,7 +270,7 @@ internal static class CatalogSamples
             12_400_000_000, true, null, null, null, null, null, null, null, null, () => { }));
         // A marca da nuvem
         stack.Children.Add(new ItemRow(Path.Combine(home, "Videos", "gravacao-demo-final.mp4"),
-            8_100_000_000, false, null, null, null, () => UU.String("windows.confirm.cloud.tag"), null, null, null, null, () => { }));
+            8_100_000_000, false, null, null, null, () => L10n.String("windows.confirm.cloud.tag"), null, null, null, null, () => { }));
 
         // Um caminho longo demais para a janela
         stack.Children.Add(new ItemRow(
@@ -281,8 +281,8 @@ internal static class CatalogSamples
         // Com o destino e uma nota
         stack.Children.Add(new ItemRow(
             Path.Combine(home, "AppData", "Local", "Temp", "cache.bin"),
-            75_000_000, false, null, null, null, null, () => UU.Painel("destination.trash"), null, 150,
-            new[] { UU.String("windows.catalog.sample.disk") }, () => { }));
+            75_000_000, false, null, null, null, null, () => L10n.Painel("destination.trash"), null, 150,
+            new[] { L10n.String("windows.catalog.sample.disk") }, () => { }));
 
         return new PanelCard(stack, false, 18, new Thickness(14, 8, 14, 8));
     }
@@ -291,7 +291,7 @@ internal static class CatalogSamples
     private static CleanupSummary SummarySample(bool warnings, bool cloudOnly) => new(
         new[]
         {
-            new CleanupLine("caches", UU.String("windows.catalog.sample.caches"), 126, 12_100_000_000),
+            new CleanupLine("caches", L10n.String("windows.catalog.sample.caches"), 126, 12_100_000_000),
             new CleanupLine("dev", "Dev", 3, 2_900_000_000),
             new CleanupLine("logs", "Logs", 1, 75_000_000),
         },
@@ -310,14 +310,14 @@ internal static class CatalogSamples
     private static CleanupOutcome OutcomeSample(CleanDestination destination) => new(
         new[]
         {
-            new CleanupLine("caches", UU.String("windows.catalog.sample.caches"), 126, 12_100_000_000),
+            new CleanupLine("caches", L10n.String("windows.catalog.sample.caches"), 126, 12_100_000_000),
             new CleanupLine("dev", "Dev", 3, 2_900_000_000),
             new CleanupLine("logs", "Logs", 16, 75_000_000),
         },
         Bytes: 15_075_000_000,
         Duration: TimeSpan.FromMilliseconds(3_200),
         Destination: destination,
-        Failures: new[] { new RemovalFailure(@"C:\Users\voce\AppData\Local\Temp\bloqueado-por-outro-app.tmp", UU.String("windows.catalog.sample.inUse")) });
+        Failures: new[] { new RemovalFailure(@"C:\Users\voce\AppData\Local\Temp\bloqueado-por-outro-app.tmp", L10n.String("windows.catalog.sample.inUse")) });
 
     /// <summary>O progresso do scan de exemplo: etapas feitas, a atual e as que aguardam.</summary>
     private static ScanProgress ProgressSample() => new(
@@ -325,7 +325,7 @@ internal static class CatalogSamples
         {
             new ScanStep("logs", "Logs", ScanStepState.Done, 75_000_000),
             new ScanStep("dev", "Dev", ScanStepState.Done, 2_900_000_000),
-            new ScanStep("caches", UU.String("windows.catalog.sample.caches"), ScanStepState.Running),
+            new ScanStep("caches", L10n.String("windows.catalog.sample.caches"), ScanStepState.Running),
             new ScanStep("temp", "Temp", ScanStepState.Waiting),
             new ScanStep("thumbs", "Thumbnails", ScanStepState.Waiting),
             new ScanStep("downloads", "Downloads", ScanStepState.Waiting),
@@ -338,7 +338,7 @@ internal static class CatalogSamples
     /// and the results element differ.
     /// </summary>
     private static ModulePhaseView PhaseView(ModulePhaseActions actions, UIElement results) => new(
-        Channel.Disks, () => UU.String("windows.catalog.sample.idle"), () => UU.String("windows.catalog.sample.empty"), actions, results);
+        Channel.Disks, () => L10n.String("windows.catalog.sample.idle"), () => L10n.String("windows.catalog.sample.empty"), actions, results);
 
     /// <summary>Uma phase isolada numa altura fixa.</summary>
     public static UIElement Phase(PainelPhase phase, CleanDestination destination = CleanDestination.Trash,
@@ -377,7 +377,7 @@ internal static class CatalogSamples
         ModulePhaseView? view = null;
         // This button is the view's results element. Pressing it moves the flow to the confirm
         // phase.
-        var confirm = new PainelButton(() => UU.Painel("confirm.clean"), () => view!.Show(PainelPhase.Confirm),
+        var confirm = new PainelButton(() => L10n.Painel("confirm.clean"), () => view!.Show(PainelPhase.Confirm),
             kind: KeyKind.Raised, size: KeySize.Regular)
         { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
         view = PhaseView(new ModulePhaseActions(

@@ -106,7 +106,7 @@ internal sealed class MainWindow : Window
 		};
 
 		_chrome = new WindowChrome(this, view.Band, hasMinimum: true);
-		_chrome.Center(1280, 800);
+		_chrome.Center(WindowSizing.DefaultWidth, WindowSizing.DefaultHeight);
 
 		// Closing the window is never let through: it either goes to the tray or
 		// quits the app.
@@ -179,10 +179,9 @@ internal sealed class MainWindow : Window
 	{
 		get
 		{
-			bool visible = AppWindow.IsVisible;
 			// Junk and Leftovers count as in use even when the window is behind others, as long as
 			// it is visible.
-			return visible && (_chrome.IsForeground || _column.Selection is Channel.Junk or Channel.Leftovers);
+			return AppWindow.IsVisible && (_chrome.IsForeground || _column.Selection is Channel.Junk or Channel.Leftovers);
 		}
 	}
 
@@ -206,10 +205,10 @@ internal sealed class MainWindow : Window
 			// The system drive is the root of the system directory, for example "C:\" from
 			// "C:\Windows\system32".
 			DriveInfo drive = new(Path.GetPathRoot(Environment.SystemDirectory)!);
-			int removableSizes = DriveInfo.GetDrives().Count(drive => drive.DriveType == DriveType.Removable && drive.IsReady);
+			int removableCount = DriveInfo.GetDrives().Count(drive => drive.DriveType == DriveType.Removable && drive.IsReady);
 			// The reading is built only after every read succeeds. If any read throws, the gauge
 			// keeps its previous value.
-			_column.Disk = new ChannelDiskReading(drive.AvailableFreeSpace, drive.TotalSize, drive.VolumeLabel, removableSizes);
+			_column.Disk = new ChannelDiskReading(drive.AvailableFreeSpace, drive.TotalSize, drive.VolumeLabel, removableCount);
 		}
 		catch (IOException) { }
 		catch (UnauthorizedAccessException) { }

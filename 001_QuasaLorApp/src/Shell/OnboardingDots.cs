@@ -13,7 +13,7 @@ using Microsoft.UI.Xaml.Shapes;
 internal sealed class OnboardingDots : PainelView
 {
     private readonly StackPanel row = new() { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
-    private readonly TextBlock count = new() { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) };
+    private readonly TextBlock readout = new() { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) };
     private int step = 1;
     private int of = 6;
 
@@ -52,10 +52,10 @@ internal sealed class OnboardingDots : PainelView
             });
         }
 
-        PainelFonts.Set(count, PainelFonts.Mono, 12);
-        count.Text = $"{step}/{of}";
-        count.Foreground = PainelBrushes.Brush(P.Muted);
-        row.Children.Add(count);
+        PainelFonts.Set(readout, PainelFonts.Mono, 12);
+        readout.Text = $"{step}/{of}";
+        readout.Foreground = PainelBrushes.Brush(P.Muted);
+        row.Children.Add(readout);
     }
 
     /// <summary>

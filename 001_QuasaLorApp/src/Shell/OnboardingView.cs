@@ -786,8 +786,7 @@ internal sealed class OnboardingView : PainelView
         {
             buyOrContinue = ContinueKey();
         }
-        var primaryKey = buyOrContinue;
-        return (WithKeys(columns, BackKey(), primaryKey), primaryKey);
+        return (WithKeys(columns, BackKey(), buyOrContinue), buyOrContinue);
 
         string Symbol() => L10n.Painel(_currency == PriceCurrency.Brl ? "currency.brl" : "currency.usd");
 
@@ -876,8 +875,6 @@ internal sealed class OnboardingView : PainelView
         {
             HorizontalAlignment = HorizontalAlignment.Stretch,
         };
-        // The scan key is the panel's primary key and receives focus when the panel opens.
-        PainelButton primary = scan;
 
         var questions = new StackPanel { Spacing = 20 };
         questions.Children.Add(new MonoLabel(() => L10n.String("onboarding.ready.firstScan"), MonoTone.Muted, 12, 0.16, false, true, false));
@@ -892,15 +889,16 @@ internal sealed class OnboardingView : PainelView
         var back = new PainelButton(() => L10n.String("onboarding.back"), Back, KeyKind.Raised, KeySize.Regular, null, false) { HorizontalAlignment = HorizontalAlignment.Left };
         pick.Children.Add(back);
         // Going home also completes onboarding, but without asking for the first scan.
-        var strip = new PainelButton(() => L10n.String("onboarding.ready.goHome"), () => Finish(false), KeyKind.Raised, KeySize.Regular, null, false);
-        Grid.SetColumn(strip, 1);
-        pick.Children.Add(strip);
+        var goHome = new PainelButton(() => L10n.String("onboarding.ready.goHome"), () => Finish(false), KeyKind.Raised, KeySize.Regular, null, false);
+        Grid.SetColumn(goHome, 1);
+        pick.Children.Add(goHome);
         questions.Children.Add(pick);
 
         var columns = new TwoColumns();
         columns.Children.Add(new Slab(mark, () => P.Deep, null, 32));
         columns.Children.Add(new Slab(questions, () => P.Panel, null, 32));
-        return (FillOrScroll.Make(columns), primary);
+        // The scan key is the panel's primary key and receives focus when the panel opens.
+        return (FillOrScroll.Make(columns), scan);
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ internal sealed partial class SettingsPage : PainelView
     {
         // Column one holds the licence, updates and how the app behaves; column two what
         // QuasaLor is allowed to do, when it scans and what it has freed.
-        var control = new StackPanel
+        var firstColumn = new StackPanel
         {
             Spacing = GroupSpacing,
             Children =
@@ -64,7 +64,7 @@ internal sealed partial class SettingsPage : PainelView
             }
         };
         // This column is placed second in the grid below.
-        var behaviour = new StackPanel
+        var secondColumn = new StackPanel
         {
             Spacing = GroupSpacing,
             Children =
@@ -78,10 +78,10 @@ internal sealed partial class SettingsPage : PainelView
         var grid = new Grid { ColumnSpacing = GroupSpacing };
         grid.ColumnDefinitions.Add(new ColumnDefinition());
         grid.ColumnDefinitions.Add(new ColumnDefinition());
-        grid.Children.Add(control);
+        grid.Children.Add(firstColumn);
         // The first column needs no SetColumn because the default column is 0.
-        Grid.SetColumn(behaviour, 1);
-        grid.Children.Add(behaviour);
+        Grid.SetColumn(secondColumn, 1);
+        grid.Children.Add(secondColumn);
 
         var holder = new StackPanel
         {

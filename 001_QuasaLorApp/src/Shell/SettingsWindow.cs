@@ -7,7 +7,6 @@ using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
-using PanelGrid = Microsoft.UI.Xaml.Controls.Grid;
 
 namespace QuasaLor.App.Shell;
 
@@ -70,7 +69,7 @@ internal sealed class SettingsWindow : Window
     /// over the form, one surface.</summary>
     private sealed partial class SettingsFrame : PainelView
     {
-        private readonly PanelGrid _root = new();
+        private readonly Grid _root = new();
 
         public SettingsFrame(TitleBand band, SettingsPage page)
         {
@@ -79,7 +78,7 @@ internal sealed class SettingsWindow : Window
             _root.RowDefinitions.Add(new RowDefinition());
 
             _root.Children.Add(band);
-            PanelGrid.SetRow(page, 1);
+            Grid.SetRow(page, 1);
             _root.Children.Add(page);
             Content = _root;
 

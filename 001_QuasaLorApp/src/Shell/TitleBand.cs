@@ -17,7 +17,7 @@ internal sealed partial class TitleBand : PainelView
     /// <summary>
     /// Fixed band height, in the painel's units; the trailing column spans it.
     /// </summary>
-    public const double Height32 = 32;
+    public const double BandHeight = 32;
 
     private readonly Func<string> _title;
     private readonly Grid _grid = new()
@@ -63,7 +63,7 @@ internal sealed partial class TitleBand : PainelView
     public TitleBand(Func<string> title)
     {
         _title = title;
-        Height = Height32;
+        Height = BandHeight;
         _grid.ColumnDefinitions.Add(new ColumnDefinition());
         // Column 0 takes the remaining width for the word; column 1 fits the trailing element.
         _grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });

@@ -142,8 +142,7 @@ namespace QuasaLor.App.Shell
             Grid.SetColumn(battery, 1);
             network.Children.Add(battery);
 
-            Func<string> hogsEmpty = () => L10n.String("menubar.hogs.empty");
-            _hogsEmpty = new PainelText(hogsEmpty, 12, MonoTone.Muted, wraps: true);
+            _hogsEmpty = new PainelText(() => L10n.String("menubar.hogs.empty"), 12, MonoTone.Muted, wraps: true);
 
             var hogsCard = new StackPanel { Spacing = 8 };
             hogsCard.Children.Add(new MonoLabel(() => L10n.String("menubar.hogs.title"), MonoTone.Muted, 10, 0.16, false, true, false));
@@ -274,7 +273,7 @@ namespace QuasaLor.App.Shell
 
             // Sampling and reading running apps happen off the UI thread; the continuation resumes
             // on the dispatcher, so the fields below are touched only from the UI thread.
-            var (snapshot, top) = await Task.Run(() => (sampler.Sample(),
+            var (snapshot, running) = await Task.Run(() => (sampler.Sample(),
                 RunningAppsReader.Read()));
 
             _reading = false;
@@ -284,7 +283,7 @@ namespace QuasaLor.App.Shell
 
             _now = snapshot;
 
-            ShowHogs(MemoryHogs.Top(top, HogLimit, "QuasaLor", Environment.GetFolderPath(Environment.SpecialFolder.Windows)));
+            ShowHogs(MemoryHogs.Top(running, HogLimit, "QuasaLor", Environment.GetFolderPath(Environment.SpecialFolder.Windows)));
 
             Refresh();
         }
