@@ -28,12 +28,12 @@ public sealed class GitCommand(Func<string, IReadOnlyList<string>, TimeSpan, Git
     {
         // Relative PATH entries are skipped, so a git.exe in the current folder is never picked
         // up; PATH entries are searched before the Program Files folders.
-        var candidates = (Environment.GetEnvironmentVariable("PATH") ?? "")
+        var executable = (Environment.GetEnvironmentVariable("PATH") ?? "")
             .Split(';', StringSplitOptions.RemoveEmptyEntries).Where(Path.IsPathFullyQualified)
             .Concat(new[] { Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86 }
                 .Select(folder => Path.Combine(Environment.GetFolderPath(folder), "Git", "cmd")))
             .Select(folder => Path.Combine(folder, "git.exe")).FirstOrDefault(File.Exists);
-        return candidates is null ? null : Tool(candidates);
+        return executable is null ? null : Tool(executable);
     }
 
     /// <summary>A runner for the given <c>git.exe</c>, with optional locks, fsmonitor and hooks turned off and git's own

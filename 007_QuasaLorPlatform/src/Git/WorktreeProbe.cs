@@ -77,11 +77,7 @@ public static class WorktreeProbe
                 // A lock line before any worktree line has nothing to attach to and is dropped.
                 if (entries.Count > 0)
                 {
-                    // The entry is copied out, changed and written back, as a value type in a list
-                    // needs.
-                    var last = entries[^1];
-                    last = last with { IsLocked = true };
-                    entries[^1] = last;
+                    entries[^1] = entries[^1] with { IsLocked = true };
                 }
             }
         }
@@ -173,14 +169,14 @@ public static class WorktreeProbe
 
         // With -v the tag is lowercase for assume-unchanged entries and S for skip-worktree ones;
         // both hide edits from status.
-        var ignored = git.Run(path, ["ls-files", "-v", "-s", "-z"], Timeout);
-        if (ignored is not { Status: 0 })
+        var indexEntries = git.Run(path, ["ls-files", "-v", "-s", "-z"], Timeout);
+        if (indexEntries is not { Status: 0 })
         {
             return Keep(WorktreeKeptReason.Unattributed);
         }
 
         var hidingChanges = false;
-        foreach (var record in ignored.Value.Records)
+        foreach (var record in indexEntries.Value.Records)
         {
             // Tag, mode and the rest of the record; a record that does not split that way is not understood.
             var fields = record.Split(' ', 3);
@@ -206,8 +202,7 @@ public static class WorktreeProbe
 
         // A modules directory in the admin directory holds submodule repositories, which removal
         // would take with them.
-        var superproject = KindOf(admin + @"\modules");
-        if (superproject == PathKind.Directory)
+        if (KindOf(admin + @"\modules") == PathKind.Directory)
         {
             return Keep(WorktreeKeptReason.NestedRepository);
         }
@@ -270,20 +265,20 @@ public static class WorktreeProbe
         }
 
         // Every ignored file, which is what removing the worktree would take with it.
-        var everything = git.Run(path, ["ls-files", "--others", "--ignored", "--exclude-standard", "-z"], Timeout);
-        if (everything is not { Status: 0 })
+        var ignoredPaths = git.Run(path, ["ls-files", "--others", "--ignored", "--exclude-standard", "-z"], Timeout);
+        if (ignoredPaths is not { Status: 0 })
         {
             return Keep(WorktreeKeptReason.Unattributed);
         }
 
         // An environment file anywhere wins over the rebuildable test, even inside a rebuilt
         // folder such as node_modules.
-        if (everything.Value.Records.Any(IsEnvFile))
+        if (ignoredPaths.Value.Records.Any(IsEnvFile))
         {
             return new WorktreeVerdict(null, IgnoredFiles.EnvFile);
         }
 
-        var records = everything.Value.Records;
+        var records = ignoredPaths.Value.Records;
         return new WorktreeVerdict(
             null,
             records.Length == 0 ? IgnoredFiles.None
@@ -383,17 +378,17 @@ public static class WorktreeProbe
     public static string? MainRepositoryOf(string admin)
     {
         var administrative = Path.GetDirectoryName(admin);
-        var git = administrative is null ? null : Path.GetDirectoryName(administrative);
+        var dotGit = administrative is null ? null : Path.GetDirectoryName(administrative);
         // Only the layout repository\.git\worktrees\name is accepted; anything else gives null.
-        if (git is null
+        if (dotGit is null
             || !Path.GetFileName(administrative!).Equals("worktrees", StringComparison.OrdinalIgnoreCase)
-            || !Path.GetFileName(git).Equals(".git", StringComparison.OrdinalIgnoreCase)
-            || KindOf(git) != PathKind.Directory)
+            || !Path.GetFileName(dotGit).Equals(".git", StringComparison.OrdinalIgnoreCase)
+            || KindOf(dotGit) != PathKind.Directory)
         {
             return null;
         }
 
-        return Path.GetDirectoryName(git);
+        return Path.GetDirectoryName(dotGit);
     }
 
     /// <summary>The worktree an administrative directory points back at, kept only when the two agree.</summary>
@@ -426,7 +421,7 @@ public static class WorktreeProbe
     private static bool BlocksRemoval(DirectoryInfo folder, bool isRoot)
     {
         var inside = new List<DirectoryInfo>();
-        var thin = false;
+        var hasHead = false;
         try
         {
             foreach (var item in folder.EnumerateFileSystemInfos(
@@ -454,7 +449,7 @@ public static class WorktreeProbe
                 // folder has been listed.
                 if (item.Name == "HEAD" && item is FileInfo)
                 {
-                    thin = true;
+                    hasHead = true;
                 }
 
                 if (item is DirectoryInfo directory)
@@ -469,7 +464,7 @@ public static class WorktreeProbe
         }
 
         // A HEAD file beside objects and refs is a repository of its own.
-        if (!isRoot && thin && inside.Any(item => item.Name == "objects") && inside.Any(item => item.Name == "refs"))
+        if (!isRoot && hasHead && inside.Any(item => item.Name == "objects") && inside.Any(item => item.Name == "refs"))
         {
             return true;
         }

@@ -52,8 +52,8 @@ public sealed class WorktreeScanner
         if (pending.Count is 0 || cancel.IsCancellationRequested || _git() is not { } git)
             return WorktreeScanResult.Nothing;
 
-        var keep = new List<CleanupItem>();
-        var skipped = new List<KeptWorktree>();
+        var offered = new List<CleanupItem>();
+        var kept = new List<KeptWorktree>();
         foreach (var (repository, candidates) in pending)
         {
             // A cancelled scan returns nothing rather than a partial list, so no half-checked copy
@@ -74,16 +74,16 @@ public sealed class WorktreeScanner
                     ? DirectoryWalker.MeasureFreed(candidate.Path, cancel)
                     : 0;
                 if (verdict.Kept is { } reason)
-                    skipped.Add(new KeptWorktree(candidate.Path, size, reason));
+                    kept.Add(new KeptWorktree(candidate.Path, size, reason));
                 else
-                    keep.Add(new CleanupItem(candidate.Path, size, Note(verdict.Ignored), verdict.Ignored is IgnoredFiles.None, WorktreeOf: candidate.Repository));
+                    offered.Add(new CleanupItem(candidate.Path, size, Note(verdict.Ignored), verdict.Ignored is IgnoredFiles.None, WorktreeOf: candidate.Repository));
             }
         }
 
         // Largest first in both lists.
         return new WorktreeScanResult(
-            keep.OrderByDescending(item => item.Size).ToList(),
-            skipped.OrderByDescending(item => item.Size).ToList());
+            offered.OrderByDescending(item => item.Size).ToList(),
+            kept.OrderByDescending(item => item.Size).ToList());
     }
 
     private static string? Note(IgnoredFiles ignored) => ignored switch

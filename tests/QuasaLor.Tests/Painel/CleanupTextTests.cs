@@ -3,7 +3,7 @@ using QuasaLor.Painel.Components;
 
 namespace QuasaLor.Tests;
 
-public class CleanupSummaryTests
+public class CleanupTextTests
 {
     [Theory]
     [InlineData(3_905, "65:05")]   // minutes run past the hour

@@ -3,7 +3,7 @@ using QuasaLor.Core.Localization;
 
 namespace QuasaLor.Tests;
 
-public sealed class TuneUpScreenTests
+public sealed class TuneUpChannelTests
 {
     [Theory]
     [InlineData(59, "59 s")]
