@@ -29,7 +29,7 @@ public static class AppInventory
         var apps = ReadWithoutSizes();
 
         // Measuring a huge game on a slow disk is the whole cost here.
-        bool kept = LastAccess.IsKept();
+        bool lastAccessKept = LastAccess.IsKept();
         // Raised only through Interlocked, so each callback gets a distinct count from 1 to
         // apps.Count. Up to four threads report, so the counts may arrive out of order.
         int done = 0;
@@ -38,7 +38,7 @@ public static class AppInventory
         // returns no partial list.
         Parallel.For(0, apps.Count, new ParallelOptions { MaxDegreeOfParallelism = 4, CancellationToken = cancel }, i =>
         {
-            sized[i] = Measured(apps[i], kept, cancel);
+            sized[i] = Measured(apps[i], lastAccessKept, cancel);
             onCounted?.Invoke(Interlocked.Increment(ref done), apps.Count, apps[i].Name);
         });
         return sized;
@@ -77,9 +77,9 @@ public static class AppInventory
     {
         if (app.Kind == AppKind.Store)
         {
-            string? family = app.StorePackage;
+            string? fullName = app.StorePackage;
             // A store app with no package name counts as no longer listed.
-            return family != null && StorePackages().Any(package => package.Id.FullName == family);
+            return fullName != null && StorePackages().Any(package => package.Id.FullName == fullName);
         }
 
         string? key = app.RegistryKey;
@@ -91,10 +91,10 @@ public static class AppInventory
         // after the first backslash is opened under CurrentUser for "HKCU" and under LocalMachine
         // for anything else.
         int slash = key.IndexOf('\\');
-        using var parent = (key.StartsWith("HKCU", StringComparison.Ordinal) ? Registry.CurrentUser : Registry.LocalMachine)
+        using var entry = (key.StartsWith("HKCU", StringComparison.Ordinal) ? Registry.CurrentUser : Registry.LocalMachine)
             .OpenSubKey(key[(slash + 1)..]);
         // Opened only to see whether it exists; the using disposes it at once.
-        return parent is not null;
+        return entry is not null;
     }
 
     private static IEnumerable<UninstallEntry> ReadView(RegistryKey hive, string hiveName, string path)

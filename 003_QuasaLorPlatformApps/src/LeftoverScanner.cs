@@ -260,7 +260,7 @@ public sealed class LeftoverScanner
     {
         // Raw FILETIME ticks. 0 means no entry was seen.
         var newest = 0L;
-        var program = false;
+        var hasProgram = false;
         var totals = DirectoryWalker.Walk(folder, entry =>
         {
             var extension = Path.GetExtension(entry.Path);
@@ -269,25 +269,25 @@ public sealed class LeftoverScanner
                 extension.Equals(".sys", StringComparison.OrdinalIgnoreCase))
             {
                 // Only ever set to true, so concurrent writers cannot conflict.
-                Volatile.Write(ref program, true);
+                Volatile.Write(ref hasProgram, true);
             }
 
             // The walker calls this from several threads.
-            long seen, witness;
+            long fresh, stored;
             // Retries only while this entry is newer than the stored maximum and another thread
             // changed it between the read and the swap.
             do
             {
-                seen = entry.LastWrite;
-                witness = Interlocked.Read(ref newest);
+                fresh = entry.LastWrite;
+                stored = Interlocked.Read(ref newest);
             }
-            while (seen > witness && Interlocked.CompareExchange(ref newest, entry.LastWrite, witness) != witness);
+            while (fresh > stored && Interlocked.CompareExchange(ref newest, entry.LastWrite, stored) != stored);
         }, cancel);
 
         // With no entries to go by, the folder's own write time stands in.
         var recent = newest > 0 ? DateTime.FromFileTimeUtc(newest) : Directory.GetLastWriteTimeUtc(folder);
         // Allocated size, so it reflects the disk space freed, not file lengths.
-        return (totals.Allocated, recent, program);
+        return (totals.Allocated, recent, hasProgram);
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ public static partial class ShellLinks
     /// <summary>
     /// Room for long paths beyond the classic 260-character limit.
     /// </summary>
-    private const int MaxPath = 32768;
+    private const int LongPathCapacity = 32768;
 
     public static string? Target(string shortcut)
     {
@@ -22,7 +22,7 @@ public static partial class ShellLinks
             var link = new ShellLink();
             ((System.Runtime.InteropServices.ComTypes.IPersistFile)link).Load(shortcut, 0);
 
-            var buffer = new StringBuilder(MaxPath);
+            var buffer = new StringBuilder(LongPathCapacity);
             ((IShellLinkW)link).GetPath(buffer, buffer.Capacity, 0, 0);
             // A link with no file-system target yields an empty path and so null. Variables are
             // expanded so %ProgramFiles% targets can be checked.

@@ -110,7 +110,7 @@ public sealed class Cleaner
 
         // The \\?\ prefix lets the walk and the existence checks reach paths longer than MAX_PATH
         // and names ending in a dot or a space.
-        var verbatim = @"\\?\" + abs;
+        var verbatim = Native.ExtendedPrefix + abs;
         // Measured while it's still there.
         var freed = DirectoryWalker.MeasureFreed(verbatim, cancel);
 
@@ -157,9 +157,9 @@ public sealed class Cleaner
         }
 
         // What a failed removal still freed: the measured total less what remains.
-        var freedBefore = Math.Max(0, freed - backend.Remaining(verbatim));
-        report.Bytes += freedBefore;
-        report.Failures.Add(Failure(item.Path, abs, hr, freedBefore > 0));
+        var partlyFreed = Math.Max(0, freed - backend.Remaining(verbatim));
+        report.Bytes += partlyFreed;
+        report.Failures.Add(Failure(item.Path, abs, hr, partlyFreed > 0));
     }
 
     /// Removes a worktree through git, once it is still the same repository's worktree
@@ -190,7 +190,7 @@ public sealed class Cleaner
         { report.Failures.Add(new RemovalFailure(item.Path,
               L10n.Core("core.worktree.failure.changed"), RemovalFailureKind.Other)); return; }
 
-        var verbatim = @"\\?\" + path;
+        var verbatim = Native.ExtendedPrefix + path;
         // Counted while it's still there, the same as RemoveOne.
         var freed = DirectoryWalker.MeasureFreed(verbatim, cancel);
         backend.RemoveWorktree(git, main, path);
@@ -202,8 +202,8 @@ public sealed class Cleaner
         // Still registered with git under the same admin folder means git refused it.
         var held = WorktreeProbe.KindOf(admin) == WorktreeProbe.PathKind.Directory
             && WorktreeProbe.AdminOf(path) is { } now && PathForms.IsSame(now, admin);
-        var walked = Math.Max(0, freed - backend.Remaining(verbatim));
-        report.Bytes += walked;
+        var partlyFreed = Math.Max(0, freed - backend.Remaining(verbatim));
+        report.Bytes += partlyFreed;
         report.Failures.Add(new RemovalFailure(item.Path,
             L10n.Core(held ? "core.worktree.failure.refused" : "core.worktree.failure.partial"),
             RemovalFailureKind.Other, Partial: !held));

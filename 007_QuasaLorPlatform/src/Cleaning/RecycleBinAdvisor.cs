@@ -26,13 +26,13 @@ public sealed class RecycleBinAdvisor : IRecycleBinAdvisor
             return BinVerdict.NoBin;
         }
 
-        var shot       = new char[64];
+        var nameBuffer = new char[64];
         // The volume name has the form \\?\Volume{guid}\, and the braces with the guid between
         // them key the per-volume settings.
-        if (!GetVolumeNameForVolumeMountPointW(root, shot, (uint)shot.Length)) {
+        if (!GetVolumeNameForVolumeMountPointW(root, nameBuffer, (uint)nameBuffer.Length)) {
             return BinVerdict.NoBin;
         }
-        var volumeName = new string(shot, 0, Array.IndexOf(shot, '\0'));
+        var volumeName = new string(nameBuffer, 0, Array.IndexOf(nameBuffer, '\0'));
         var guid      = volumeName[volumeName.IndexOf('{')..(volumeName.IndexOf('}') + 1)];
 
         using var volume = Registry.CurrentUser.OpenSubKey($@"{BitBucket}\{guid}");

@@ -75,8 +75,8 @@ public static class RunningApps
         try
         {
             //  Registered without the \\?\ prefix they were listed with.
-            var registered = files.Select(file => file.StartsWith(@"\\?\", StringComparison.Ordinal)
-                ? file[4..] : file).ToArray();
+            var registered = files.Select(file => file.StartsWith(Native.ExtendedPrefix, StringComparison.Ordinal)
+                ? file[Native.ExtendedPrefix.Length..] : file).ToArray();
 
             if (RmRegisterResources(session, (uint)registered.Length, registered, 0, 0, 0, null) != 0) {
                 return [];
@@ -85,17 +85,16 @@ public static class RunningApps
             //  Asked first with no room, which fails with ERROR_MORE_DATA (234)
             //  and says how many there are; then asked again with that much.
             var count = 0u;
-            var reasons = 0u;
             // Any other answer than 234 with a nonzero count, including success with none, means
             // no program holds them.
-            if (RmGetList(session, out var needed, ref count, null, out reasons) != ErrorMoreData || needed == 0) {
+            if (RmGetList(session, out var needed, ref count, null, out _) != ErrorMoreData || needed == 0) {
                 return [];
             }
 
             // The list can grow between calls; a second 234 here also gives up with none.
             var items = new ProcessInfo[needed];
             count = needed;
-            if (RmGetList(session, out needed, ref count, items, out reasons) != 0) {
+            if (RmGetList(session, out needed, ref count, items, out _) != 0) {
                 return [];
             }
 

@@ -10,7 +10,7 @@ namespace QuasaLor.Platform.Elevation;
 public sealed class ElevatedRound(Cleaner cleaner, PathGate gate, IServiceControl services,
     StartupRound? startup = null, TuneUpRound? tuneUp = null, string? progressPath = null)
 {
-    private Action? Find(string id)
+    private FolderAction? Find(string id)
     {
         var folder = ElevatedActionIds.Folder(id, gate.Context.Windows);
         if (folder is null)
@@ -20,11 +20,11 @@ public sealed class ElevatedRound(Cleaner cleaner, PathGate gate, IServiceContro
 
         string[] names = id switch
         {
-            var action when action is "windows-update-download" => ["wuauserv", "bits"],
-            "delivery-optimization" => ["dosvc"],
+            ElevatedActionIds.WindowsUpdateDownload => ["wuauserv", "bits"],
+            ElevatedActionIds.DeliveryOptimization => ["dosvc"],
             _ => [],
         };
-        return new Action([folder], names);
+        return new FolderAction([folder], names);
     }
 
     /// <summary>
@@ -39,7 +39,8 @@ public sealed class ElevatedRound(Cleaner cleaner, PathGate gate, IServiceContro
     {
         // "is A or B or C" binds as one pattern, so this reads as startup present and the action
         // being one of the three.
-        if (startup is not null && task.Action is "startup-on" or "startup-off" or "startup-remove")
+        if (startup is not null && task.Action is ElevatedActionIds.StartupOn or ElevatedActionIds.StartupOff
+            or ElevatedActionIds.StartupRemove)
         {
             var outcome = startup.Run(task.Action, task.Items ?? [],
                 file => cleaner.Remove([new CleanupItem(file, 0)], RemovalMode.Delete).Failures.Count == 0);
@@ -159,5 +160,5 @@ public sealed class ElevatedRound(Cleaner cleaner, PathGate gate, IServiceContro
         }
     }
 
-    private sealed record Action(string[] Folders, string[] Services);
+    private sealed record FolderAction(string[] Folders, string[] Services);
 }

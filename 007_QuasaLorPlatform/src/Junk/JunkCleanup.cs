@@ -38,7 +38,7 @@ public sealed class JunkCleanup(Cleaner cleaner, Func<ElevatedRequest, Action<st
 
         // One helper call for every machine task; the helper streams which one is running, so
         // progress moves between those tasks rather than sitting still until the end.
-        var folder = 0;
+        var current = 0;
         var result = await elevate(
             new ElevatedRequest(machine.Select(item => new ElevatedTask(item.ElevatedAction!)).ToList()),
             line =>
@@ -46,8 +46,8 @@ public sealed class JunkCleanup(Cleaner cleaner, Func<ElevatedRequest, Action<st
                 // The first item whose path prefixes the line wins. A line that matches none keeps
                 // the last index, so progress never jumps back to zero.
                 var index = machine.FindIndex(item => line.StartsWith(item.Path, StringComparison.OrdinalIgnoreCase));
-                if (index >= 0) folder = index;
-                progress?.Invoke(new CleaningStep(plain.Count + folder, items.Count, line));
+                if (index >= 0) current = index;
+                progress?.Invoke(new CleaningStep(plain.Count + current, items.Count, line));
             }, cancel);
 
         // The results are merged only after the helper returns, so every machine item ends up as

@@ -83,7 +83,7 @@ public sealed class JunkScanner(
         // Owned folders are judged by running program names, not by open handles, because an app
         // may keep its cache closed between writes.
         if (source is JunkSource.AppFolder app) return app.OwnerProcesses.Overlaps(running);
-        if (source is JunkSource.PerProfile file) return file.OwnerProcesses.Overlaps(running);
+        if (source is JunkSource.PerProfile profile) return profile.OwnerProcesses.Overlaps(running);
         // Any other source asks who holds this exact path; one holder is enough to mark it in use.
         return whoHolds(path).Count > 0;
     }

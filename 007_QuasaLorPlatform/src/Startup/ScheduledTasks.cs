@@ -10,7 +10,7 @@ namespace QuasaLor.Platform.Startup;
 /// </summary>
 public sealed class ScheduledTasks
 {
-    /// <summary>Every task, for <see cref="OnLogonTask"/> to search.</summary>
+    /// <summary>Every task, for <see cref="StartupInventory.LogonTasks"/> to search.</summary>
     public string ReadAll()
     {
         // On failure callers get an empty string, which reads as no tasks.
