@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using QuasaLor.Core.Apps;
+using QuasaLor.Platform.Cleaning;
 using Windows.Management.Deployment;
 
 namespace QuasaLor.Platform.Apps;
@@ -28,7 +29,7 @@ public class AppUninstaller
 
     /// <summary>The real run, or the rehearsal when the rehearsal switch file exists.</summary>
     public static AppUninstaller ForThisMachine() =>
-        File.Exists(@"C:\dev\NO-REAL-REMOVAL") ? new Rehearsal() : new AppUninstaller();
+        File.Exists(RemovalBackends.NoRealRemovalMarker) ? new Rehearsal() : new AppUninstaller();
 
     /// <summary>Takes the program through its own removal, and says only what the program now lists.</summary>
     public virtual async Task<UninstallOutcome> RunAsync(InstalledApp app, CancellationToken cancel = default)

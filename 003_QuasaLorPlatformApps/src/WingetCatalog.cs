@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Text.RegularExpressions;
 using QuasaLor.Core.Apps;
+using QuasaLor.Platform.Cleaning;
 
 namespace QuasaLor.Platform.Apps;
 
@@ -22,7 +23,7 @@ public class WingetCatalog
 
     /// <summary>The real catalog, or the rehearsal when the rehearsal switch file exists.</summary>
     public static WingetCatalog ForThisMachine() =>
-        File.Exists(@"C:\dev\NO-REAL-REMOVAL") ? new Rehearsal() : new WingetCatalog();
+        File.Exists(RemovalBackends.NoRealRemovalMarker) ? new Rehearsal() : new WingetCatalog();
 
     /// <summary>
     /// What winget would update, from every source it has. Without winget the check says so and
@@ -107,9 +108,9 @@ public class WingetCatalog
 
         var process = new Process { StartInfo = info };
         // Lines end at \r as well as \n, so each spinner frame arrives as a line of its own.
-        process.OutputDataReceived += (_, line) =>
+        process.OutputDataReceived += (_, args) =>
         {
-            if (line.Data is { } text) onLine(text);
+            if (args.Data is { } text) onLine(text);
         };
         try
         {

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Security.Principal;
+using QuasaLor.Platform.Files;
 
 namespace QuasaLor.Platform.Cleaning;
 
@@ -110,7 +111,7 @@ public static class RecycleBin
         // Checked with the \\?\ prefix so long stored paths are looked up as they are.
         foreach (var item in items)
         {
-            (backend.Exists(@"\\?\" + item.Stored) ? left : gone).Add(item);
+            (backend.Exists(Native.ExtendedPrefix + item.Stored) ? left : gone).Add(item);
         }
 
         return new RecycleBinReport(gone, left);
@@ -127,11 +128,11 @@ public static class RecycleBin
         {
             // Only the $R folders are walked, and one that is itself a link is left alone rather
             // than entered.
-            foreach (var user in new DirectoryInfo(@"\\?\" + binFolder)
+            foreach (var recycled in new DirectoryInfo(Native.ExtendedPrefix + binFolder)
                                      .EnumerateDirectories("$R*"))
             {
-                if ((user.Attributes & FileAttributes.ReparsePoint) == 0) {
-                    Unlink(user);
+                if ((recycled.Attributes & FileAttributes.ReparsePoint) == 0) {
+                    Unlink(recycled);
                 }
             }
         }

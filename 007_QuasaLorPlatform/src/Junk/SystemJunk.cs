@@ -40,8 +40,8 @@ public static class SystemJunk
     /// <summary>The row's name.</summary>
     public static string Title(CleanupItem item) => L10n.Core(item.ElevatedAction switch
     {
-        "windows-temp" => "windows.junk.system.windowsTemp",
-        "windows-update-download" => "windows.junk.system.windowsUpdate",
+        ElevatedActionIds.WindowsTemp => "windows.junk.system.windowsTemp",
+        ElevatedActionIds.WindowsUpdateDownload => "windows.junk.system.windowsUpdate",
         _ => "windows.junk.system.deliveryOptimization",
     });
 

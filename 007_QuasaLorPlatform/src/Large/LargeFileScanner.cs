@@ -70,11 +70,11 @@ public sealed class LargeFileScanner
                 // Allocated size, not logical size, decides the threshold, so a sparse or cloud
                 // file counts by what it takes on disk.
                 if (entry.Allocated < _minimumSize) return;
-                if ((entry.Attributes & (FileAttributes.Hidden | FileAttributes.System)) != 0) return;
+                if ((entry.Attributes & Unseen) != 0) return;
 
                 // Assumes every walker path starts with the four-character \\?\ prefix; a path
                 // without it would lose its first four characters.
-                var path = entry.Path[4..]; // the walker opens by \\?\ prefix; the UI gets a path it can show
+                var path = entry.Path[Native.ExtendedPrefix.Length..]; // the walker opens by \\?\ prefix; the UI gets a path it can show
 
                 // The gate runs before the file id is recorded, so a refused path never takes up
                 // an id.
@@ -108,7 +108,7 @@ public sealed class LargeFileScanner
             cancel.ThrowIfCancellationRequested();
             events?.Invoke(new LargeFileScanEvent.Entered(area));
             // Descend into every folder that is neither hidden nor system.
-            Take(area, static (_, attributes) => (attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0);
+            Take(area, static (_, attributes) => (attributes & Unseen) == 0);
         }
         return found;
     }

@@ -1,4 +1,5 @@
 using QuasaLor.Core.Startup;
+using QuasaLor.Platform.Elevation;
 
 namespace QuasaLor.Platform.Startup;
 
@@ -43,10 +44,10 @@ public sealed class StartupRound(StartupHives hives, ScheduledTasks tasks, IStar
             {
                 switch (action)
                 {
-                    case "startup-on":
+                    case ElevatedActionIds.StartupOn:
                         _writer.Set(source, entry, on: true);
                         break;
-                    case "startup-off":
+                    case ElevatedActionIds.StartupOff:
                         _writer.Set(source, entry, on: false);
                         break;
                     default:

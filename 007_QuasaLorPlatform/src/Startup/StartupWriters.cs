@@ -1,6 +1,7 @@
 using System.IO;
 using Microsoft.Win32;
 using QuasaLor.Core.Startup;
+using QuasaLor.Platform.Cleaning;
 
 namespace QuasaLor.Platform.Startup;
 
@@ -14,7 +15,7 @@ public static class StartupWriters
     /// The same marker file as the tune-up runner turns every start-up change into a recording.
     /// </summary>
     public static IStartupWriter ForThisMachine(StartupHives hives) =>
-        File.Exists(@"C:\dev\NO-REAL-REMOVAL")
+        File.Exists(RemovalBackends.NoRealRemovalMarker)
             ? new RehearsalStartupWriter()
             : new RegistryStartupWriter(hives, new ScheduledTasks());
 }

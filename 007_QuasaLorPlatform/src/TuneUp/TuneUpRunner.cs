@@ -1,7 +1,8 @@
 using System.Diagnostics;
 using System.IO;
 using QuasaLor.Core.TuneUp;
-using LocalService = QuasaLor.Platform.Elevation.SystemServices;
+using QuasaLor.Platform.Cleaning;
+using QuasaLor.Platform.Elevation;
 using Microsoft.Win32;
 
 namespace QuasaLor.Platform.TuneUp;
@@ -13,7 +14,7 @@ namespace QuasaLor.Platform.TuneUp;
 public static class TuneUpRunners
 {
     public static ITuneUpRunner ForThisMachine(bool demo = false) =>
-        demo || File.Exists(@"C:\dev\NO-REAL-REMOVAL")
+        demo || File.Exists(RemovalBackends.NoRealRemovalMarker)
             ? new DemoTuneUp(1200)
             : new SystemTuneUp();
 }
@@ -71,7 +72,7 @@ public sealed class SystemTuneUp : ITuneUpRunner
 
     private static int Reindex()
     {
-        var service = new LocalService();
+        var service = new SystemServices();
         var stopped = false;
 
         try
