@@ -16,15 +16,15 @@ using Microsoft.UI.Xaml.Media;
 
 namespace QuasaLor.App.Channels;
 
-/// <summary>The list of what was found, grouped by category: a headline that grows while scanning (LS3),
-/// and actions that follow the chosen destination (O.1).
-/// <para>One square per category selects everything or nothing, with a mixed mark when it is partial
-/// (LS4/LS8); a category expands into the individual items, at most 300 of them — the cleaner removes the
-/// checked ones, not the rows shown (LS17/LS18). Each category is announced with its size and item count,
+/// <summary>The list of what was found, grouped by category: a headline that grows while scanning,
+/// and actions that follow the chosen destination.
+/// <para>One square per category selects everything or nothing, with a mixed mark when it is partial;
+/// a category expands into the individual items, at most 300 of them — the cleaner removes the
+/// checked ones, not the rows shown. Each category is announced with its size and item count,
 /// and the square inside each item keeps the announcement per item.</para></summary>
 internal sealed class JunkResults : PainelView
 {
-    /// <summary>How many item rows an expanded category shows (LS18).</summary>
+    /// <summary>How many item rows an expanded category shows.</summary>
     private const int MostRowsShown = 300;
 
     private readonly JunkChannel _channel;
@@ -95,8 +95,8 @@ internal sealed class JunkResults : PainelView
         KeyboardAcceleratorPlacementMode = KeyboardAcceleratorPlacementMode.Hidden;
     }
 
-    /// <summary>The headline says what was found, not "3.4 GB to recover" (F.3): it grows while the
-    /// scan runs (LS3).</summary>
+    /// <summary>The headline says what was found, not "3.4 GB to recover": it grows while the
+    /// scan runs.</summary>
     private FrameworkElement Header()
     {
         var stack = new StackPanel { Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
@@ -137,7 +137,7 @@ internal sealed class JunkResults : PainelView
         _categories.Margin = new Thickness(14, 10, 14, 10);
 
         // The scroller itself is no tab stop: the rows inside it take focus, and the keyboard scrolls
-        // it (A.13).
+        // it.
         var scroll = new ScrollViewer { IsTabStop = false, HorizontalScrollMode = ScrollMode.Disabled, Content = _categories };
         PainelFocus.ScrollsWithKeyboard(scroll);
         AutomationProperties.SetName(_categories, L10n.String("junk.categories"));
@@ -158,7 +158,7 @@ internal sealed class JunkResults : PainelView
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         row.ColumnDefinitions.Add(new ColumnDefinition());
 
-        // CL-27: the button fills the bar.
+        // The button fills the bar.
         _clean.VerticalAlignment = VerticalAlignment.Stretch;
         _clean.HorizontalAlignment = HorizontalAlignment.Stretch;
         Grid.SetColumn(_clean, 1);
@@ -178,7 +178,7 @@ internal sealed class JunkResults : PainelView
 
     private string CleanTitle() => L10n.String("junk.clean") + "  " + new ByteDisplay(CleanupItems.TotalSize(_channel.SelectedItems)).Formatted;
 
-    /// <summary>Draws the categories in their order, reopening those that were expanded (LS18, LS19).</summary>
+    /// <summary>Draws the categories in their order, reopening those that were expanded.</summary>
     public void Rebuild()
     {
         _rows.Clear();
@@ -192,7 +192,7 @@ internal sealed class JunkResults : PainelView
 
         foreach (var group in _channel.Groups)
         {
-            // The check callback selects or clears the whole group; the expand callback goes
+            // The check callback selects or clears the whole group; the open/close callback goes
             // through Toggle so _expanded stays in step with what is drawn.
             var row = new CategoryRow(group, (double)group.TotalSize / largest, on => _channel.SetSelected(group, on), () => Toggle(group));
             _rows.Add(row);
@@ -207,7 +207,7 @@ internal sealed class JunkResults : PainelView
 
             _categories.Children.Add(Divider());
 
-            // CL-23: what the cleaner keeps, in the place of the only group that withholds anything.
+            // What the cleaner keeps, in the place of the only group that withholds anything.
             if (group.Id == "ai-tools" && _channel.Kept.Count > 0)
             {
                 _categories.Children.Add(new KeptWorktreesPanel(_channel.Kept));
@@ -220,11 +220,11 @@ internal sealed class JunkResults : PainelView
         SelectionChanged();
     }
 
-    /// <summary>The hairline that separates two categories (PC-43). It follows the theme; a new one is
+    /// <summary>The hairline that separates two categories. It follows the theme; a new one is
     /// made for every place it goes.</summary>
     private static FrameworkElement Divider() => new DividerLine();
 
-    /// <summary>Opens or closes one category (LS20).</summary>
+    /// <summary>Opens or closes one category.</summary>
     private void Toggle(JunkGroup group)
     {
         var row = _rows.First(row => row.Group == group);
@@ -290,7 +290,7 @@ internal sealed class JunkResults : PainelView
     private static string? ItemName(CleanupItem item) => item.ElevatedAction is not null ? SystemJunk.Title(item) : null;
 
     /// <summary>What each item is, under its path: "Build output · release" helps to tell it apart from
-    /// another with the same name (LS18).</summary>
+    /// another with the same name.</summary>
     private static string? Subtitle(CleanupItem item)
     {
         // A path with no directory part gives null here and becomes an empty folder text.
@@ -300,7 +300,7 @@ internal sealed class JunkResults : PainelView
         return note is null ? folder : note + " · " + folder;
     }
 
-    /// <summary>Redraws the marks and the totals after a selection change made on the state (LS8).</summary>
+    /// <summary>Redraws the marks and the totals after a selection change made on the state.</summary>
     public void SelectionChanged()
     {
         foreach (var row in _rows)
@@ -330,7 +330,7 @@ internal sealed class JunkResults : PainelView
     {
     }
 
-    /// <summary>The hairline of PC-43, named as a decoration so it is never a reading stop of its own.</summary>
+    /// <summary>The hairline between categories, named as a decoration so it is never a reading stop of its own.</summary>
     private sealed class DividerLine : PainelView
     {
         private readonly global::Microsoft.UI.Xaml.Controls.Border _line = new() { Height = 1 };
@@ -345,8 +345,7 @@ internal sealed class JunkResults : PainelView
         public override void Refresh() => _line.Background = PainelBrushes.Brush(P.Divider);
     }
 
-    /// <summary>One item inside an expanded category: its square answers with the item's name
-    /// (LS18, LS20).</summary>
+    /// <summary>One item inside an expanded category: its square answers with the item's name.</summary>
     private sealed class ItemLine : UserControl
     {
         public JunkGroup Group { get; }
@@ -367,7 +366,7 @@ internal sealed class JunkResults : PainelView
         }
     }
 
-    /// <summary>When a category holds more items than are shown, one line says how many more (LS18).</summary>
+    /// <summary>When a category holds more items than are shown, one line says how many more.</summary>
     private sealed class MoreLine : PainelView
     {
         public MoreLine(int count)
@@ -382,13 +381,13 @@ internal sealed class JunkResults : PainelView
     }
 
     /// <summary>A category: its square selects the whole category, and what follows is in the name, so
-    /// its meter and its number stop being announced (LS18).</summary>
+    /// its meter and its number stop being announced.</summary>
     private sealed class CategoryRow : Pressable
     {
         public JunkGroup Group { get; }
         private readonly double _fraction;
-        private readonly Action<bool> _toggle;
-        private readonly Action _expand;
+        private readonly Action<bool> _select;
+        private readonly Action _toggleOpen;
         private readonly CheckLed _check = new CheckLed();
         private readonly LedMeter _meter;
         private readonly LedNumber _size;
@@ -412,13 +411,13 @@ internal sealed class JunkResults : PainelView
             }
         }
 
-        public CategoryRow(JunkGroup group, double fraction, Action<bool> toggle, Action expand)
+        public CategoryRow(JunkGroup group, double fraction, Action<bool> select, Action toggleOpen)
             : base(activates: true)
         {
             Group = group;
             _fraction = fraction;
-            _toggle = toggle;
-            _expand = expand;
+            _select = select;
+            _toggleOpen = toggleOpen;
 
             // A category of any size shows at least one of the 30 segments, so a small but
             // non-empty one never looks empty.
@@ -427,7 +426,7 @@ internal sealed class JunkResults : PainelView
             _size = LedNumber.Bytes(() => group.TotalSize, size: 28, unitSize: 18, color: () => P.Text);
             
             // An empty category cannot be opened, matching the arrow keys and activation below.
-            _chevron = new ChevronKey(expand) { IsEnabled = !IsEmpty };
+            _chevron = new ChevronKey(toggleOpen) { IsEnabled = !IsEmpty };
 
             foreach (var width in new[] { GridLength.Auto, new GridLength(1, GridUnitType.Star), GridLength.Auto, GridLength.Auto, GridLength.Auto })
             {
@@ -472,7 +471,7 @@ internal sealed class JunkResults : PainelView
             Refresh();
         }
 
-        /// <summary>A tree moves sideways with the arrows: right opens, left closes (A.13).</summary>
+        /// <summary>A tree moves sideways with the arrows: right opens, left closes.</summary>
         private void OnKey(object sender, KeyRoutedEventArgs e)
         {
             if (IsEmpty || e.Key is not (global::Windows.System.VirtualKey.Left or global::Windows.System.VirtualKey.Right))
@@ -484,7 +483,7 @@ internal sealed class JunkResults : PainelView
             // as it is, but the key is still marked handled.
             if (e.Key == global::Windows.System.VirtualKey.Right != IsExpanded)
             {
-                _expand();
+                _toggleOpen();
             }
 
             e.Handled = true;
@@ -503,7 +502,7 @@ internal sealed class JunkResults : PainelView
             Refresh();
         }
 
-        // An empty category holds nothing to remove (CL-42): its square selects nothing, and the size
+        // An empty category holds nothing to remove: its square selects nothing, and the size
         // gives way to a 0 in display, because a blank column invites the reader to keep looking.
         private bool IsEmpty => Group.Items.Count == 0;
 
@@ -515,12 +514,12 @@ internal sealed class JunkResults : PainelView
             {
                 // Activation on a lit row, including a mixed one, clears the whole category; only
                 // a fully clear row selects all.
-                _toggle(!Lit);
+                _select(!Lit);
             }
         }
 
         /// <summary>The tag beside the title: the first note an item carries, or a call to review a
-        /// category that is not selected by default (CL-33).</summary>
+        /// category that is not selected by default.</summary>
         private string? TagText()
         {
             // The tag takes the first non-null note in item order, so it can change when the items
@@ -599,8 +598,8 @@ internal sealed class JunkResults : PainelView
             HasChildren = true,
         };
 
-        /// <summary>The triangle that opens the category, named apart from the square that selects it
-        /// (LS18): the same button cannot own both announcements.</summary>
+        /// <summary>The triangle that opens the category, named apart from the square that selects it:
+        /// the same button cannot own both announcements.</summary>
         private sealed class ChevronKey : Pressable
         {
             private bool _open;
@@ -623,7 +622,7 @@ internal sealed class JunkResults : PainelView
 
             protected override void Activate() => _action();
 
-            /// <summary>CL-32: the verb is the opposite of the state, like the square beside it.</summary>
+            /// <summary>The verb is the opposite of the state, like the square beside it.</summary>
             private string Spoken() => L10n.String(IsOpen ? "junk.category.collapse" : "junk.category.expand");
 
             public override void Refresh()
@@ -640,7 +639,7 @@ internal sealed class JunkResults : PainelView
         }
     }
 
-    /// <summary>What the cleaner keeps, with the count per reason (CL-26, CL-23). It is not a category
+    /// <summary>What the cleaner keeps, with the count per reason. It is not a category
     /// and carries no size, so it takes no selection and no meter of its own.</summary>
     private sealed class KeptWorktreesPanel : PainelView
     {
@@ -670,7 +669,7 @@ internal sealed class JunkResults : PainelView
                     continue;
                 }
 
-                // CL-26: the number sits in the column to the right of the text, as the mockup's table.
+                // The number sits in the column to the right of the text.
                 var line = new global::Microsoft.UI.Xaml.Controls.Grid { ColumnSpacing = 12 };
                 line.ColumnDefinitions.Add(new ColumnDefinition());
                 line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
