@@ -3,7 +3,7 @@ using QuasaLor.Core.Apps;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 
-using ManagedStorage = System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeBufferExtensions;
+using System.Runtime.InteropServices.WindowsRuntime;
 
 namespace QuasaLor.App.Channels;
 
@@ -82,7 +82,7 @@ internal static class AppIcons
 
         // The buffer holds exactly Side × Side × 4 bytes, which is the length Extract returns.
         var bitmap = new WriteableBitmap(Side, Side);
-        using (var destination = ManagedStorage.AsStream(bitmap.PixelBuffer))
+        using (var destination = bitmap.PixelBuffer.AsStream())
             destination.Write(raster);
         // Without Invalidate the bitmap keeps showing its old pixels.
         bitmap.Invalidate();

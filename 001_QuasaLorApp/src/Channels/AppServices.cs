@@ -24,28 +24,28 @@ namespace QuasaLor.App.Channels;
 /// </summary>
 internal sealed class AppServices
 {
-    private readonly AppSettings sr;
-    private readonly Action ss;
+    private readonly AppSettings _settings;
+    private readonly Action _save;
     private LicenceController? st;
     private LicenceGate? su;
-    private AppUpdater? sv;
-    private JunkChannel? sw;
-    private LensChannel? sx;
-    private LargeChannel? sy;
-    private LeftoversChannel? sz;
-    private TrashChannel? ta;
+    private AppUpdater? _updater;
+    private JunkChannel? _junk;
+    private LensChannel? _lens;
+    private LargeChannel? _large;
+    private LeftoversChannel? _leftovers;
+    private TrashChannel? _trash;
 
     public AppServices(AppSettings settings, Action save)
     {
-        sr = settings;
-        ss = save;
+        _settings = settings;
+        _save = save;
         // The ledger is read once, when the services are built; every later cleanup adds to this
         // same copy and saves it.
         Ledger = CleanupLedger.Load(CleanupLedger.DefaultPath);
         Readings = new ChannelReadings();
     }
 
-    public AppSettings Settings => sr;
+    public AppSettings Settings => _settings;
 
     public Action<Channel>? Open { get; set; }
 
@@ -79,9 +79,9 @@ internal sealed class AppServices
     /// The updater, built the first time it is asked for and shared by every
     /// screen.
     /// </summary>
-    public AppUpdater Updater => sv ??= new AppUpdater(this);
+    public AppUpdater Updater => _updater ??= new AppUpdater(this);
 
-    public void SaveSettings() => ss.Invoke();
+    public void SaveSettings() => _save.Invoke();
 
     /// <summary>What the person recovered, from the file that survives a restart.</summary>
     public CleanupLedger Ledger { get; }
@@ -93,11 +93,11 @@ internal sealed class AppServices
     /// Each channel is built on first use and then shared, so every screen that reaches one gets
     /// the same instance and its state.
     /// </summary>
-    public JunkChannel Junk => sw ??= new JunkChannel(this);
-    public LensChannel Lens => sx ??= new LensChannel(this);
-    public LargeChannel Large => sy ??= new LargeChannel(this);
-    public LeftoversChannel Leftovers => sz ??= new LeftoversChannel(this);
-    public TrashChannel Trash => ta ??= new TrashChannel(this);
+    public JunkChannel Junk => _junk ??= new JunkChannel(this);
+    public LensChannel Lens => _lens ??= new LensChannel(this);
+    public LargeChannel Large => _large ??= new LargeChannel(this);
+    public LeftoversChannel Leftovers => _leftovers ??= new LeftoversChannel(this);
+    public TrashChannel Trash => _trash ??= new TrashChannel(this);
 
     public Action? SmartScan { get; set; }
 
@@ -115,7 +115,7 @@ internal sealed class AppServices
     public event Action? RemovalChanged;
 
     /// <summary>How the choice below is worded where a Clean button says which way it removes.</summary>
-    public CleanDestination Destination => sr.Removal == RemovalMode.Delete ? CleanDestination.Delete : CleanDestination.Trash;
+    public CleanDestination Destination => _settings.Removal == RemovalMode.Delete ? CleanDestination.Delete : CleanDestination.Trash;
 
     /// <summary>
     /// Changes where a removal sends what it frees, saves the settings and
@@ -125,15 +125,15 @@ internal sealed class AppServices
     {
         // An unchanged choice returns early, so picking the current mode again neither rewrites
         // the settings file nor makes every card redraw.
-        if (sr.Removal == mode)
+        if (_settings.Removal == mode)
         {
             return;
         }
 
         // The choice is stored and saved before listeners hear of it, so a card that reads
         // Destination while handling RemovalChanged already sees the new mode.
-        sr.Removal = mode;
-        ss();
+        _settings.Removal = mode;
+        _save();
         RemovalChanged?.Invoke();
     }
 

@@ -143,7 +143,7 @@ internal sealed class DisksChannel : UserControl
         if (!_scanning.Add(disk.Root)) return;
         _results.Rebuild();
 
-        var groups = Array.Empty<VolumeJunkGroup>() as IReadOnlyList<VolumeJunkGroup>;
+        IReadOnlyList<VolumeJunkGroup> groups = Array.Empty<VolumeJunkGroup>();
         try
         {
             // The recycle-bin listing is taken fresh for every scan, so each drive's Trash group
@@ -223,9 +223,9 @@ internal sealed class DisksChannel : UserControl
         _phase.Destination = CleanDestination.Delete;
         // Every path is entered with size 0, so the confirmation counts items while the byte
         // totals come from the group lines.
-        var trashed = groups.SelectMany(group => group.Paths)
+        var items = groups.SelectMany(group => group.Paths)
             .Select(path => new CleanupItem(path, 0L, null, true)).ToList();
-        _phase.Summary = await CleanupFlow.Summary(Lines(groups), trashed, RemovalMode.Delete);
+        _phase.Summary = await CleanupFlow.Summary(Lines(groups), items, RemovalMode.Delete);
         _phase.Show(PainelPhase.Confirm);
     }
 

@@ -109,11 +109,11 @@ internal sealed class DisksResults : PainelView
 
         // Silent because the card's spoken text comes from the meter and buttons, not from these
         // labels.
-        var percent = new MonoLabel(() => DiskJunkTitles.Kind(disk.Kind), MonoTone.Muted, 11, 0.16, false, false, false).Silent();
-        Grid.SetColumn(percent, 1);
+        var kind = new MonoLabel(() => DiskJunkTitles.Kind(disk.Kind), MonoTone.Muted, 11, 0.16, false, false, false).Silent();
+        Grid.SetColumn(kind, 1);
 
         top.Children.Add(new PainelText(() => disk.Title, 18, MonoTone.Text, null, FontWeights.SemiBold, false).Silent());
-        top.Children.Add(percent);
+        top.Children.Add(kind);
         column.Children.Add(top);
 
         // A disk reporting a zero total gets an empty meter instead of dividing by zero; with Used

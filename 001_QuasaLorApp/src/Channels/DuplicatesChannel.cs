@@ -564,20 +564,20 @@ internal sealed class DuplicatesChannel : UserControl
                 () => channel.FreedIn(folder) is { } freed
                     ? L10n.String("duplicates.folders.frees %@", new ByteDisplay(freed).Spoken)
                     : L10n.String("duplicates.folders.notScanned"));
-            RemoveKey remove_key = new(() => L10n.String("duplicates.folders.remove %@", name), remove);
+            RemoveKey removeKey = new(() => L10n.String("duplicates.folders.remove %@", name), remove);
 
             Grid inner = new() { ColumnSpacing = 10 };
             inner.ColumnDefinitions.Add(new ColumnDefinition());
             inner.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             inner.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             Grid.SetColumn(_value, 1);
-            Grid.SetColumn(remove_key, 2);
+            Grid.SetColumn(removeKey, 2);
             _value.VerticalAlignment = VerticalAlignment.Center;
             row.VerticalAlignment = VerticalAlignment.Center;
 
             inner.Children.Add(row);
             inner.Children.Add(_value);
-            inner.Children.Add(remove_key);
+            inner.Children.Add(removeKey);
             Content = inner;
             ToolTipService.SetToolTip(this, folder);
             Refresh();

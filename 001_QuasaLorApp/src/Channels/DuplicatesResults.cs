@@ -66,7 +66,7 @@ sealed class DuplicatesResults : PainelView
         };
         // The title depends on the button's own ActualWidth, so it has to be recomputed every time
         // the size changes.
-        _remove.SizeChanged += (_, _) => ((PainelView)_remove).Refresh();
+        _remove.SizeChanged += (_, _) => _remove.Refresh();
         _scroller = new ScrollViewer { IsTabStop = false, HorizontalScrollMode = ScrollMode.Disabled, Content = _rows };
         _nothing = Nothing();
         _clonesBody = new PainelText(() => L10n.String("duplicates.clones.body %lld", channel.CloneCount), 13, MonoTone.Muted);
@@ -228,10 +228,10 @@ sealed class DuplicatesResults : PainelView
         // Kinds holds null for "all", and Array.IndexOf finds the null entry as well, so a null
         // Kind selects index 0.
         _filter.Show(Array.IndexOf(Kinds, _channel.Kind));
-        ((PainelView)_filter).Refresh();
-        ((PainelView)_total).Refresh();
-        ((PainelView)_detail).Refresh();
-        ((PainelView)_clonesBody).Refresh();
+        _filter.Refresh();
+        _total.Refresh();
+        _detail.Refresh();
+        _clonesBody.Refresh();
         ClonesNote.Visibility = _channel.CloneCount > 0 ? Microsoft.UI.Xaml.Visibility.Visible : Microsoft.UI.Xaml.Visibility.Collapsed;
         // Runs last so the check marks, the selected total and the Remove button match the rows
         // that were just built.
@@ -243,8 +243,8 @@ sealed class DuplicatesResults : PainelView
         // Rows are created with their check state read from the channel. A change made elsewhere,
         // such as a group-wide selection, reaches the existing rows only through this pass.
         foreach (var row in _rows.Children.OfType<CopyRow>()) row.SelectionMoved();
-        ((PainelView)_selected).Refresh();
-        ((PainelView)_remove).Refresh();
+        _selected.Refresh();
+        _remove.Refresh();
         // With nothing selected the button stays disabled, so AskToClean cannot be invoked on an
         // empty selection.
         _remove.IsEnabled = _channel.SelectedItems.Count > 0;
@@ -307,9 +307,9 @@ sealed class DuplicatesResults : PainelView
             // date out of the spoken text.
             _date = file.Created?.ToLocalTime().ToString("d", CultureInfo.CurrentCulture);
 
-            _keep.Child = _keepText.Decoration<TextBlock>();
-            _keep.Decoration<Microsoft.UI.Xaml.Controls.Border>();
-            FrameworkElement mark = _isKeeper ? _keep : _check.Decoration<CheckLed>();
+            _keep.Child = _keepText.Decoration();
+            _keep.Decoration();
+            FrameworkElement mark = _isKeeper ? _keep : _check.Decoration();
             var date = new PainelText(() => _date ?? "—", 11, MonoTone.Muted, PainelFonts.Mono, null, false).Silent();
             var preview = new PainelButton(() => L10n.String("duplicates.preview"), Preview, size: KeySize.Regular)
             {
@@ -354,9 +354,9 @@ sealed class DuplicatesResults : PainelView
             Tapped += (_, _) => Focus(FocusState.Pointer);
             // With ScopeOwner set to this row, Ctrl+Y previews only the focused row's file and not
             // some other row's.
-            var preview2 = new KeyboardAccelerator { Key = VirtualKey.Y, Modifiers = VirtualKeyModifiers.Control, ScopeOwner = this };
-            preview2.Invoked += (_, args) => { args.Handled = true; Preview(); };
-            KeyboardAccelerators.Add(preview2);
+            var previewShortcut = new KeyboardAccelerator { Key = VirtualKey.Y, Modifiers = VirtualKeyModifiers.Control, ScopeOwner = this };
+            previewShortcut.Invoked += (_, args) => { args.Handled = true; Preview(); };
+            KeyboardAccelerators.Add(previewShortcut);
             KeyboardAcceleratorPlacementMode = KeyboardAcceleratorPlacementMode.Hidden;
             SelectionMoved();
         }
@@ -400,7 +400,7 @@ sealed class DuplicatesResults : PainelView
         public void SelectionMoved()
         {
             _check.IsOn = _channel.IsSelected(_file);
-            ((PainelView)this).Refresh();
+            Refresh();
         }
 
         public override void Refresh()

@@ -191,10 +191,10 @@ sealed class JunkChannel : UserControl
                     // that group, and the rest are kept for display rather than offered.
                     if (rule.Id == "ai-tools")
                     {
-                        var scan2 = await Task.Run(
+                        var worktrees = await Task.Run(
                             () => WorktreeScanner.ForThisUser().Scan(cancel), cancel);
-                        group = group.Adding(scan2.Offered);
-                        kept = scan2.Kept;
+                        group = group.Adding(worktrees.Offered);
+                        kept = worktrees.Kept;
                     }
                     found.Add(group);
                     itemCount += group.Items.Count;
@@ -325,7 +325,7 @@ sealed class JunkChannel : UserControl
         var mode = _services.Settings.Removal;
         // Paths the summary flagged too big go to the cleanup run, compared case-insensitively
         // like the selection.
-        var toobig = (_phase.Summary?.TooBig ?? Array.Empty<WarnedItem>())
+        var tooBig = (_phase.Summary?.TooBig ?? Array.Empty<WarnedItem>())
             .Select(item => item.Path).ToHashSet(StringComparer.OrdinalIgnoreCase);
         var progress = new CleaningProgress();
         progress.Start(items.Count);
@@ -334,7 +334,7 @@ sealed class JunkChannel : UserControl
 
         var clock = System.Diagnostics.Stopwatch.StartNew();
         var report = await _services.MakeJunkCleanup().RunAsync(
-            items, mode, toobig,
+            items, mode, tooBig,
             step => _ui.TryEnqueue(() => progress.Report(step.Done, step.Current)));
         clock.Stop();
 

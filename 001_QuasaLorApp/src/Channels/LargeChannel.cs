@@ -398,7 +398,7 @@ sealed class LargeChannel : UserControl
         var removal = _services.Settings.Removal;
         // Files over the bin's limit that stayed selected were confirmed on the sheet as deleted for
         // good, so the cleaner is told they were acknowledged.
-        var refused = (_phase.Summary?.TooBig ?? []).Select(item => item.Path).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        var tooBig = (_phase.Summary?.TooBig ?? []).Select(item => item.Path).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         var progress = new CleaningProgress();
         progress.Start(picked.Count);
@@ -408,7 +408,7 @@ sealed class LargeChannel : UserControl
         var clock = Stopwatch.StartNew();
         var report = await _services.MakeCleaner().RemoveAsync(
             [.. picked.Select(file => new CleanupItem(file.Path, file.Size))],
-            removal, refused,
+            removal, tooBig,
             step => _ui.TryEnqueue(() => progress.Report(step.Done, step.Current)));
         clock.Stop();
 

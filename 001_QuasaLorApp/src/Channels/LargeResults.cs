@@ -357,11 +357,9 @@ internal sealed class LargeResults : PainelView
   foreach (var file in files.Take(MostRowsShown))
    _rows.Children.Add(new Line(_channel, file, file.Size / (double)largest));
 
-  // The 500 here must match MostRowsShown, or the "more" note would count the hidden files
-  // wrongly.
-  if (files.Count > 500)
+  if (files.Count > MostRowsShown)
   {
-   _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", files.Count - 500), size: 13,
+   _rows.Children.Add(new PainelText(() => L10n.String("windows.junk.more %lld", files.Count - MostRowsShown), size: 13,
     tone: MonoTone.Faint) { Margin = new Thickness(12, 6, 0, 10) });
   }
 
@@ -421,12 +419,12 @@ internal sealed class LargeResults : PainelView
     // The date is formatted once, in local time and the current culture, when the row is made; a
     // missing date shows as a dash and is spoken as "no date".
     var used = file.LastUsed?.ToLocalTime().ToString("d", System.Globalization.CultureInfo.CurrentCulture);
-    var kinds = new PainelText(() => KindTag(file.Kind), 11, MonoTone.Text,
+    var kind = new PainelText(() => KindTag(file.Kind), 11, MonoTone.Text,
      PainelFonts.Mono, null, false, false, false, true, 0.1).Silent();
     var lastUsed = new PainelText(() => used ?? "—", 13, MonoTone.Faint, null, null, false).Silent();
 
     var stack = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 14 };
-    stack.Children.Add(new ScaledWidth(kinds, KindWidth));
+    stack.Children.Add(new ScaledWidth(kind, KindWidth));
     stack.Children.Add(new ScaledWidth(lastUsed, LastUsedWidth));
     stack.Children.Add(new ScaledWidth(PainelA11y.Decoration(_meter), MeterWidth));
     foreach (var element in stack.Children.OfType<FrameworkElement>())

@@ -177,10 +177,10 @@ sealed class LeftoversChannel : UserControl
         // If any item is selected, the whole group is cleared. The group is selected whole only
         // when none of its items are. A group with one of three items selected is therefore
         // cleared.
-        var all = group.Items.Any(IsSelected);
+        var anySelected = group.Items.Any(IsSelected);
         foreach (var item in group.Items)
         {
-            if (all) _selection.Remove(item.Path);
+            if (anySelected) _selection.Remove(item.Path);
             else _selection.Add(item.Path);
         }
         _results.SelectionChanged();

@@ -232,8 +232,8 @@ sealed class LensChannel : UserControl
 
 	void AnnounceFocus()
 	{
-		if (Focused is { } road)
-			PainelA11y.Announce(this, L10n.String("lens.announce.folder", DisplayName(road), new ByteDisplay(road.Size).Spoken),
+		if (Focused is { } folder)
+			PainelA11y.Announce(this, L10n.String("lens.announce.folder", DisplayName(folder), new ByteDisplay(folder.Size).Spoken),
 				false);
 	}
 

@@ -228,17 +228,15 @@ internal sealed class LensResults : PainelView
         var trail = _channel.Trail;
         // Up to five levels show in full; deeper trails keep the root and the last three, e.g.
         // eight levels give 0, 5, 6, 7, and the gap after 0 is drawn as a skipped separator.
-        int[] tail = trail.Count > 5 ? [0, .. Enumerable.Range(trail.Count - 3, 3)] : Enumerable.Range(0, trail.Count).ToArray();
-        for (int i = 0; i < tail.Length; i++)
+        int[] shownLevels = trail.Count > 5 ? [0, .. Enumerable.Range(trail.Count - 3, 3)] : Enumerable.Range(0, trail.Count).ToArray();
+        for (int i = 0; i < shownLevels.Length; i++)
         {
-            int level = tail[i];
+            int level = shownLevels[i];
             if (i > 0)
             {
-                _crumbs.Children.Add(new CrumbSeparator(level - tail[i - 1] > 1));
+                _crumbs.Children.Add(new CrumbSeparator(level - shownLevels[i - 1] > 1));
             }
-            // Copied so each crumb's action keeps its own level rather than the loop variable.
-            int captured = level;
-            _crumbs.Children.Add(new Crumb(_channel.DisplayName(trail[level]), level == trail.Count - 1, () => _channel.GoToLevel(captured)));
+            _crumbs.Children.Add(new Crumb(_channel.DisplayName(trail[level]), level == trail.Count - 1, () => _channel.GoToLevel(level)));
         }
     }
 

@@ -64,11 +64,10 @@ internal sealed class StartupRow : Pressable
         cells.Add(new ScaledWidth(_state, 52));
 
         // The last cell reveals the target; a row without one still holds the seat.
-        List<FrameworkElement> box = cells;
         // Every row adds this cell, so column counts stay equal and the state column lines up
         // across rows; an orphan's target is gone, so it gets an empty decorative seat instead of
         // a reveal key.
-        box.Add(new ScaledWidth(item.Target is not null && !item.IsOrphan ? (FrameworkElement)new ItemRow.RevealKey(() => PainelShell.Reveal(item.Target!)) : PainelA11y.Decoration(new Grid()), 40));
+        cells.Add(new ScaledWidth(item.Target is not null && !item.IsOrphan ? (FrameworkElement)new ItemRow.RevealKey(() => PainelShell.Reveal(item.Target!)) : PainelA11y.Decoration(new Grid()), 40));
         Grid grid = new() { ColumnSpacing = 12 };
         for (int i = 0; i < cells.Count; i++)
         {
@@ -128,7 +127,7 @@ internal sealed class StartupRow : Pressable
     {
         // The LED still holds the old state here, so it is read before the item is replaced to
         // tell whether the switch flipped.
-        bool state = _led.IsOn;
+        bool wasOn = _led.IsOn;
         // The channel may have rebuilt its list with new instances; matching by Id picks up the
         // fresh state, and an item that has left the list keeps the last copy.
         _item = _channel.Items.FirstOrDefault(found => found.Id == _item.Id) ?? _item;
@@ -136,7 +135,7 @@ internal sealed class StartupRow : Pressable
         _state.Refresh();
         Refresh();
         // Screen readers hear the change only when the state really flipped, not on every refresh.
-        if (state != _item.IsOn) (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.ToggleChanged(state, _item.IsOn);
+        if (wasOn != _item.IsOn) (FrameworkElementAutomationPeer.FromElement(this) as PainelPeer)?.ToggleChanged(wasOn, _item.IsOn);
     }
 
     public override void Refresh()

@@ -73,8 +73,8 @@ internal sealed partial class SunburstView
             shape.Fill = PainelBrushes.Brush(color);
             shape.Stroke = lit ? PainelBrushes.Brush(P.Text) : null;
             shape.StrokeThickness = lit ? 1.5 : 0;
-            double depth = 1 - (segment.Depth - 1) * RingFade;
-            shape.Opacity = lit ? 1 : highlighted is null ? depth : depth * Dimmed;
+            double ringOpacity = 1 - (segment.Depth - 1) * RingFade;
+            shape.Opacity = lit ? 1 : highlighted is null ? ringOpacity : ringOpacity * Dimmed;
         }
     }
 }

@@ -45,7 +45,7 @@ internal sealed partial class SunburstView : PainelView
     {
         // The highlighted node is shown in the middle only if it lies inside the open folder;
         // otherwise the folder itself is shown.
-        get => _channel.Highlighted is { } marked && _focus?.Find(marked.Path) is not null ? marked : _focus;
+        get => _channel.Highlighted is { } highlighted && _focus?.Find(highlighted.Path) is not null ? highlighted : _focus;
     }
 
     public SunburstView(LensChannel channel)

@@ -457,13 +457,13 @@ sealed class TuneUpChannel : UserControl
             string state = finished is null
                 ? (_running == task.Id ? "tuneUp.status.running" : "tuneUp.status.queued")
                 : finished.Succeeded ? "tuneUp.status.ok" : "tuneUp.status.failed";
-            var mark = finished is not null
+            var tone = finished is not null
                 ? (finished.Succeeded ? MonoTone.Ok : MonoTone.Warn)
                 : (_running == task.Id ? MonoTone.Accent : MonoTone.Faint);
             var line = new Grid { ColumnSpacing = 8 };
             line.ColumnDefinitions.Add(new ColumnDefinition());
             line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            var status = new MonoLabel(() => L10n.String(state), mark, 10, 0.16, false, false, false).Silent();
+            var status = new MonoLabel(() => L10n.String(state), tone, 10, 0.16, false, false, false).Silent();
             Grid.SetColumn(status, 1);
             line.Children.Add(new PainelText(() => L10n.String(task.Text + ".short"),
                 13, MonoTone.Text, null, null, false, false, false, false, 0).Silent());

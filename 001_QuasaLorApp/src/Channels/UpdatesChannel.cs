@@ -132,13 +132,13 @@ internal sealed class UpdatesChannel : UserControl
     {
         // Counted before the switch so the card shows the same pending number as the module; with
         // 3 visible and 1 updated, the card reads 2.
-        var updates = Pending;
+        var pending = Pending;
         _services.Readings.Report(Channel.Updates, _phase.Phase switch
         {
             PainelPhase.Idle => ChannelReading.NotScanned,
             PainelPhase.Scanning => ChannelReading.Scanning,
             _ => WingetMissing ? new ChannelReading(() => L10n.String("windows.home.reading.noWinget"))
-               : updates > 0 ? new ChannelReading(() => L10n.String("home.reading.updates %lld", updates), Lit: true)
+               : pending > 0 ? new ChannelReading(() => L10n.String("home.reading.updates %lld", pending), Lit: true)
                : new ChannelReading(() => L10n.String("home.reading.upToDate"))
         });
     }

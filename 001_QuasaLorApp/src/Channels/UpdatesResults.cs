@@ -13,7 +13,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using System.Globalization;
 using Windows.System;
-using W = Microsoft.UI.Xaml.Controls;
 
 namespace QuasaLor.App.Channels;
 
