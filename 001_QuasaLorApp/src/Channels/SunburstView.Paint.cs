@@ -54,10 +54,14 @@ internal sealed partial class SunburstView
     /// <summary>
     /// Colours every arc again: folders in the accent, files muted, the "smaller files" remainder
     /// faint and what is marked for removal in the warning colour. With something highlighted, it
-    /// and everything drawn inside it stand out, outlined, and the rest of the map dims.
+    /// and everything drawn inside it stand out, outlined, and the rest of the map dims. The
+    /// middle reads what is shown now.
     /// </summary>
     public void Paint()
     {
+        _discName.Refresh();
+        _discSize.Refresh();
+        _discDetail.Refresh();
         DiskNode? highlighted = _channel.Highlighted;
         foreach ((SunburstSegment segment, Path shape) in _arcs)
         {
