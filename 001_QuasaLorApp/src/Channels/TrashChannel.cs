@@ -56,7 +56,7 @@ internal sealed class TrashChannel : UserControl
             new ModulePhaseActions(Rescan, () => { }, () => { }, Finish),
             _results)
         {
-            Destination = CleanDestination.Trash
+            Destination = CleanDestination.Delete
         };
         Content = _phase;
 
@@ -189,7 +189,7 @@ internal sealed class TrashChannel : UserControl
             Lines(report.Removed),
             report.Removed.Sum(item => item.Size),
             clock.Elapsed,
-            CleanDestination.Trash,
+            CleanDestination.Delete,
             [.. report.Left.Select(item => new RemovalFailure(item.OriginalPath, failure))],
             Ledger: _services.RecordBinEmptied(report.Removed));
         _phase.Show(PainelPhase.Success);
