@@ -87,10 +87,10 @@ public sealed record UninstallCommand(string Program, string Arguments)
 
         if (!executable.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
             return null;
-        // The path must already be in its canonical form, slashes aside, so relative parts or
-        // other tricks in the path refuse it rather than being rewritten.
+        // The path must already be in its canonical form, slashes and case aside, so relative
+        // parts or other tricks in the path refuse it rather than being rewritten.
         if (!PathForms.TryCanonical(executable, out var canonical)
-            || canonical != executable.Replace('/', '\\'))
+            || !PathForms.IsSame(canonical, executable))
             return null;
 
         // Slashes become forward ones so the file name is cut the same way whichever separator was

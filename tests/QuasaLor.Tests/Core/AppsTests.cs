@@ -28,6 +28,7 @@ public class AppsTests
     [Theory]
     [InlineData("C:\\Program Files\\Foo\\unins000.exe /SILENT", "C:\\Program Files\\Foo\\unins000.exe", "/SILENT")]
     [InlineData("\"C:/Foo/setup.exe\" --uninstall", "C:\\Foo\\setup.exe", "--uninstall")]
+    [InlineData("\"c:\\tools\\Foo\\uninstall.exe\" /S", "C:\\tools\\Foo\\uninstall.exe", "/S")]
     [InlineData("\"C:\\Windows\\System32\\WindowsPowerShell\\v1.0\\powershell.exe\" -c rm -r C:\\", null, null)]
     [InlineData("C:\\Foo\\..\\Windows\\System32\\x.exe", null, null)]
     [InlineData("C:\\Foo\\uninstall.bat", null, null)]
