@@ -446,9 +446,14 @@ internal sealed partial class SettingsPage : PainelView
                 keyRow.Children.Add(SpokenRow.Make(key, () => L10n.String("settings.license.key"),
                     AutomationControlType.Text, () => L10n.String("settings.license.maskedKey.a11y %@", last)));
 
+                PainelButton? deactivate = null;
+
                 async void Deactivate()
                 {
-                    var outcome = await licence.DeactivateAsync();
+                    var pending = licence.DeactivateAsync();
+                    deactivate?.Refresh();
+                    var outcome = await pending;
+                    deactivate?.Refresh();
                     if (outcome.Succeeded)
                     {
                         PainelA11y.Announce(column, L10n.String("settings.license.deactivated.announce"), false);
@@ -461,7 +466,7 @@ internal sealed partial class SettingsPage : PainelView
                     }
                 }
 
-                var deactivate = new PainelButton(
+                deactivate = new PainelButton(
                     () => L10n.String(licence.IsWorking ? "settings.license.deactivating" : "settings.license.deactivate"),
                     () => PainelDialog.Present(() => L10n.String("settings.license.deactivate.title"),
                                                () => L10n.String("settings.license.deactivate.message"),

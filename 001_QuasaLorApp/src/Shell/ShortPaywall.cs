@@ -94,8 +94,8 @@ internal sealed class ShortPaywall : PainelView {
 		have.ColumnDefinitions.Add(new() { Width = new(1, GridUnitType.Star) });
 		have.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
 		have.Children.Add(_field);
-		// The label depends on IsWorking, which is why Activate refreshes the button after the
-		// await.
+		// The label depends on IsWorking, which is why Activate refreshes the button before and
+		// after the await.
 		_activate = new PainelButton(() => L10n.String(services.Licence.IsWorking ? "license.activating" : "license.activate"), Activate, KeyKind.Raised) {
 			IsEnabled = false
 		};
@@ -144,7 +144,9 @@ internal sealed class ShortPaywall : PainelView {
 		// The old error is cleared before the request, so it is not left showing as if it came
 		// from this attempt.
 		_error.Show(null);
-		var outcome = await licence.ActivateAsync(_field.Key);
+		var pending = licence.ActivateAsync(_field.Key);
+		_activate.Refresh();
+		var outcome = await pending;
 		_activate.Refresh();
 		if (outcome.Succeeded) {
 			PainelA11y.Announce(this, L10n.String("license.activated.announce"));
