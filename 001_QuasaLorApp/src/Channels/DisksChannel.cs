@@ -157,7 +157,7 @@ internal sealed class DisksChannel : UserControl
         // rescanned on every reading.
         _scanning.Remove(disk.Root);
         _junk[disk.Root] = groups;
-        if (!IsBusy) ShowDisks();
+        ShowDisks();
     }
 
     /// Checks or unchecks one kind of junk on a drive.
