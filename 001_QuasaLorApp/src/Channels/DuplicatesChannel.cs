@@ -196,7 +196,7 @@ internal sealed class DuplicatesChannel : UserControl
 
         // O andamento so e mostrado a cada 66 ms, mesmo que o motor avance mais
         // depressa: os passos que chegam entre duas vezes ficam de fora.
-        int files = 0, suspects = 0;
+        int files = 0, suspects = 0, walkedFiles = 0;
         string? path = null;
         long shownAt = 0;
 
@@ -210,6 +210,9 @@ internal sealed class DuplicatesChannel : UserControl
 
         void OnEvent(DuplicateScanEvent scanEvent)
         {
+            // The walk's count is kept even when the throttle drops its event, so the size step
+            // ends on the real total.
+            if (scanEvent is DuplicateScanEvent.Walked counted) Volatile.Write(ref walkedFiles, counted.Files);
             // Walked events, and Hashing events that carry a path, come for every file. These are
             // the events that get throttled.
             bool frequent = scanEvent is DuplicateScanEvent.Walked
@@ -260,6 +263,7 @@ internal sealed class DuplicatesChannel : UserControl
                         switch (stage.Stage)
                         {
                             case DuplicateScanStage.Sizing:
+                                files = Volatile.Read(ref walkedFiles);
                                 // Each step is replaced with a `with` copy instead of being
                                 // changed in place. The text for the size step uses the file and
                                 // suspect counts collected so far.
