@@ -144,7 +144,9 @@ sealed class TuneUpChannel : UserControl
     {
         if (Phase == RunPhase.Done)
         {
-            // Leaving the report goes back to the checklist.
+            // Leaving the report goes back to the checklist, where the selected tasks are queued
+            // again.
+            _results.Clear();
             Phase = RunPhase.Idle;
             ShowAll();
             return;
