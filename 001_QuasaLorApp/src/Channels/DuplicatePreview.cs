@@ -9,6 +9,7 @@ using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -49,13 +50,22 @@ internal static class DuplicatePreview
 
         var kind = FileKinds.Of(file.Path);
         // Text and picture extensions never reach here because they return above.
-        if (kind is FileKind.Video or FileKind.Image or FileKind.Audio or FileKind.Other)
+        if (kind is FileKind.Video or FileKind.Image or FileKind.Audio)
         {
-            Process.Start(new ProcessStartInfo(file.Path) { UseShellExecute = true });
+            try
+            {
+                Process.Start(new ProcessStartInfo(file.Path) { UseShellExecute = true });
+            }
+            catch (Win32Exception)
+            {
+                // A file gone since the scan, or one nothing opens, gets the picture view, which
+                // shows the failure text when the file doesn't decode.
+                Present(file, true);
+            }
             return;
         }
 
-        // Only kinds outside the four listed above are revealed instead of opened.
+        // Only kinds outside the three listed above are revealed instead of opened.
         PainelShell.Reveal(file.Path);
     }
 
