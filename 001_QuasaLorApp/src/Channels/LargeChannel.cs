@@ -123,8 +123,9 @@ sealed class LargeChannel : UserControl
     /// every folder being walked.</summary>
     public async void StartScan()
     {
-        // A scan already running, or a confirmation or removal under way, is left alone.
-        if (_phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Cleaning)
+        // A scan already running (still listing its areas while _scan is set), or a confirmation
+        // or removal under way, is left alone.
+        if (_scan is not null || _phase.Phase is PainelPhase.Scanning or PainelPhase.Confirm or PainelPhase.Cleaning)
         {
             return;
         }
